@@ -1,0 +1,95 @@
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+using Android.Webkit;
+using Java.Lang;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Gem.Rest;
+using Gem.Core;
+using Android.App;
+using Android.Graphics;
+using Java.IO;
+using System.Runtime.CompilerServices;
+using Android.Graphics.Drawables;
+
+namespace Gem.Droid
+{
+    public class StickerAdapter : BaseAdapter
+    {
+        static readonly Dictionary<string, Bitmap> cache = new Dictionary<string, Bitmap>();
+        private Activity context;
+        int stickerBoxId;
+        public List<Sticker> stickers = new List<Sticker>();
+        public StickerAdapter(Activity c, int stickerBoxId)
+        {
+            context = c;
+            this.stickerBoxId = stickerBoxId;
+            var temp = GemApp.Bootstrapper.Resolve<StickerUtils>().StaticStickers.Where(x => x.index == stickerBoxId).FirstOrDefault();
+            if (temp != null)
+                stickers = temp.stickers;
+        }
+
+        public override int Count
+        {
+            get { return stickers.Count; }
+        }
+
+        public override Java.Lang.Object GetItem(int position)
+        {
+            return null;
+        }
+
+        public override long GetItemId(int position)
+        {
+            return 0;
+        }
+
+        public string GetImageLink(int position)
+        {
+            string message = stickers[position].link;
+            return message;
+        }
+
+        public override View GetView(int position, View convertView, ViewGroup parent)
+        {
+            View vi = context.LayoutInflater.Inflate(Resource.Layout.GridLayout, parent, false);
+
+            ImageView gridImage = (ImageView)vi.FindViewById(Resource.Id.myGridImage);
+            gridImage.SetScaleType(ImageView.ScaleType.FitCenter);
+            LoadByGifUrl(gridImage, stickers[position].link);
+
+            return vi;
+        }
+
+        public async void LoadByGifUrl(ImageView gridImage, string url)
+        {
+            try
+            {
+                // avoid multiple download
+                if (!cache.ContainsKey(url))
+                {
+                    gridImage.SetImageResource(Resource.Drawable.icon_load);
+                    Tuple<string, Drawable> temp = await UrlImageViewHelper.LoadUrlDrawableAsync(context, url);
+
+                    var tempImg = new Java.IO.File(UrlImageViewHelper.GetRealFilePath(url));
+                    var b = new byte[(int)tempImg.Length()];
+                    var file = new Java.IO.FileInputStream(tempImg);
+                    file.Read(b);
+                    
+                    cache[url] = BitmapFactory.DecodeByteArray(b, 0, b.Length);
+                }
+
+                if (cache.ContainsKey(url))
+                {
+                    gridImage.SetImageBitmap(cache[url]);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                // skip it
+            }
+        }
+    }
+}

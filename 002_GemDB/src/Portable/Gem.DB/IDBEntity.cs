@@ -1,0 +1,7 @@
+namespace Gem.DB
+{
+    public interface IDBEntity
+    {
+        int ID { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Gem.Rest
+{
+    public interface IRequest
+    {
+        string token { get; set; }
+    }
+}

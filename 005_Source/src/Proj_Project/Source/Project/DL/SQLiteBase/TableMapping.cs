@@ -1,0 +1,9 @@
+namespace Gem.SQLite.DL.SQLiteBase
+{
+	public abstract class TableMapping
+	{
+		protected TableMapping ()
+		{
+		}
+	}
+}

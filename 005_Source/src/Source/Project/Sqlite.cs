@@ -1,0 +1,16 @@
+using Gem.SQLite.DL.SQLiteBase;
+
+namespace Gem.Sqlite
+{
+	/// <summary>
+	/// Sqlite.
+	/// </summary>
+	public interface ISqlite
+	{
+		/// <summary>
+		/// Gets the connection.
+		/// </summary>
+		/// <returns>The connection.</returns>
+		SQLiteConnection GetConnection();
+	}
+}
