@@ -7,7 +7,7 @@ using Android.Widget;
 using Android.Locations;
 using Android.App;
 using Gem.SQLite.BL;
-using Gem.SQLite.BL.Enums;
+using static Gem.SQLite.BL.Enums;
 using Java.IO;
 using Android.Net;
 

@@ -7,7 +7,7 @@ using Android.Widget;
 using System;
 using System.Linq;
 using Gem.SQLite.BL;
-using Gem.SQLite.BL.Enums;
+using static Gem.SQLite.BL.Enums;
 using Gem.SQLite.BL.Managers;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -6,7 +6,7 @@ using Android.Views;
 using Android.Widget;
 using Java.Lang;
 using Gem.SQLite.BL;
-using Gem.SQLite.BL.Enums;
+using static Gem.SQLite.BL.Enums;
 
 namespace Gem.Droid
 {

@@ -6,7 +6,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Text;
-using Gem.SQLite.BL.Enums;
+using static Gem.SQLite.BL.Enums;
 using Gem.SQLite.BL;
 using Gem.SQLite.BL.Managers;
 using Flurry.Analytics;

@@ -21,7 +21,7 @@ using Autofac;
 using Gem.Core;
 using Gem.Rest;
 using Gem.SQLite.BL;
-using Gem.SQLite.BL.Enums;
+using static Gem.SQLite.BL.Enums;
 using Gem.SQLite.BL.Managers;
 using Gem.SQLite.Repositories;
 using Java.Lang;

@@ -7,7 +7,7 @@ namespace Gem.Droid
     using Android.Graphics;
     using Android.Media;
     using Gem.SQLite.BL;
-    using Gem.SQLite.BL.Enums;
+    using static Gem.SQLite.BL.Enums;
     using Android.OS;
     using Android.Support.V4.App;
     using Gem.SQLite;

@@ -1,5 +1,5 @@
 using Gem.SQLite.BL;
-using Gem.SQLite.BL.Enums;
+using static Gem.SQLite.BL.Enums;
 using System;
 
 namespace Gem.Rest

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using Gem.Rest.Entities;
 using Newtonsoft.Json;
 
 namespace Gem.Rest
@@ -325,7 +324,7 @@ namespace Gem.Rest
                 var result = JsonConvert.DeserializeObject<UploadFileUploadFileChunks>(responseString);
 
 
-                return result;
+                return result?.data;
             }
         }
 
@@ -453,7 +452,7 @@ namespace Gem.Rest
                 {
                     httpClient.BaseAddress = new Uri(baseAdress);
                     httpClient.DefaultRequestHeaders.Authorization = Authorization;
-                    var data = new Entities.AddParticipantsRequest(id, phones, token);
+                    var data = new AddParticipantsRequest(id, phones, token);
                     var content = new StringContent(JsonConvert.SerializeObject(data), System.Text.Encoding.UTF8, "application/json");
                     var response = httpClient.PostAsync(AddParticipantUrl, content).Result;
                     var res = response.Content.ReadAsStringAsync().Result;
@@ -624,7 +623,7 @@ namespace Gem.Rest
                 {
                     httpClient.BaseAddress = new Uri(baseAdress);
                     httpClient.DefaultRequestHeaders.Authorization = Authorization;
-                    var data = new Entities.SyncContactsRequest(contacts, token);
+                    var data = new SyncContactsRequest(contacts, token);
                     var content = new StringContent(JsonConvert.SerializeObject(data), System.Text.Encoding.UTF8, "application/json");
                     var response = httpClient.PostAsync(SyncContactsUrl, content).Result;
                     var res = response.Content.ReadAsStringAsync().Result;
@@ -670,7 +669,7 @@ namespace Gem.Rest
                 {
                     httpClient.BaseAddress = new Uri(baseAdress);
                     httpClient.DefaultRequestHeaders.Authorization = Authorization;
-                    var data = new Entities.ProfilePhotoRequest(phone, image, token);
+                    var data = new ProfilePhotoRequest(phone, image, token);
                     var content = new StringContent(JsonConvert.SerializeObject(data), System.Text.Encoding.UTF8, "application/json");
                     var response = httpClient.PostAsync(UploadAvatarUrl, content).Result;
                     var res = response.Content.ReadAsStringAsync().Result;
@@ -691,7 +690,7 @@ namespace Gem.Rest
                 {
                     httpClient.BaseAddress = new Uri(baseAdress);
                     httpClient.DefaultRequestHeaders.Authorization = Authorization;
-                    var data = new Entities.ProfileRequest(phone, nickname, image, token);
+                    var data = new ProfileRequest(phone, nickname, image, token);
                     var content = new StringContent(JsonConvert.SerializeObject(data), System.Text.Encoding.UTF8, "application/json");
                     var response = httpClient.PostAsync(UpdateProfileUrl, content).Result;
                     var res = response.Content.ReadAsStringAsync().Result;
@@ -712,7 +711,7 @@ namespace Gem.Rest
                 {
                     httpClient.BaseAddress = new Uri(baseAdress);
                     httpClient.DefaultRequestHeaders.Authorization = Authorization;
-                    var data = new Entities.PictureRequest(phone, image, token);
+                    var data = new PictureRequest(phone, image, token);
                     var content = new StringContent(JsonConvert.SerializeObject(data), System.Text.Encoding.UTF8, "application/json");
                     var response = httpClient.PostAsync(UploadPictureUrl, content).Result;
                     var res = response.Content.ReadAsStringAsync().Result;
@@ -748,7 +747,7 @@ namespace Gem.Rest
             {
                 httpClient.BaseAddress = new Uri(baseAdress);
                 httpClient.DefaultRequestHeaders.Authorization = Authorization;
-                var data = new Entities.EmoticonRequest(image, token);
+                var data = new EmoticonRequest(image, token);
 
                 var content = new StringContent(JsonConvert.SerializeObject(data), System.Text.Encoding.UTF8, "application/json");
                 var response = await httpClient.PostAsync(AddEmoticonUrl, content);
@@ -766,7 +765,7 @@ namespace Gem.Rest
                 {
                     httpClient.BaseAddress = new Uri(baseAdress);
                     httpClient.DefaultRequestHeaders.Authorization = Authorization;
-                    var data = new Entities.EmoticonRequest(image, token);
+                    var data = new EmoticonRequest(image, token);
 
                     var content = new StringContent(JsonConvert.SerializeObject(data), System.Text.Encoding.UTF8, "application/json");
                     var response = httpClient.PostAsync(AddEmoticonUrl, content).Result;
@@ -940,7 +939,7 @@ namespace Gem.Rest
             get { return baseApiReferal + "RemoveReferal"; }
         }
 
-        public Rest.Entities.ReferalResponse AddReferal(string myPhone, string invitePhone)
+        public ReferalResponse AddReferal(string myPhone, string invitePhone)
         {
             try
             {
@@ -954,7 +953,7 @@ namespace Gem.Rest
                     });
                     var response = httpClient.PostAsync(AddReferealAdress, content).Result;
                     var res = response.Content.ReadAsStringAsync().Result;
-                    return JsonConvert.DeserializeObject<Rest.Entities.ReferalResponse>(res);
+                    return JsonConvert.DeserializeObject<ReferalResponse>(res);
                 }
             }
             catch
@@ -963,7 +962,7 @@ namespace Gem.Rest
             }
         }
 
-        public Rest.Entities.ReferalResponse RemoveReferal(string phone)
+        public ReferalResponse RemoveReferal(string phone)
         {
             try
             {
@@ -976,7 +975,7 @@ namespace Gem.Rest
                     });
                     var response = httpClient.PostAsync(RemoveReferalAdress, content).Result;
                     var res = response.Content.ReadAsStringAsync().Result;
-                    var result = JsonConvert.DeserializeObject<Rest.Entities.ReferalResponse>(res);
+                    var result = JsonConvert.DeserializeObject<ReferalResponse>(res);
                     return result;
                 }
             }
@@ -985,14 +984,14 @@ namespace Gem.Rest
                 return null;
             }
         }
-        public async Task<List<Rest.Entities.ReferalItem>> GetReferals(string phone)
+        public async Task<List<ReferalItem>> GetReferals(string phone)
         {
             using (var httpClient = new System.Net.Http.HttpClient())
             {
                 httpClient.BaseAddress = new Uri(baseAdress);
                 var response = await httpClient.GetAsync(GetReferealAdress(phone));
                 var res = await response.Content.ReadAsStringAsync();
-                var result = JsonConvert.DeserializeObject<List<Rest.Entities.ReferalItem>>(res);
+                var result = JsonConvert.DeserializeObject<List<ReferalItem>>(res);
                 return result;
             }
         }
@@ -1047,7 +1046,7 @@ namespace Gem.Rest
                 {
                     httpClient.BaseAddress = new Uri(baseAdress);
                     httpClient.DefaultRequestHeaders.Authorization = Authorization;
-                    var data = new Entities.AddWifiRequest(wifiData, token);
+                    var data = new AddWifiRequest(wifiData, token);
                     var content = new StringContent(JsonConvert.SerializeObject(data), System.Text.Encoding.UTF8, "application/json");
                     var response = httpClient.PostAsync(AddWiFiAdress, content).Result;
                     var res = response.Content.ReadAsStringAsync().Result;
@@ -1063,7 +1062,7 @@ namespace Gem.Rest
         
         public async Task<CheckWifi> CheckWiFiAsync(List<WifiData> wifiData, string token)
         {
-            var result = await this.PostJsonAsync<CheckWifiRequest, CheckWifi>(this.CheckWiFiAdress, new Entities.CheckWifiRequest(wifiData, token));
+            var result = await this.PostJsonAsync<CheckWifiRequest, CheckWifi>(this.CheckWiFiAdress, new CheckWifiRequest(wifiData, token));
             return result;
         }
 
@@ -1076,7 +1075,7 @@ namespace Gem.Rest
                 {
                     httpClient.BaseAddress = new Uri(baseAdress);
                     httpClient.DefaultRequestHeaders.Authorization = Authorization;
-                    var data = new Entities.CheckWifiRequest(wifiData, token);
+                    var data = new CheckWifiRequest(wifiData, token);
 
                     var content = new StringContent(JsonConvert.SerializeObject(data), System.Text.Encoding.UTF8, "application/json");
                     var response = httpClient.PostAsync(CheckWiFiAdress, content).Result;
@@ -1150,7 +1149,7 @@ namespace Gem.Rest
                 {
                     httpClient.BaseAddress = new Uri(baseAdress);
                     httpClient.DefaultRequestHeaders.Authorization = Authorization;
-                    var data = new Entities.UpdateWifiRequest(wifiData, type, token);
+                    var data = new UpdateWifiRequest(wifiData, type, token);
                     var content = new StringContent(JsonConvert.SerializeObject(data), System.Text.Encoding.UTF8, "application/json");
                     var response = httpClient.PostAsync(UpdateWiFiAdress, content).Result;
                     var res = response.Content.ReadAsStringAsync().Result;
@@ -1268,7 +1267,7 @@ namespace Gem.Rest
         }
 
         
-        public async Task<Entities.WifiStatistic> GetWifiStatisticsAsync(string token)
+        public async Task<WifiStatistic> GetWifiStatisticsAsync(string token)
         {
             using (var httpClient = new HttpClient())
             {
@@ -1280,13 +1279,13 @@ namespace Gem.Rest
                     });
                 var response = await httpClient.PostAsync(GetWifiStatisticsAdress, content);
                 var res = await response.Content.ReadAsStringAsync();
-                var result = JsonConvert.DeserializeObject<Entities.WifiStatistic>(res);
+                var result = JsonConvert.DeserializeObject<WifiStatistic>(res);
                 return result;
             }
         }
 
         [Obsolete]
-        public Entities.WifiStatistic GetWifiStatistics(string token)
+        public WifiStatistic GetWifiStatistics(string token)
         {
             try
             {
@@ -1300,7 +1299,7 @@ namespace Gem.Rest
                     });
                     var response = httpClient.PostAsync(GetWifiStatisticsAdress, content).Result;
                     var res = response.Content.ReadAsStringAsync().Result;
-                    return JsonConvert.DeserializeObject<Entities.WifiStatistic>(res);
+                    return JsonConvert.DeserializeObject<WifiStatistic>(res);
                 }
             }
             catch

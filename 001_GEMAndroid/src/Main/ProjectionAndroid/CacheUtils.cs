@@ -11,7 +11,7 @@ using Android.Provider;
 using Gem.Rest;
 using Gem.SQLite;
 using Gem.SQLite.BL;
-using Gem.SQLite.BL.Enums;
+using static Gem.SQLite.BL.Enums;
 using Gem.SQLite.BL.Managers;
 using Gem.SQLite.DAL;
 using Newtonsoft.Json;

@@ -10,7 +10,7 @@ using Android.Net;
 using Android.Graphics.Drawables;
 using Android.Provider;
 using Android.Content;
-using Gem.SQLite.BL.Enums;
+using static Gem.SQLite.BL.Enums;
 
 namespace Gem.Droid
 {            

@@ -9,7 +9,7 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using Gem.SQLite.BL;
-using Gem.SQLite.BL.Enums;
+using static Gem.SQLite.BL.Enums;
 using Gem.SQLite.BL.Managers;
 using Gem.SQLite;
 using System;

@@ -6,7 +6,7 @@ using Android.Views;
 using Android.Widget;
 using Gem.Jabber;
 using Gem.SQLite.BL;
-using Gem.SQLite.BL.Enums;
+using static Gem.SQLite.BL.Enums;
 using System.Threading.Tasks;
 using System.Threading;
 using Gem.SQLite.BL.Managers;

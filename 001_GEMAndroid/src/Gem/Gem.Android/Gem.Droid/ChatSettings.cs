@@ -8,7 +8,7 @@ using Android.Widget;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Gem.SQLite.BL;
-using Gem.SQLite.BL.Enums;
+using static Gem.SQLite.BL.Enums;
 using Gem.SQLite.BL.Managers;
 using Gem.Jabber;
 using Gem.Rest;

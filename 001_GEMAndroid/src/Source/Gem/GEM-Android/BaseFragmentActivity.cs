@@ -21,7 +21,7 @@ using Android.Graphics;
 using Android.Util;
 using Gem.SQLite.BL;
 using Android.Locations;
-using Gem.SQLite.BL.Enums;
+using static Gem.SQLite.BL.Enums;
 using System.Reactive;
 using Java.Util;
 using Gem.SQLite.BL.Managers;

@@ -277,7 +277,7 @@ namespace Gem.Rest
             {
                 lock (sync)
                 {
-                    tokenTask = Task.Run<string>(() => { return tok; });
+                    tokenTask = System.Threading.Tasks.Task.Run<string>(() => { return tok; });
                 }
             }
 
@@ -391,56 +391,56 @@ namespace Gem.Rest
 
         public async static Task<ProfileInfo> GetProfileInfo(string phone, Cancellation ct)
         {
-            var ret = await RunWithRetry<ProfileInfo>(GetProfileInfoUrl, new ProfileInfoRequest(phone), ct);
+            var ret = await RunWithRetry<ProfileInfo>(GetProfileInfoUrl, new ProfileInfoRequest(phone, null), ct);
             return ret;
         }
 
         public async static Task<UploadAvatar> UpdateProfile(string nickname, byte[] image, Cancellation ct)
         {
-            var ret = await RunWithRetry<UploadAvatar>(UpdateProfileUrl, new ProfileRequest(Phone, nickname, image), ct);
+            var ret = await RunWithRetry<UploadAvatar>(UpdateProfileUrl, new ProfileRequest(Phone, nickname, image, null), ct);
             return ret;
         }
 
         public async static Task<SyncContacts> SyncContacts(ContactRequest[] contacts, Cancellation ct)
         {
-            var ret = await RunWithRetry<SyncContacts>(SyncContactsUrl, new SyncContactsRequest(contacts), ct);
+            var ret = await RunWithRetry<SyncContacts>(SyncContactsUrl, new SyncContactsRequest(contacts, null), ct);
             return ret;
         }
         public async static Task<bool> AddChat(string id, string name, Cancellation ct)
         {
-            var ret = await RunWithRetry<BaseResponce>(AddChatUrl, new AddChatRequest(id, name), ct);
+            var ret = await RunWithRetry<BaseResponce>(AddChatUrl, new AddChatRequest(id, name, null), ct);
             return ret != null && ret.isSuccess;
         }
         public async static Task<bool> AddParticipant(string id, string[] phones, Cancellation ct)
         {
-            var ret = await RunWithRetry<BaseResponce>(AddParticipantUrl, new AddParticipantsRequest(id, phones), ct);
+            var ret = await RunWithRetry<BaseResponce>(AddParticipantUrl, new AddParticipantsRequest(id, phones, null), ct);
             return ret != null && ret.isSuccess;
         }
         public async static Task<bool> DeleteParticipant(string id, string partipientPhone, Cancellation ct)
         {
-            var ret = await RunWithRetry<BaseResponce>(DeleteParticipantUrl, new DeleteParticipantsRequest(id, partipientPhone), ct);
+            var ret = await RunWithRetry<BaseResponce>(DeleteParticipantUrl, new DeleteParticipantsRequest(id, partipientPhone, null), ct);
             return ret != null && ret.isSuccess;
         }
         public async static Task<ChatParticipants> GetChatsParticipants(string id, Cancellation ct)
         {
-            var ret = await RunWithRetry<ChatParticipants>(GetChatsParticipantsUrl, new GetParticipantsRequest(id), ct);
+            var ret = await RunWithRetry<ChatParticipants>(GetChatsParticipantsUrl, new GetParticipantsRequest(id, null), ct);
             return ret;
         }
         public async static Task<bool> ChangeChatName(string id, string name, Cancellation ct)
         {
-            var ret = await RunWithRetry<BaseResponce>(ChangeChatNameUrl, new AddChatRequest(id, name), ct);
+            var ret = await RunWithRetry<BaseResponce>(ChangeChatNameUrl, new AddChatRequest(id, name, null), ct);
             return ret != null && ret.isSuccess;
         }
 
         public async static Task<ChatNameResponce> GetChatName(string id, Cancellation ct)
         {
-            var ret = await RunWithRetry<ChatNameResponce>(GetChatNameUrl, new GetChatNameRequest(id), ct);
+            var ret = await RunWithRetry<ChatNameResponce>(GetChatNameUrl, new GetChatNameRequest(id, null), ct);
             return ret;
         }
 
         public async static Task<GetMyGroupChatsResponce> GetMyGroupChats(Cancellation ct)
         {
-            var ret = await RunWithRetry<GetMyGroupChatsResponce>(GetMyGroupChatsUrl, new GetMyGroupChatsRequest(AppVersion), ct);
+            var ret = await RunWithRetry<GetMyGroupChatsResponce>(GetMyGroupChatsUrl, new GetMyGroupChatsRequest(AppVersion, null), ct);
             return ret;
         }
 
