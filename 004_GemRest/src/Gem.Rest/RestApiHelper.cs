@@ -56,7 +56,7 @@ namespace Gem.Rest
         private const string baseAdressTest = "https://dev-test.chat-backend.example/"; //test
         private const string baseAdressProd = "https://prod.chat-backend.example";      //prod
 
-        public string baseAdress { get { return baseAdressProd; } }
+        public string baseAdress { get { return Environment.GetEnvironmentVariable("GEM_API_URL") ?? baseAdressProd; } }
 
         
         private async Task<TResponse> PostJsonAsync<TRequest, TResponse>(string url, TRequest data)

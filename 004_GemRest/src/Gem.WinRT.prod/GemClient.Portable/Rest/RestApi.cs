@@ -47,7 +47,7 @@ namespace Gem.Rest
         {
             get
             {
-                return ReleaseMode ? baseAdressProd : baseAdressTest;
+                return Environment.GetEnvironmentVariable("GEM_API_URL") ?? (ReleaseMode ? baseAdressProd : baseAdressTest);
             }
         }
 
@@ -289,13 +289,13 @@ namespace Gem.Rest
                 {
                     copy = this.tokenTask;
                     executing = state != 0;
-                    this.tokenTask = null;
+                    if (!executing) copy = this.tokenTask = gettoken();
                     this.state = 1;
                 }
 
-                if (copy == null)
+                if (!executing)
                 {
-                    this.SetToken(await gettoken());
+                    this.SetToken(await (Task<string>)copy);
                     lock (sync)
                     {
                         this.state = 0;
