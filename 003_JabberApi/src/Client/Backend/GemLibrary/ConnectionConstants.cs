@@ -2,7 +2,7 @@ namespace Gem.Jabber {
 public static class ConnectionConstants
 {
     public static string Server = "chat-server.example";
-    public static string NetworkHost = "chat-server.example";
+    public static string NetworkHost = System.Environment.GetEnvironmentVariable("GEM_CHAT_HOST") ?? "chat-server.example";
     public static string AServer = ("@" + Server);
 
     public static int Port = 5222;
