@@ -90,7 +90,7 @@ public class JabberClient {
     private XmlElement _features;
     private Timer _reconnect;
     private volatile bool _closing;
-    private bool _sasl, _resuming, _sm;
+    private bool _sasl, _resuming, _sm, _ended;
     private int _acked;
 
     #region Connection.
@@ -114,7 +114,7 @@ public class JabberClient {
         try {
             lock (_writeLock) {
                 _stream = tcp.GetStream();
-                _sasl = false;
+                _sasl = _ended = false;
                 OpenStream();
             }
             State = new ConnectedState();
@@ -183,6 +183,7 @@ public class JabberClient {
 
     private void WriteText(string text) {
         lock (_writeLock) {
+            if (_ended) return; // nothing after the stream's end
             byte[] bytes = Encoding.UTF8.GetBytes(text);
             _stream.Write(bytes, 0, bytes.Length);
         }
@@ -215,6 +216,7 @@ public class JabberClient {
                 _sm = false;
                 StreamResumptionId = null;
                 WriteText("</stream:stream>");
+                _ended = true;
             }
             catch (IOException) {
                 _stream.Close();

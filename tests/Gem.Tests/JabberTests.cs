@@ -88,10 +88,17 @@ namespace Gem.Tests
 		[Fact]
 		public void RegisteredUserLogsInAndClosesAndUnknownUserIsNotAuthorized()
 		{
-			var phone = new Phone(Registered()).LogIn();
+			string number = Registered();
+			var phone = new Phone(number).LogIn();
 			Assert.Equal(global::Jabber.Net.StreamState.Running, phone.Jabber.StreamState);
 			phone.Jabber.CloseConnectionLogin();
 			phone.Wait<string>(e => e == "disconnected");
+
+			var reinstalled = new Phone(number); // registering a taken number logs it in instead
+			reinstalled.Jabber.RegisterUser(number);
+			Assert.Equal("error", reinstalled.Wait<RegisterEventArgs>().Result);
+			Assert.True(reinstalled.Wait<AuthentificateEventArgs>().Result);
+			Assert.True(reinstalled.Jabber.IsAuthenticated);
 
 			var stranger = new Phone();
 			stranger.Jabber.Reconnect(stranger.Number, new List<string>(), "test phone");
@@ -162,7 +169,8 @@ namespace Gem.Tests
 			string streamId = first.Wait<string>(e => e.StartsWith("enabled ")).Substring(8);
 			Assert.NotEqual("", streamId);
 			first.Wait<PresenceEventArgs>(p => p.Phone == a);
-			Thread.Sleep(500); // the acknowledgements settle: the counts are those the app would have kept
+			int seen; // let the acknowledgements settle: the counts are then those the app would have kept
+			do { seen = first.Handled; Thread.Sleep(500); } while (seen != first.Handled);
 
 			var again = new Phone(a);
 			Assert.True(again.Jabber.Reconnect(a, new List<string>(), "test phone", streamId, first.LastHandled, first.Handled));
