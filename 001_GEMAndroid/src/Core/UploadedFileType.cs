@@ -1,0 +1,8 @@
+namespace Gem.Core
+{
+  public enum UploadedFileType
+  {
+    AudioMessage,
+    ChatMessaging
+  }
+}
