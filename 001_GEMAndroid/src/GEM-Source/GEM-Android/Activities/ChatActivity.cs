@@ -437,7 +437,7 @@ namespace Gem.Droid
                                     if (adapter != null)
                                         adapter.LeftImage = GemApp.Bootstrapper.Resolve<TextAndDateUtils>().NormilezeAvatarImageUrl(receiverGemUser.SmallPhotoUrl);
                                 });
-                        }, GemApp.Bootstrapper.Resolve<TextAndDateUtils>().NormilezeAvatarImageUrl(receiverGemUser.SmallPhotoUrl));
+                        }, GemApp.Bootstrapper.Resolve<TextAndDateUtils>().NormilezeAvatarImageUrl(receiverGemUser.SmallPhotoUrl), new CancellationToken());
                     }
 
                     if (receiverGemUser != null)
@@ -768,7 +768,7 @@ namespace Gem.Droid
                                     });
                                 });
 
-                serverFileName = response != null ? response.fileGuid : null;
+                serverFileName = response != null ? response.blobUrl : null;
 
                 if (!string.IsNullOrEmpty(serverFileName))
                     url = GemApp.Bootstrapper.Resolve<RestUtils>().GetDownloadFileURl(serverFileName);
@@ -1516,7 +1516,7 @@ namespace Gem.Droid
                                     });
                                 });
 
-                serverFileName = response != null ? response.fileGuid : null;
+                serverFileName = response != null ? response.blobUrl : null;
 
                 string imageUrl;
 
