@@ -23,7 +23,6 @@ using Gem.Rest;
 using Gem.SQLite.BL;
 using static Gem.SQLite.BL.Enums;
 using Gem.SQLite.BL.Managers;
-using Gem.SQLite.Repositories;
 using Java.Lang;
 using Java.Util;
 using Newtonsoft.Json;

@@ -6,15 +6,10 @@ using System;
 using System.Runtime;
 using System.Security.Cryptography;
 using System.Text;
-using Gem.Android;
 using Android.Content;
-using Gem.Core.RestResponse;
 using Gem.Rest;
-using Gem.Android.Services.Layer;
-using Gem.Android.Services.CoreServices;
 using Android.Views.InputMethods;
 using Gem.Jabber;
-using GemApp = Gem.Android.App;
 using Gem.SQLite.BL;
 using System.Threading.Tasks;
 

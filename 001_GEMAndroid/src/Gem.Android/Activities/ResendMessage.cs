@@ -5,10 +5,7 @@ using Android.OS;
 using System;
 using System.Runtime;
 using Android.Content;
-using Gem.Android;
-using Gem.Android.Core.Storage;
 using Android.Content.PM;
-using GemApp = Gem.Android.App;
 
 namespace Gem.Droid
 {

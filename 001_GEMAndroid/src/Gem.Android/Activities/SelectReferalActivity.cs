@@ -3,13 +3,9 @@ using Android.Views;
 using Android.OS;
 using Android.Widget;
 using Android.Graphics.Drawables;
-using Gem.Android.Services.CoreServices;
 using Gem.SQLite.BL;
 using System.Runtime;
 using Flurry.Analytics;
-using Gem.Android;
-using GemApp = Gem.Android.App;
-using Gem.Android.Services.Layer;
 
 namespace Gem.Droid
 {

@@ -1,17 +1,12 @@
 using Android.App;
 using Android.OS;
 using Android.Content;
-using Gem.Android.Services.CoreServices;
 using System.Threading;
 using System;
 using Gem.Rest;
-using Gem.Android;
 using Gem.Jabber;
 using Gem.Droid;
-using Gem.Android.Services.Layer;
-using Gem.Core.RestResponse;
 using Gem.SQLite.BL;
-using GemApp = Gem.Android.App;
 
 namespace Gem.Droid
 {

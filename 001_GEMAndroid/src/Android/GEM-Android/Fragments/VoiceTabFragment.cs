@@ -5,15 +5,12 @@ namespace Gem.Droid {
   using Android.Views;
   using Android.Widget;
   using Java.IO;
-  using libphonenumber;
   using System;
   using System.Reactive.Disposables;
   using System.Reactive.Linq;
   using System.Threading.Tasks;
-  using Xamarin.Facebook;
   using Gem;
   using Gem.Core;
-  using Gem.Facebook;
   using MediaPlayer = Android.Media.MediaPlayer;
 
   public class VoiceTabFragment : BaseFragment,

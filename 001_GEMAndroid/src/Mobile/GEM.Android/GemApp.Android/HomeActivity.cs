@@ -15,10 +15,8 @@ using PhoneNumbers;
 
 using Gem.Jabber;
 using Gem.SQLite.BL.Managers;
-using Gem.SQLite.Models;
 using Gem.Rest;
 
-using Xamarin;
 
 namespace Gem.Droid
 {
