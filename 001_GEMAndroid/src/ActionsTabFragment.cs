@@ -103,7 +103,7 @@ namespace Gem.Droid
 
                                 if (message != null)
                                 {
-                                    if (Instance.ChatType == ChatType.Direct)
+                                    if (Instance.ChatType == ChatType.Chat)
                                     {
                                         Instance.SendMessage(message);
                                     }
@@ -126,7 +126,7 @@ namespace Gem.Droid
 
                                 if (message != null)
                                 {
-                                    if (Instance.ChatType == ChatType.Direct)
+                                    if (Instance.ChatType == ChatType.Chat)
                                     {
                                         Instance.SendMessage(message);
                                     }

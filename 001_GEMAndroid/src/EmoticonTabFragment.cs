@@ -62,8 +62,8 @@ namespace Gem.Droid
                     else
                     {
                         var image = adapter.GetItemAt(args.Position);
-                        var message = new MessageClass { Type = MessageType.Emoticon, Image = image };
-                        if (Instance.ChatType == ChatType.Direct)
+                        var message = new MessageClass { Type = MessageType.Emoticons, Image = image };
+                        if (Instance.ChatType == ChatType.Chat)
                         {
                             Instance.SendMessage(message);
                         }

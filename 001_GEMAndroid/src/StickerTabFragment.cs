@@ -53,7 +53,7 @@ namespace Gem.Droid
                 var message = new MessageClass { Type = MessageType.Sticker, Image = stickerAdapter.GetImageLink(args.Position) };
                 if (message != null)
                 {
-                    if (Instance.ChatType == ChatType.Direct)
+                    if (Instance.ChatType == ChatType.Chat)
                     {
                         ChatActivity.Instance.SendMessage(message);
                     }

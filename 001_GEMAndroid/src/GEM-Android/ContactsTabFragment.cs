@@ -55,7 +55,7 @@ namespace Gem.Droid
 
                 etSeachContact.Text = string.Empty;
 
-                SelectedFilter = FilterType.All;
+                SelectedFilter = FilterType.None;
 
                 contactsAdapter.Refresh(SelectedFilter, etSeachContact.Text);
 
@@ -85,7 +85,7 @@ namespace Gem.Droid
                 case FilterType.Gem:
                     filterGemBtn.PerformClick();
                     break;
-                case FilterType.All:
+                case FilterType.None:
                     filterAllBtn.PerformClick();
                     break;
             }

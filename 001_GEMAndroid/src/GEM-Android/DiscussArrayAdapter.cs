@@ -65,12 +65,12 @@ namespace Gem.Droid
 				foreach (var date in dates) {
 					var indexer = _messages.IndexOf (_messages.Where (x => x.message.Stamp.Date == date).First ());
 					_messages.Insert (indexer, new MessageAdapterItem{ message = new Message{ Stamp = date, Seen = true },
-						chaType = ChatType.ChatDate
+						chaType = ChatType.Date
 					});
 				}
 				if (_messages.Where (x => !x.message.Seen).Count () > 0) {
 					var firstNewMessage = _messages.IndexOf (_messages.Where (x => !x.message.Seen).First ());
-					_messages.Insert (firstNewMessage, new MessageAdapterItem{ chaType=ChatType.NewMessages });
+					_messages.Insert (firstNewMessage, new MessageAdapterItem{ chaType=ChatType.UnseenStart });
 				}
 				messages = _messages;
 			}
@@ -89,9 +89,9 @@ namespace Gem.Droid
 				foreach (var date in dates) {
 					var indexer = messages.IndexOf (messages.Where (x => x.message.Stamp.Date == date).First ());
 					var newChatDate = new MessageAdapterItem{ message = new Message{ Stamp = date, Seen = true },
-						chaType = ChatType.ChatDate
+						chaType = ChatType.Date
 					}; 
-					messages.RemoveAll (x => x.chaType == ChatType.ChatDate && x.message.Stamp ==date);
+					messages.RemoveAll (x => x.chaType == ChatType.Date && x.message.Stamp ==date);
 					messages.Insert (indexer, newChatDate);
 				}
 			}
@@ -100,7 +100,7 @@ namespace Gem.Droid
 		{
 			if (dates.IndexOf (obj.message.Stamp.Date) == -1) {
 				dates.Add (obj.message.Stamp.Date);
-				messages.Add (new MessageAdapterItem{ chaType = ChatType.ChatDate,
+				messages.Add (new MessageAdapterItem{ chaType = ChatType.Date,
 					message=new Message{Stamp=obj.message.Stamp.Date,Seen=true}});
 			}
 			messages.Add (obj);
@@ -184,7 +184,7 @@ namespace Gem.Droid
 			foreach (var mes in messages.Where (x => x.message != null && !x.message.Seen)) {
 				mes.message.Seen = true;
 			}
-			messages.RemoveAll (x => x.chaType == ChatType.NewMessages);
+			messages.RemoveAll (x => x.chaType == ChatType.UnseenStart);
 		}
 
 		public override global::Android.Views.View GetView (int position, global::Android.Views.View convertView, ViewGroup parent)
@@ -193,10 +193,10 @@ namespace Gem.Droid
 			View view = convertView;
 			var coment = (MessageAdapterItem)GetItem (position);
 			try {
-				if (coment.chaType == ChatType.NewMessages) {
+				if (coment.chaType == ChatType.UnseenStart) {
 					var inflater = (LayoutInflater)ctx.GetSystemService (Context.LayoutInflaterService);
 					view = inflater.Inflate (Resource.Layout.custom_newmessage_layout, parent, false);
-				} else if (coment.chaType == ChatType.ChatDate) {
+				} else if (coment.chaType == ChatType.Date) {
 					var inflater = (LayoutInflater)ctx.GetSystemService (Context.LayoutInflaterService);
 					view = inflater.Inflate (Resource.Layout.custom_chatdate_layout, parent, false);
 					((TextView)view.FindViewById (Resource.Id.chatDate)).Text =(coment.message.Stamp.Date==DateTime.Now.Date)?ctx.Resources.GetString(Resource.String.today):
@@ -234,10 +234,10 @@ namespace Gem.Droid
 						holder.tvStatus.Typeface = MediumFont;	
 						view.Tag = holder;
 					}
-					if (coment.chaType != ChatType.ChatDate && coment.chaType != ChatType.NewMessages) {
+					if (coment.chaType != ChatType.Date && coment.chaType != ChatType.UnseenStart) {
 						var mes = coment.messageClass;
 						var stamp = coment.message.Stamp.ToString ("HH:mm");
-						if (coment.chaType == ChatType.Grooup && coment.left == false) {
+						if (coment.chaType == ChatType.GroupChat && coment.left == false) {
 							var contact = GemApp.Bootstrapper.Resolve<CacheUtils> ().GetMyGemUser (coment.sender);
 							string nickname = coment.sender;
 							if (contact != null) {
@@ -251,7 +251,7 @@ namespace Gem.Droid
 							if (coment.left == true)
 							{
 								UrlImageViewHelper.SetUrlDrawable(holder.ivIcon, RightImage, Resource.Drawable.default_avatar, int.MaxValue);
-							} else if (coment.chaType == ChatType.OneToOne)
+							} else if (coment.chaType == ChatType.Chat)
 							{
 								UrlImageViewHelper.SetUrlDrawable(holder.ivIcon, LeftImage, Resource.Drawable.default_avatar, int.MaxValue);
 							}
@@ -277,7 +277,7 @@ namespace Gem.Droid
 						holder.llAnimatedSmiles.Visibility = ViewStates.Gone;
 						holder.llAnimatedSmiles.RemoveAllViews ();
 						switch (mes.Type) {
-						case MessageType.Secure:
+						case MessageType.Secured:
 							holder.llText.Visibility = ViewStates.Visible;
 							holder.tvText.Text = mes.Body;
 							holder.tvText.TextFormatted = SpannableToolsUtils.GetSmiledText (ctx, holder.tvText.TextFormatted);
@@ -300,19 +300,19 @@ namespace Gem.Droid
 								DBManager._repository.DeleteMessage (coment.message,ChatActivity.Instance.receiverName);
 							}, securitySeconds*1000);
 							break;
-						case MessageType.TextMessage:
+						case MessageType.Text:
 							holder.llText.Visibility = ViewStates.Visible;
 							holder.tvText.Text = mes.Body;
 							holder.tvText.TextFormatted = SpannableToolsUtils.GetSmiledText (ctx, holder.tvText.TextFormatted);
 							holder.tvText.Visibility = ViewStates.Visible;
 							holder.tvText.SetBackgroundResource(coment.left ? Resource.Drawable.message_left : Resource.Drawable.message_right);
 							break;
-						case MessageType.Emoticon:
+						case MessageType.Emoticons:
 							holder.llImage.Visibility = ViewStates.Visible;
 							holder.ivEmoticon.Visibility = ViewStates.Visible;
 							UrlImageViewHelper.SetUrlDrawable (holder.ivEmoticon, mes.Image, Resource.Drawable.default_avatar);
 							break;
-						case MessageType.PictureMessage:
+						case MessageType.Image:
 							holder.llImage.Visibility = ViewStates.Visible;
 							holder.llImage.SetBackgroundResource(coment.left ? Resource.Drawable.message_left : Resource.Drawable.message_right);
 							holder.ivMessagePicture.Visibility = ViewStates.Visible;
@@ -332,7 +332,7 @@ namespace Gem.Droid
 								UrlImageViewHelper.SetUrlDrawable (holder.ivSticker, mes.Image);
 							}
 							break;
-						case MessageType.StickerAnimated:
+						case MessageType.AnimatedSticker:
 							holder.llImage.Visibility = ViewStates.Visible;
 							holder.gifAnimatedSticker.Visibility = ViewStates.Visible;
 							if (mes.Body.Length < 5) {
@@ -345,7 +345,7 @@ namespace Gem.Droid
 							} 
 							holder.gifAnimatedSticker.LoadByGifUrl (mes.Body);
 							break;
-						case MessageType.FileMessage:
+						case MessageType.File:
 							holder.llIcons.Visibility = ViewStates.Visible;
 							holder.tvFileName.Visibility = ViewStates.Visible;
 							holder.tvFileName.Text = mes.Body;
@@ -403,7 +403,7 @@ namespace Gem.Droid
 							holder.ivChatSmallIcon.Visibility = ViewStates.Visible;
 							holder.ivChatSmallIcon.SetImageResource (Resource.Drawable.icon_location);
 							break;
-						case MessageType.AnimatedSmiles:
+						case MessageType.AnimatedSmile:
 							holder.llImage.Visibility = ViewStates.Visible;
 							holder.llImage.SetBackgroundResource(coment.left ? Resource.Drawable.message_left : Resource.Drawable.message_right);
 							holder.llAnimatedSmiles.Visibility = ViewStates.Visible;
@@ -425,7 +425,7 @@ namespace Gem.Droid
 								case MessageStatus.Sending:
 									holder.tvStatus.Visibility = ViewStates.Gone;
 									break;
-								case MessageStatus.Sended:
+								case MessageStatus.Sent:
 									holder.tvStatus.Text = ctx.Resources.GetString (Resource.String.sended);
 									break;
 								case MessageStatus.Delivered:

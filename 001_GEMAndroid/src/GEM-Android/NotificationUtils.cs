@@ -155,7 +155,7 @@ namespace Gem.Droid
             string textName = string.Empty;
             if (history != null)
             {
-                if (history.Type == ChatType.Private)
+                if (history.Type == ChatType.Chat)
                 {
                     //имя и аватар видимого собеседника
                     contact = CacheUtils.Instance.GetGemUser(owner);

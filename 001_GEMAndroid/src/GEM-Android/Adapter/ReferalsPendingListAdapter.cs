@@ -133,7 +133,7 @@ namespace Gem.Droid
                         var smsUri = Android.Net.Uri.Parse("smsto:" + Android.Net.Uri.Encode("+" + numb));
 
                         var smsIntent = new Intent(Intent.ActionSendto, smsUri);
-                        smsIntent.PutExtra("sms_body", ReferalActivity.instance.ReferalInvitationText ?? ReferalActivity.instance.Resources.GetString(Resource.String.referals_invitation));
+                        smsIntent.PutExtra("sms_body", ReferalActivity.instance.ReferalInvitationText ?? ReferalActivity.instance.Resources.GetString(Resource.String.inviteMessage));
                         ReferalActivity.instance.StartActivity(smsIntent);
                     }
                     catch(System.Exception ex)

@@ -617,9 +617,9 @@ namespace Gem.Droid
       MessageClass messageClass = MessageUtil.Decode(message.Text);
       switch (messageClass.Type)
       {
-        case MessageType.Default:
+        case MessageType.Text:
           return messageClass.Body;
-        case MessageType.Voice:
+        case MessageType.VoiceMessage:
           return _context.Resources.GetString(Resource.String.chat_history_subtitle_file_voice);
         case MessageType.Location:
           return _context.Resources.GetString(Resource.String.chat_history_subtitle_file_location);

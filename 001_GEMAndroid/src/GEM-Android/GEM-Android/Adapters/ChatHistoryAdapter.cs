@@ -145,7 +145,7 @@ namespace Gem.Droid
                 }else{
                     holder.circleImage.SetImageResource(Resource.Drawable.circleOffline);
                 }
-                if(model.Type == Gem.SQLite.BL.Enums.ChatType.Single){                    
+                if(model.Type == Gem.SQLite.BL.Enums.ChatType.Chat){                    
                     holder.circleImage.Visibility = ViewStates.Visible;
                     holder.contactName.Text = contact != null ? contact.Nickname : model.Receiver;
 

@@ -149,7 +149,7 @@ namespace Gem.Droid
         {
             _activity.RunOnUiThread(()=>{
                 switch(filter){
-                    case FilterType.Contact:
+                    case FilterType.None:
                         if (!string.IsNullOrEmpty (searchText)) {
                             _contactList = GemApp.Bootstrapper.Resolve<CacheUtils>().GetFilteredContactList (searchText.ToUpperInvariant ());
                         } else {

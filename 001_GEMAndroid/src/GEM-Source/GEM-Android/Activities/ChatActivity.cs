@@ -208,7 +208,7 @@ namespace Gem.Droid
             fragmentTransaction.Add(Resource.Id.LayoutViewPanel, animationTabItem.fragment, "animations");
             fragmentTransaction.Hide(animationTabItem.fragment);
 
-            foreach (StickersPacks packIds in GemApp.Bootstrapper.Resolve<StickerUtils>().StaticStickers.Where(x => x.packType == MessageType.Static))
+            foreach (StickersPacks packIds in GemApp.Bootstrapper.Resolve<StickerUtils>().StaticStickers.Where(x => x.packType == MessageType.Sticker))
             {
                 if (this.Resources.Configuration.Locale.Language.ToLower() == "es")
                     if (packIds.name == "YellowMan" || packIds.name == "Casual")
@@ -239,7 +239,7 @@ namespace Gem.Droid
                 fragmentTransaction.Hide(item.fragment);
             }
 
-            foreach (StickersPacks packIds in GemApp.Bootstrapper.Resolve<StickerUtils>().StaticStickers.Where(x => x.packType == MessageType.Animated))
+            foreach (StickersPacks packIds in GemApp.Bootstrapper.Resolve<StickerUtils>().StaticStickers.Where(x => x.packType == MessageType.AnimatedSticker))
             {
                 TabContainerItem item2 = new TabContainerItem();
                 item2.fragment = AnimatedStickerFragment.NewInstance(packIds.index);
@@ -373,7 +373,7 @@ namespace Gem.Droid
                 return;
             }
 
-            if (ChatType == ChatType.OneToOne)
+            if (ChatType == ChatType.Chat)
             {
                 if (receiverUserFromContact != null)
                 {
@@ -411,7 +411,7 @@ namespace Gem.Droid
             }
             else
             {
-                ChatType = ChatType.OneToOne;
+                ChatType = ChatType.Chat;
                 chatBackground.SetImageBitmap(GetBackgroundBitmap(0));
             }
         }
@@ -422,7 +422,7 @@ namespace Gem.Droid
             receiverUserFromContact = GemApp.Bootstrapper.Resolve<CacheUtils>().GetContactFromDevice(receiverName);
             userMine = GemApp.Bootstrapper.Resolve<CacheUtils>().GetGemUser(UserName);
 
-            if (receiverGemUser == null && ChatType == ChatType.OneToOne)
+            if (receiverGemUser == null && ChatType == ChatType.Chat)
             {
                 Task task = new Task(() =>
                 {
@@ -458,9 +458,9 @@ namespace Gem.Droid
         {
             ivOpenSmileTab.Click += (sender, e) =>
             {
-                if (currentTab != ChatTabType.Smile)
+                if (currentTab != ChatTabType.ChatTabs)
                 {
-                    SetMainTab(ChatTabType.Smile);
+                    SetMainTab(ChatTabType.ChatTabs);
 
                     foreach (var i in TabsList)
                     {
@@ -477,9 +477,9 @@ namespace Gem.Droid
 
             ivOpenActionsTab.Click += (sender, e) =>
             {
-                if (currentTab != ChatTabType.Action)
+                if (currentTab != ChatTabType.Actions)
                 {
-                    SetMainTab(ChatTabType.Action);
+                    SetMainTab(ChatTabType.Actions);
                 }
                 else
                 {
@@ -610,7 +610,7 @@ namespace Gem.Droid
                             lock (locker)
                             {
                                 sendFlag = true;
-                                if (ChatType == ChatType.OneToOne)
+                                if (ChatType == ChatType.Chat)
                                     _messageQueue.SendAction(receiverName, ActionType.composing);
                                 Thread.Sleep(6000);
                                 sendFlag = false;
@@ -680,17 +680,17 @@ namespace Gem.Droid
 
                     llTabs.Visibility = ViewStates.Gone;
 
-                    if (currentTab == ChatTabType.Oncoming)
+                    if (currentTab == ChatTabType.VoiceMessage)
                     {
                         ShowKeyboard();
                     }
                     break;
-                case ChatTabType.Action:
+                case ChatTabType.Actions:
                     llTabs.Visibility = ViewStates.Visible;
 
                     llMainTabBottomPanel.Visibility = ViewStates.Gone;
 
-                    if (currentTab != ChatTabType.Action)
+                    if (currentTab != ChatTabType.Actions)
                     {
                         ActionsTabVisibility(true);
 
@@ -701,12 +701,12 @@ namespace Gem.Droid
                         HideKeyboard();
                     }
                     break;
-                case ChatTabType.Smile:
+                case ChatTabType.ChatTabs:
                     llMainTabBottomPanel.Visibility = ViewStates.Visible;
 
                     llTabs.Visibility = ViewStates.Visible;
 
-                    if (currentTab != ChatTabType.Smile)
+                    if (currentTab != ChatTabType.ChatTabs)
                     {
                         ActionsTabVisibility(false);
 
@@ -717,12 +717,12 @@ namespace Gem.Droid
                         HideKeyboard();
                     }
                     break;
-                case ChatTabType.Oncoming:
+                case ChatTabType.VoiceMessage:
                     llMainTabBottomPanel.Visibility = ViewStates.Gone;
 
                     llTabs.Visibility = ViewStates.Visible;
 
-                    if (currentTab != ChatTabType.Oncoming)
+                    if (currentTab != ChatTabType.VoiceMessage)
                     {
                         ActionsTabVisibility(false);
 
@@ -780,7 +780,7 @@ namespace Gem.Droid
             await Utils.UIFactory.StartNew(() =>
             {
                 if (url != null)
-                    SendMessage(MessageType.AudioMessage, url, null, null);
+                    SendMessage(MessageType.VoiceMessage, url.Substring(url.LastIndexOf('/') + 1), url, null);
             });
         }
 
@@ -940,7 +940,7 @@ namespace Gem.Droid
                 {
                     if (!sendingVoice)
                     {
-                        SetMainTab(ChatTabType.Oncoming);
+                        SetMainTab(ChatTabType.VoiceMessage);
                     }
                     else
                     {
@@ -965,7 +965,7 @@ namespace Gem.Droid
                     {
                         messageClass = new MessageClass
                         {
-                            Type = isSecuredMessage ? MessageType.SelfDestroyText : MessageType.Text,
+                            Type = isSecuredMessage ? MessageType.Secured : MessageType.Text,
                             Body = etMessage.Text,
                             Par1 = isSecuredMessage ? secureMessageTimer.ToString() : null
                         };
@@ -974,7 +974,7 @@ namespace Gem.Droid
                     {
                         messageClass = new MessageClass
                         {
-                            Type = MessageType.Smile,
+                            Type = MessageType.AnimatedSmile,
                             Body = etMessage.Text
                         };
                     }
@@ -987,14 +987,14 @@ namespace Gem.Droid
                         Validity = isSecuredMessage ? DateTime.Now.AddSeconds(30.00) : DateTime.MinValue,
                         Text = MessageUtil.Encode(messageClass),
                         Seen = true,
-                        Status = MessageStatus.None
+                        Status = MessageStatus.Sending
                     };
 
                     AddChatMessage(message, messageClass);
 
                     GemApp.Bootstrapper.Resolve<CacheUtils>().InsertOrUpdateChatHistoryItem(message, receiverName, ChatType);
 
-                    if (ChatType == ChatType.OneToOne)
+                    if (ChatType == ChatType.Chat)
                     {
                         _messageQueue.SendMessage(receiverName, MessageUtil.Encode(messageClass), null).ContinueWith(s =>
                         {
@@ -1129,7 +1129,7 @@ namespace Gem.Droid
 
             if (text != null)
             {
-                if (text.Type == MessageType.SelfDestroyText)
+                if (text.Type == MessageType.Secured)
                 {
                     return;
                 }
@@ -1308,7 +1308,7 @@ namespace Gem.Droid
 
                             messageClass = new MessageClass
                             {
-                                Type = MessageType.Gif,
+                                Type = MessageType.GifImage,
                                 Body = "file:///android_asset/Gif/" + gifId + ".gif"
                             };
                         }
@@ -1381,7 +1381,7 @@ namespace Gem.Droid
                         }
                         if (messageClass != null)
                         {
-                            if (ChatType == ChatType.OneToOne)
+                            if (ChatType == ChatType.Chat)
                                 SendMessage(messageClass);
                             else
                                 SendGroupMessage(messageClass);
@@ -1541,7 +1541,7 @@ namespace Gem.Droid
 
                     if (messageClass != null)
                     {
-                        if (ChatType == ChatType.OneToOne)
+                        if (ChatType == ChatType.Chat)
                             SendMessage(messageClass);
                         else
                             SendGroupMessage(messageClass);
@@ -1627,7 +1627,7 @@ namespace Gem.Droid
 
             if (messageClass != null)
             {
-                if (ChatType == ChatType.OneToOne)
+                if (ChatType == ChatType.Chat)
                 {
                     SendMessage(messageClass);
                 }
@@ -1658,7 +1658,7 @@ namespace Gem.Droid
                     Stamp = DateTime.Now,
                     Text = content,
                     Seen = true,
-                    Status = MessageStatus.None
+                    Status = MessageStatus.Sending
                 };
 
                 RunOnUiThread(() =>
@@ -1688,7 +1688,7 @@ namespace Gem.Droid
                     Stamp = DateTime.Now,
                     Text = content,
                     Seen = true,
-                    Status = MessageStatus.None
+                    Status = MessageStatus.Sending
                 };
 
                 RunOnUiThread(() =>
@@ -1817,7 +1817,7 @@ namespace Gem.Droid
 
                 if (!string.IsNullOrEmpty(ResendText))
                 {
-                    if (ChatType == ChatType.OneToOne)
+                    if (ChatType == ChatType.Chat)
                         SendMessage(MessageUtil.Decode(ResendText));
                     else
                         SendGroupMessage(MessageUtil.Decode(ResendText));
@@ -1957,7 +1957,7 @@ namespace Gem.Droid
                             Sender = name,
                             Stamp = data.Stamp,
                             Text = data.Text,
-                            Status = MessageStatus.SeenByOther
+                            Status = MessageStatus.Seen
                         };
 
                         if (GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.Owner ||
@@ -1991,7 +1991,7 @@ namespace Gem.Droid
                             Sender = nameHistory,
                             Stamp = data.Stamp,
                             Text = data.Text,
-                            Status = MessageStatus.SeenByOther
+                            Status = MessageStatus.Seen
                         };
 
                         if (GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.Owner ||
@@ -2027,7 +2027,7 @@ namespace Gem.Droid
                                 Sender = nameGroup,
                                 Stamp = data.Stamp,
                                 Text = data.Text,
-                                Status = MessageStatus.SeenByOther
+                                Status = MessageStatus.Seen
                             };
 
                             if (GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.Owner ||
@@ -2064,7 +2064,7 @@ namespace Gem.Droid
                                 Sender = nameGroupHist,
                                 Stamp = data.Stamp,
                                 Text = data.Text,
-                                Status = MessageStatus.SeenByOther
+                                Status = MessageStatus.Seen
                             };
 
                             if (GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.Owner ||

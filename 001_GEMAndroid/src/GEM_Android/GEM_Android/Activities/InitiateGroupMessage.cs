@@ -87,7 +87,7 @@ namespace Gem.Droid
                                 GemApp.Bootstrapper.Resolve<DBManager>().CreateChatTable(guid);
                             }    
                             string participants = string.Join(";",inviteMessageAdapter.GetSelectedPhonesList(true));
-                            GemApp.Bootstrapper.Resolve<CacheUtils>().InsertOrUpdateHistoryItem(new History(new Gem.SQLite.BL.Message(){Text = string.Empty, Receiver = guid},true,ChatType.Group,chatNewChatName,participants));
+                            GemApp.Bootstrapper.Resolve<CacheUtils>().InsertOrUpdateHistoryItem(new History(new Gem.SQLite.BL.Message(){Text = string.Empty, Receiver = guid},true,ChatType.GroupChat,chatNewChatName,participants));
                         }
 
 						RunOnUiThread(() => {

@@ -219,7 +219,7 @@ namespace Gem.Droid
                 try{
                     var uri = Android.Net.Uri.Parse ("smsto:" + Android.Net.Uri.Encode("+" + phoneReferal));
                     var intent = new Intent (Intent.ActionSendto, uri);
-                    intent.PutExtra ("sms_body", ReferalInvitationText ?? Resources.GetString(Resource.String.ReferalSMS));
+                    intent.PutExtra ("sms_body", ReferalInvitationText ?? Resources.GetString(Resource.String.inviteMessage));
                     StartActivity (intent);
                 }catch(Exception){}
             }else{

@@ -213,7 +213,7 @@ namespace Gem.Droid
           
 			imageViewBackground.SetImageResource(ChangeBackground.imageId[backgroundId]);
 
-			if(ChatType == ChatType.SingleChat)
+			if(ChatType == ChatType.Chat)
 			{
 				llChatName.Visibility = ViewStates.Gone;
 				llAddParticipants.Visibility = ViewStates.Gone;

@@ -236,7 +236,7 @@ namespace Gem.Droid
                 OnlyValidationOfAccount = true;
 
                 Intent intent = new Intent(this, typeof(RegistrationActivity));
-                intent.PutExtra(GemConstants.CountryCode, CountryCode);
+                intent.PutExtra(GemConstants.CountryCode, Code);
                 intent.AddFlags(ActivityFlags.ReorderToFront);
                 StartActivity(intent);
                 Finish();

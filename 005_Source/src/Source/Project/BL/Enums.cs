@@ -54,7 +54,10 @@ namespace Gem.SQLite.BL
 			AnimatedSmile,
 			VoiceMessage,
 			Emoticons,
-			AnimatedSticker
+			AnimatedSticker,
+			Contact,
+			Redirect,
+			Headers
 		}
 	}
 }

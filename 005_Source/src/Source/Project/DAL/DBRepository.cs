@@ -79,7 +79,7 @@ namespace Gem.SQLite.DAL
 				}
 				else
 				{
-					UpdateMessage(message, message.Sender);
+					UpdateMessage(message, tableName);
 				}
 			}
 		}

@@ -75,7 +75,7 @@ namespace Gem.SQLite.BL.Managers
 				}
 				else
 				{
-					UpdateMessage(message, message.Sender);
+					UpdateMessage(message, tableName);
 				}
 			}
 		}
