@@ -36,7 +36,7 @@ namespace Gem.Droid
 
         protected override void OnCreate(Android.OS.Bundle bundle)
         {
-            GemApp.Bootstrapper.Resolve<Gem.Jabber.InsightsUtils>().Track("ImagePreview OnCreate");
+            GemApp.Bootstrapper.Resolve<InsightsUtils>().Track("ImagePreview OnCreate");
             base.OnCreate(bundle);
             SetContentView(Resource.Layout.ImagePreview);
             imageUrl = Intent.GetStringExtra(Gem.GemConstants.ImageUrl);
