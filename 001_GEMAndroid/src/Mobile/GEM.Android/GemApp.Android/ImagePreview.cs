@@ -110,7 +110,7 @@ namespace Gem.Droid
                                 Finish();
                             });
                         }
-                    }, GemApp.Bootstrapper.Resolve<Gem.Jabber.TextAndDateUtils>().NormilezeAvatarImageUrl(imageUrl),
+                    }, GemApp.Bootstrapper.Resolve<TextAndDateUtils>().NormilezeAvatarImageUrl(imageUrl),
                     cts.Token);
             }
             else
