@@ -15,10 +15,8 @@ using PhoneNumbers;
 
 using Gem.Jabber;
 using Gem.SQLite.BL.Managers;
-using Gem.SQLite.Models;
 using Gem.Rest;
 
-using Xamarin;
 
 namespace Gem.Droid
 {
@@ -238,7 +236,7 @@ namespace Gem.Droid
                 OnlyValidationOfAccount = true;
 
                 Intent intent = new Intent(this, typeof(RegistrationActivity));
-                intent.PutExtra(GemConstants.CountryCode, CountryCode);
+                intent.PutExtra(GemConstants.CountryCode, Code);
                 intent.AddFlags(ActivityFlags.ReorderToFront);
                 StartActivity(intent);
                 Finish();
