@@ -39,17 +39,11 @@ namespace Android.Content
 		public const string TelephonyService = "phone";
 		public const string ConnectivityService = "connectivity";
 		public const string ClipboardService = "clipboard";
-		public const string LocationService = "location";
-		public const string WindowService = "window";
-		public const string AudioService = "audio";
-		public const string VibratorService = "vibrator";
 
 		public virtual Resources Resources => Device.Resources;
 		public virtual AssetManager Assets => Device.Assets;
 		public virtual Context ApplicationContext => Device.Application;
 		public virtual string PackageName => Device.PackageName;
-		public virtual Java.IO.File FilesDir => Device.Folder("files");
-		public virtual Java.IO.File CacheDir => Device.Folder("cache");
 
 		public string GetString(int resId)
 		{
@@ -154,8 +148,6 @@ namespace Android.Content
 		public Android.Net.Uri Data { get; set; }
 		public string Type { get; private set; }
 		public ActivityFlags Flags { get; set; }
-		public ICollection<string> Categories => categories;
-		public Bundle Extras => extras == null ? null : new Bundle(extras);
 
 		Bundle Put(string name, object value)
 		{
@@ -163,11 +155,9 @@ namespace Android.Content
 			return extras;
 		}
 
-		public Intent SetClass(Context packageContext, System.Type type) { Component = type; return this; }
 		public Intent SetAction(string action) { Action = action; return this; }
 		public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
 		public Intent SetType(string type) { Type = type; return this; }
-		public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
 		public Intent AddCategory(string category) { categories.Add(category); return this; }
 		public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
 		public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
@@ -175,20 +165,14 @@ namespace Android.Content
 		public Intent PutExtra(string name, string value) { Put(name, value); return this; }
 		public Intent PutExtra(string name, bool value) { Put(name, value); return this; }
 		public Intent PutExtra(string name, int value) { Put(name, value); return this; }
-		public Intent PutExtra(string name, long value) { Put(name, value); return this; }
-		public Intent PutExtra(string name, string[] value) { Put(name, value); return this; }
 		public Intent PutExtra(string name, IParcelable value) { Put(name, value); return this; }
 		public Intent PutStringArrayListExtra(string name, IList<string> value) { Put(name, value?.ToList()); return this; }
-		public Intent PutExtras(Bundle bundle) { (extras = extras ?? new Bundle()).PutAll(bundle); return this; }
 
-		public bool HasExtra(string name) => extras != null && extras.ContainsKey(name);
 		public string GetStringExtra(string name) => extras?.GetString(name);
 		public bool GetBooleanExtra(string name, bool defaultValue) => extras == null ? defaultValue : extras.GetBoolean(name, defaultValue);
 		public int GetIntExtra(string name, int defaultValue) => extras == null ? defaultValue : extras.GetInt(name, defaultValue);
-		public long GetLongExtra(string name, long defaultValue) => extras == null ? defaultValue : extras.GetLong(name, defaultValue);
-		public string[] GetStringArrayExtra(string name) => extras?.GetStringArray(name);
 		public IList<string> GetStringArrayListExtra(string name) => extras?.GetStringArrayList(name);
-		public Java.Lang.Object GetParcelableExtra(string name) => extras?.GetParcelable(name);
+		public Java.Lang.Object GetParcelableExtra(string name) => extras?[name] as Java.Lang.Object;
 
 		public static Intent CreateChooser(Intent target, string title)
 		{

@@ -159,6 +159,8 @@ namespace Android.App
 				Pause(previous);
 			var a = (Activity)Activator.CreateInstance(intent.Component, true);
 			a.Intent = intent;
+			string label = intent.Component.GetCustomAttribute<ActivityAttribute>()?.Label;
+			try { a.Title = Res.Text(label); } catch (Resources.NotFoundException) { a.Title = label; }
 			a.Caller = caller;
 			a.RequestCode = requestCode;
 			Stack.Add(a);

@@ -197,10 +197,6 @@ namespace Android.OS
 			looper.Remove(action, this);
 		}
 
-		public void RemoveCallbacksAndMessages(Java.Lang.Object token)
-		{
-			looper.Remove(null, this);
-		}
 	}
 
 	public partial class Bundle : Java.Lang.Object
@@ -237,25 +233,18 @@ namespace Android.OS
 		}
 
 		public void PutInt(string key, int value) => map[key] = value;
-		public void PutLong(string key, long value) => map[key] = value;
 		public void PutBoolean(string key, bool value) => map[key] = value;
 		public void PutString(string key, string value) => map[key] = value;
-		public void PutStringArray(string key, string[] value) => map[key] = value;
 		public void PutStringArrayList(string key, IList<string> value) => map[key] = value;
-		public void PutParcelable(string key, IParcelable value) => map[key] = value;
 
 		T Get<T>(string key, T defaultValue) => map.TryGetValue(key, out object v) && v is T t ? t : defaultValue;
 
 		public int GetInt(string key) => Get(key, 0);
 		public int GetInt(string key, int defaultValue) => Get(key, defaultValue);
-		public long GetLong(string key) => Get(key, 0L);
-		public long GetLong(string key, long defaultValue) => Get(key, defaultValue);
 		public bool GetBoolean(string key) => Get(key, false);
 		public bool GetBoolean(string key, bool defaultValue) => Get(key, defaultValue);
 		public string GetString(string key) => Get<string>(key, null);
 		public string GetString(string key, string defaultValue) => Get(key, defaultValue);
-		public string[] GetStringArray(string key) => Get<string[]>(key, null);
 		public IList<string> GetStringArrayList(string key) => Get<IList<string>>(key, null);
-		public Java.Lang.Object GetParcelable(string key) => Get<Java.Lang.Object>(key, null);
 	}
 }

@@ -246,11 +246,6 @@ namespace Android.Content.Res
 			return ((string[])Res.Value(id, "array")).Select(Res.Text).ToArray();
 		}
 
-		public int[] GetIntArray(int id)
-		{
-			return GetStringArray(id).Select(int.Parse).ToArray();
-		}
-
 		public Color GetColor(int id)
 		{
 			return Res.ParseColor((string)Res.Value(id, "color"));
@@ -272,11 +267,6 @@ namespace Android.Content.Res
 
 		public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
 		public Configuration Configuration { get; } = new Configuration();
-
-		public string GetResourceEntryName(int id)
-		{
-			return Res.Name(id).Name;
-		}
 
 		// Java's %s / %1$s / %d formats.
 		internal static string JavaFormat(string format, object[] args)

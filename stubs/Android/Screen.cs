@@ -18,8 +18,7 @@ namespace Android.App
 				lines.Add("(no activity)");
 			else
 			{
-				var label = top.GetType().GetCustomAttributes(typeof(ActivityAttribute), false).Cast<ActivityAttribute>().FirstOrDefault()?.Label;
-				string title = top.ActionBar.Title ?? (label != null ? Res.Text(label) : null);
+				string title = top.ActionBar.Title;
 				lines.Add("== " + top.GetType().Name + (title != null ? " " + TextView.Quote(title) : "") + (Device.InBackground ? " (in background)" : ""));
 				if (top.ActionBar.CustomView != null)
 					Tree(top.ActionBar.CustomView, "actionbar: ", lines);

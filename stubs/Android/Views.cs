@@ -42,13 +42,6 @@ namespace Android.Util
 		}
 	}
 
-	public enum ComplexUnitType
-	{
-		Px = 0,
-		Dip = 1,
-		Sp = 2
-	}
-
 	public partial class DisplayMetrics : Java.Lang.Object
 	{
 		public float Density { get; set; } = 1;
@@ -175,9 +168,6 @@ namespace Android.Views
 
 	public partial class Window : Java.Lang.Object
 	{
-		public void SetSoftInputMode(SoftInput mode)
-		{
-		}
 	}
 
 	public interface IViewParent
@@ -189,11 +179,6 @@ namespace Android.Views
 		public interface IOnClickListener
 		{
 			void OnClick(View v);
-		}
-
-		public interface IOnLongClickListener
-		{
-			bool OnLongClick(View v);
 		}
 
 		public interface IOnTouchListener
@@ -224,7 +209,6 @@ namespace Android.Views
 		}
 
 		IOnClickListener clickListener;
-		IOnLongClickListener longClickListener;
 		IOnTouchListener touchListener;
 		// Set by RegisterForContextMenu: who builds this view's context menu and gets its choice.
 		internal Action<IContextMenu, View, IContextMenuContextMenuInfo> CreateContextMenu;
@@ -249,13 +233,9 @@ namespace Android.Views
 		public IViewParent Parent { get; internal set; }
 		public ViewStates Visibility { get; set; }
 		public bool Enabled { get; set; } = true;
-		public bool Selected { get; set; }
-		public bool Focusable { get; set; } = true;
-		public bool Clickable { get; set; }
 		public Java.Lang.Object Tag { get; set; }
 		public Drawable Background { get; set; }
 		public ViewGroup.LayoutParams LayoutParameters { get; set; }
-		public float Alpha { get; set; } = 1;
 		public IBinder WindowToken => null;
 		public int Width => Math.Max(0, LayoutParameters?.Width ?? 0);
 		public int Height => Math.Max(0, LayoutParameters?.Height ?? 0);
@@ -272,7 +252,6 @@ namespace Android.Views
 		public event EventHandler<TouchEventArgs> Touch;
 
 		public void SetOnClickListener(IOnClickListener l) => clickListener = l;
-		public void SetOnLongClickListener(IOnLongClickListener l) => longClickListener = l;
 		public void SetOnTouchListener(IOnTouchListener l) => touchListener = l;
 
 		public virtual bool PerformClick()
@@ -284,8 +263,6 @@ namespace Android.Views
 
 		public virtual bool PerformLongClick()
 		{
-			if (longClickListener != null && longClickListener.OnLongClick(this))
-				return true;
 			var e = new LongClickEventArgs(true);
 			if (LongClick != null)
 			{
@@ -313,11 +290,8 @@ namespace Android.Views
 		public void SetBackgroundResource(int resid) => Background = resid == 0 ? null : Resources.GetDrawable(resid);
 		public void SetBackgroundDrawable(Drawable d) => Background = d;
 		public void SetPadding(int left, int top, int right, int bottom) { }
-		public void SetMinimumHeight(int minHeight) { }
-		public void SetMinimumWidth(int minWidth) { }
-		public bool RequestFocus() => Focusable;
-		public bool RequestFocus(FocusSearchDirection direction) => Focusable;
-		public void ClearFocus() { }
+		public bool RequestFocus() => true;
+		public bool RequestFocus(FocusSearchDirection direction) => true;
 		public void BringToFront() { }
 		public void Invalidate() { }
 		public void RequestLayout() { }
@@ -386,26 +360,6 @@ namespace Android.Views
 
 			public int Width { get; set; }
 			public int Height { get; set; }
-		}
-
-		public partial class MarginLayoutParams : LayoutParams
-		{
-			public MarginLayoutParams(int width, int height) : base(width, height)
-			{
-			}
-
-			public int LeftMargin { get; set; }
-			public int TopMargin { get; set; }
-			public int RightMargin { get; set; }
-			public int BottomMargin { get; set; }
-
-			public void SetMargins(int left, int top, int right, int bottom)
-			{
-				LeftMargin = left;
-				TopMargin = top;
-				RightMargin = right;
-				BottomMargin = bottom;
-			}
 		}
 
 		readonly List<View> children = new List<View>();
@@ -610,8 +564,6 @@ namespace Android.Views
 				view.Visibility = v == "gone" ? ViewStates.Gone : v == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
 			if (a.TryGetValue("enabled", out v))
 				view.Enabled = v != "false";
-			if (a.TryGetValue("clickable", out v))
-				view.Clickable = v == "true";
 			if (a.TryGetValue("tag", out v))
 				view.Tag = Res.Text(v);
 			if (a.TryGetValue("background", out v))

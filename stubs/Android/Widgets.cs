@@ -210,7 +210,6 @@ namespace Android.Widget
 		public string Hint { get; set; }
 		public string Error { get; set; }
 		public Typeface Typeface { get; set; }
-		public float TextSize { get; set; } = 14;
 		public Color CurrentTextColor { get; private set; } = Color.Black;
 		public GravityFlags Gravity { get; set; }
 		public ImeAction ImeOptions { get; set; }
@@ -245,18 +244,11 @@ namespace Android.Widget
 
 		public void SetText(ICharSequence value, BufferType type) => TextFormatted = value;
 		public void SetText(int resid) => Text = Context.GetString(resid);
-		public void Append(string value) => Text = text + value;
-		public void SetHint(int resid) => Hint = Context.GetString(resid);
-		public void SetError(string error, Drawable icon) => Error = error;
 		public void AddTextChangedListener(ITextWatcher watcher) => watchers.Add(watcher);
 		public void RemoveTextChangedListener(ITextWatcher watcher) => watchers.Remove(watcher);
 		public void SetTextColor(Color color) => CurrentTextColor = color;
 		public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf;
-		public void SetTextSize(Android.Util.ComplexUnitType unit, float size) => TextSize = size;
 		public void SetImeActionLabel(string label, ImeAction actionId) => ImeOptions = actionId;
-		public void SetSingleLine(bool singleLine) { }
-		public void SetMaxLines(int maxLines) { }
-		public void SetLines(int lines) { }
 
 		public void SetSelection(int index) => SetSelection(index, index);
 
@@ -436,18 +428,6 @@ namespace Android.Widget
 
 	public partial class LinearLayout : ViewGroup
 	{
-		public new partial class LayoutParams : MarginLayoutParams
-		{
-			public LayoutParams(int width, int height) : base(width, height) { }
-
-			public LayoutParams(int width, int height, float weight) : base(width, height)
-			{
-				Weight = weight;
-			}
-
-			public float Weight { get; set; }
-		}
-
 		public LinearLayout(Context context) : base(context) { }
 		public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
@@ -469,15 +449,6 @@ namespace Android.Widget
 		public ScrollView(Context context) : base(context) { }
 		public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public ScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-		public void ScrollTo(int x, int y) { }
-		public bool FullScroll(FocusSearchDirection direction) => true;
-	}
-
-	public partial class HorizontalScrollView : FrameLayout
-	{
-		public HorizontalScrollView(Context context) : base(context) { }
-		public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		public HorizontalScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 	}
 
 	public partial class SearchView : LinearLayout
@@ -494,7 +465,6 @@ namespace Android.Widget
 		public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
 		public string Query { get; private set; } = "";
-		public string QueryHint { get; set; }
 
 		public void SetOnQueryTextListener(IOnQueryTextListener listener) => this.listener = listener;
 
@@ -573,10 +543,7 @@ namespace Android.Widget
 		public override int Count => items.Count;
 		public override Java.Lang.Object GetItem(int position) => items[position] as Java.Lang.Object ?? new Java.Lang.Object(items[position]);
 		public override long GetItemId(int position) => position;
-		public int GetPosition(T item) => items.IndexOf(item);
 		public void Add(T item) { items.Add(item); NotifyDataSetChanged(); }
-		public void AddAll(ICollection<T> collection) { items.AddRange(collection); NotifyDataSetChanged(); }
-		public void Insert(T item, int index) { items.Insert(index, item); NotifyDataSetChanged(); }
 		public void Remove(T item) { items.Remove(item); NotifyDataSetChanged(); }
 		public void Clear() { items.Clear(); NotifyDataSetChanged(); }
 
@@ -672,10 +639,7 @@ namespace Android.Widget
 		public int Count => adapter?.Count ?? 0;
 		public int FirstVisiblePosition => 0;
 		public int LastVisiblePosition => Count - 1;
-		public int SelectedItemPosition { get; private set; } = -1;
-
-		public virtual void SetSelection(int position) => SelectedItemPosition = position;
-		public Java.Lang.Object GetItemAtPosition(int position) => adapter?.GetItem(position);
+		public virtual void SetSelection(int position) { }
 
 		// Asks the adapter for every item's view (the stand-in shows them all).
 		void Refresh()
@@ -739,23 +703,6 @@ namespace Android.Widget
 
 		public ChoiceMode ChoiceMode { get; set; }
 
-		public event EventHandler<ScrollEventArgs> Scroll;
-
-		public partial class ScrollEventArgs : EventArgs
-		{
-			public ScrollEventArgs(AbsListView view, int firstVisibleItem, int visibleItemCount, int totalItemCount)
-			{
-				View = view;
-				FirstVisibleItem = firstVisibleItem;
-				VisibleItemCount = visibleItemCount;
-				TotalItemCount = totalItemCount;
-			}
-
-			public AbsListView View { get; }
-			public int FirstVisibleItem { get; }
-			public int VisibleItemCount { get; }
-			public int TotalItemCount { get; }
-		}
 
 		public void SetOnScrollListener(IOnScrollListener l) => scrollListener = l;
 		public void SmoothScrollToPosition(int position) => SetSelection(position);
@@ -764,7 +711,6 @@ namespace Android.Widget
 		internal override void OnRefreshed()
 		{
 			scrollListener?.OnScroll(this, 0, Count, Count);
-			Scroll?.Invoke(this, new ScrollEventArgs(this, 0, Count, Count));
 		}
 	}
 
