@@ -290,6 +290,18 @@ namespace Android.App
 
 		static string Run(string line)
 		{
+			try
+			{
+				return Execute(line);
+			}
+			catch (TimeoutException)
+			{
+				return "! ANR: the UI thread does not answer\n";
+			}
+		}
+
+		static string Execute(string line)
+		{
 			line = line.Trim();
 			string[] words = line.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
 			string cmd = words.Length > 0 ? words[0] : "screen";
@@ -312,20 +324,29 @@ namespace Android.App
 					Device.Crash(e);
 				}
 				return 0;
-			});
+			}, Timeout);
 			return Settle();
 		}
+
+		const int Timeout = 20000;
 
 		// Waits until the UI thread has nothing due, then shows the screen.
 		static string Settle()
 		{
-			var deadline = DateTime.UtcNow.AddSeconds(20);
+			var deadline = DateTime.UtcNow.AddMilliseconds(Timeout);
 			for (int quiet = 0; quiet < 3 && DateTime.UtcNow < deadline; )
 			{
 				Thread.Sleep(20);
 				quiet = Looper.MainLooper.IsIdle && ThreadPool.PendingWorkItemCount == 0 ? quiet + 1 : 0;
 			}
-			return Looper.MainLooper.Send(Screen.Show);
+			try
+			{
+				return Looper.MainLooper.Send(Screen.Show, Timeout);
+			}
+			catch (TimeoutException)
+			{
+				return "! ANR: the UI thread does not answer\n";
+			}
 		}
 
 		static void Execute(string cmd, string arg, string rest, string line)

@@ -93,8 +93,8 @@ namespace Android.OS
 			}
 		}
 
-		// Runs an action on this thread and waits for it.
-		internal T Send<T>(Func<T> func)
+		// Runs an action on this thread and waits for it (a TimeoutException if it is stuck).
+		internal T Send<T>(Func<T> func, int timeoutMs = -1)
 		{
 			if (IsCurrent)
 				return func();
@@ -104,7 +104,8 @@ namespace Android.OS
 			Post(() => {
 				try { result = func(); } catch (Exception e) { error = e; } finally { done.Set(); }
 			}, 0, null);
-			done.Wait();
+			if (!done.Wait(timeoutMs))
+				throw new TimeoutException("the UI thread does not answer");
 			if (error != null)
 				throw new InvalidOperationException(error.Message, error);
 			return result;
