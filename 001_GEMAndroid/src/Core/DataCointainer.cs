@@ -1,0 +1,21 @@
+using System;
+
+namespace Gem.Core
+{
+  // A chat's notification: its id, how many messages it counts, when the last came.
+  public class DataCointainer
+  {
+    public DataCointainer(int notificationId, int count, DateTime time)
+    {
+      NotificationId = notificationId;
+      Count = count;
+      Time = time;
+    }
+
+    public int NotificationId { get; private set; }
+
+    public int Count { get; set; }
+
+    public DateTime Time { get; set; }
+  }
+}
