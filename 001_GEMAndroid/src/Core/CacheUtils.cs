@@ -104,10 +104,9 @@ namespace Gem.Core
       }
     }
 
-    // Newest chat first.
     public List<History> GetChatHistoryList()
     {
-      lock (_chatHistoryList) return _chatHistoryList.OrderByDescending(x => x.LastMessageDate).ToList();
+      lock (_chatHistoryList) return _chatHistoryList.ToList();
     }
 
     public History GetHistoryListItem(string receiver)
@@ -120,7 +119,7 @@ namespace Gem.Core
       return GetHistoryListItem(receiver) != null;
     }
 
-    // A new chat gets its table and its entry; a known one is saved (as the given object).
+    // A new chat gets its table and its entry; a known one is saved (as the given object). Newest chat first.
     public void InsertOrUpdateHistoryItem(History history)
     {
       lock (_chatHistoryList)
@@ -132,14 +131,17 @@ namespace Gem.Core
           DBManager._repository.CreateChatTable(history.Receiver);
           DBManager._repository.AddChatHistory(history);
           _chatHistoryList.Add(history);
-          return;
         }
-        if (old != history)
+        else
         {
-          history.Id = old.Id;
-          _chatHistoryList[_chatHistoryList.IndexOf(old)] = history;
+          if (old != history)
+          {
+            history.Id = old.Id;
+            _chatHistoryList[_chatHistoryList.IndexOf(old)] = history;
+          }
+          DBManager._repository.UpdateHistoryItem(history);
         }
-        DBManager._repository.UpdateHistoryItem(history);
+        _chatHistoryList.Sort((x, y) => y.LastMessageDate.CompareTo(x.LastMessageDate));
       }
     }
 
