@@ -9,7 +9,7 @@ namespace Gem.Droid
     /// Chooses the background of a chat from a grid; the pick goes back in GemConstants.BackgroundId.
     /// </summary>
     [Activity(Label = "@string/change_background", Theme = "@style/Theme.Gem", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
-    public class ChangeBackground : BaseActivity
+    public class ChangeBackground : Activity
     {
         /// <summary>
         /// Thumbnails of the backgrounds, by background id.
