@@ -1,0 +1,36 @@
+using Android.App;
+using Gem.SQLite.BL.Managers;
+
+namespace Gem.Droid
+{
+    /// <summary>
+    /// Makes the app ready behind a screen that may be the first one to open (the dashboard, or a chat opened
+    /// from a notification): the cache loaded, messages shown on that screen, the XMPP session started once.
+    /// </summary>
+    public static class InitUtil
+    {
+        private static bool started;
+
+        public static void Initialize(Activity activity)
+        {
+            if (DBManager._repository == null)
+            {
+                GemApp.Bootstrapper.Resolve<CacheUtils>().Initialize(activity.ApplicationContext);
+            }
+
+            GemApp.Bootstrapper.Resolve<TextAndDateUtils>().Initialize(activity);
+
+            if (!started)
+            {
+                started = true;
+                GemApp.Bootstrapper.Resolve<JabberUtils>().Initialize(activity);
+            }
+        }
+
+        // The session has ended: the next screen starts it again.
+        public static void Clean()
+        {
+            started = false;
+        }
+    }
+}
