@@ -456,7 +456,7 @@ namespace Gem.Droid
 			foreach (var smile in smiles) {
 				var gif= new GifAnimatedView (ctx);
 				layout.AddView (gif);
-				gif.LoadStickerByUrl (smile);
+				gif.LoadByGifName (smile);
 				await Task.Yield ();
 			}
 		}
@@ -563,12 +563,5 @@ namespace Gem.Droid
 				}
 			}
 		}
-	}
-
-	public class VoicePlayStopViewHolder
-	{
-		public string Path{ get; set; }
-		public bool IsPlaying{ get; set; }
-		public ImageView Image{ get; set; }
 	}
 }

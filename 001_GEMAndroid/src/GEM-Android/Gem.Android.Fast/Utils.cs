@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Widget;
@@ -27,6 +28,15 @@ namespace Gem.Droid
 				return self.InnerException.ExtractMessage();
 			}
 			return self.Message;
+		}
+
+		// Where value starts in self, each place in turn.
+		public static IEnumerable<int> IndexesOf(this string self, string value)
+		{
+			for (int i = self.IndexOf(value, StringComparison.Ordinal); i >= 0; i = self.IndexOf(value, i + value.Length, StringComparison.Ordinal))
+			{
+				yield return i;
+			}
 		}
 
 		public static Task WithProgressDialog<T>(this T self, BaseFragmentActivity activity, int title, int message) where T : Task

@@ -1485,8 +1485,8 @@ namespace Gem.Droid
             string path = null;
             string filename = null;
 
-            path = Utils.POSTGetRealPathFromURI_API19(this, uri);
-            filename = Utils.POSTGetFileNameFromURI_API19(this, uri);
+            path = UriUtils.getPath(this, uri);
+            filename = System.IO.Path.GetFileName(path);
 
             try
             {
@@ -1557,7 +1557,7 @@ namespace Gem.Droid
             catch (Exception ex)
             {
                 GemApp.Bootstrapper.Resolve<InsightsUtils>().LogError(ex);
-                ShowMessage(ex.Message.ToString(), 2000);
+                GemApp.Bootstrapper.Resolve<TextAndDateUtils>().ShowMessage(ex.Message.ToString());
             }
         }
 

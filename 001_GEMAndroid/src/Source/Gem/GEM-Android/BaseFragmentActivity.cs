@@ -172,7 +172,7 @@ namespace Gem.Droid
             BaseActivity.CenterActionBarSubTitleImpl(this);
         }
 
-        protected void SetActionBarTitles(string title, string subtitle)
+        protected void SetActionBarTitles(string title, string subtitle = null)
         {
             BaseActivity.SetActionBarTitlesImpl(this, title, subtitle);
         }
