@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
 using Android.Text;
-using Java.Lang;
 
 namespace Gem.Droid
 {
@@ -26,7 +25,7 @@ namespace Gem.Droid
 
         // The text with its smileys, for a text view. Drawing each smiley's picture over its code is the renderer's:
         // the device stand-in draws no pictures, so the codes are what it shows.
-        public static ICharSequence GetSmiledText(Context context, ICharSequence text)
+        public static Java.Lang.ICharSequence GetSmiledText(Context context, Java.Lang.ICharSequence text)
         {
             return new SpannableString(text);
         }
