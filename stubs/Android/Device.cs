@@ -66,6 +66,7 @@ namespace Android.App
 		{
 			Note("! crash: " + e.GetType().Name + ": " + e.Message);
 			Log("E", "AndroidRuntime", e.ToString());
+			Runtime.AndroidEnvironment.Raise(e);
 		}
 
 		internal static int Log(string level, string tag, string msg)
@@ -80,7 +81,7 @@ namespace Android.App
 			DataDir = dataDir;
 			Directory.CreateDirectory(dataDir);
 			// Environment.SpecialFolder.Personal is the data folder (process-wide: the last phone started).
-			Environment.SetEnvironmentVariable("HOME", dataDir);
+			System.Environment.SetEnvironmentVariable("HOME", dataDir);
 			App = AssemblyLoadContext.GetLoadContext(typeof(Device).Assembly).LoadFromAssemblyPath(appPath);
 			try { AppTypes = App.GetTypes(); } catch (ReflectionTypeLoadException e) { AppTypes = e.Types.Where(t => t != null).ToArray(); }
 			Res.Load(App, System.IO.Path.GetDirectoryName(appPath));

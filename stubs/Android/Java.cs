@@ -230,6 +230,8 @@ namespace Java.Util
 
 		public string GetDisplayCountry(Locale locale)
 		{
+			if (Country == "001" || Country == "AC" || Country == "TA")
+				return Country == "001" ? "World" : Country == "AC" ? "Ascension Island" : "Tristan da Cunha";
 			try { return Country.Length == 2 ? new RegionInfo(Country).EnglishName : Country; } catch (ArgumentException) { return Country; }
 		}
 
