@@ -80,8 +80,9 @@ namespace Android.App
 		{
 			DataDir = dataDir;
 			Directory.CreateDirectory(dataDir);
-			// Environment.SpecialFolder.Personal is the data folder (process-wide: the last phone started).
+			// Environment.SpecialFolder.Personal is $HOME/Documents, in the data folder (one phone a process).
 			System.Environment.SetEnvironmentVariable("HOME", dataDir);
+			Directory.CreateDirectory(System.IO.Path.Combine(dataDir, "Documents"));
 			App = AssemblyLoadContext.GetLoadContext(typeof(Device).Assembly).LoadFromAssemblyPath(appPath);
 			try { AppTypes = App.GetTypes(); } catch (ReflectionTypeLoadException e) { AppTypes = e.Types.Where(t => t != null).ToArray(); }
 			Res.Load(App, System.IO.Path.GetDirectoryName(appPath));

@@ -1,10 +1,11 @@
 // Stands in for the phone's launcher, host side: starts an app assembly on a data folder as one
-// device, in its own AssemblyLoadContext (its own copy of the app, Mono.Android and the app's
-// other dependencies, so two or three phones run in one process), and talks to it with strings.
+// device, in its own child process (the stubs/Android.Launcher program, with HOME set to the data
+// folder, so every static of the app and of this stand-in is the phone's own), and talks to it
+// with the launcher's commands over standard input and output.
 using System;
+using System.Diagnostics;
 using System.IO;
-using System.Reflection;
-using System.Runtime.Loader;
+using System.Text;
 
 namespace Android.Launcher
 {
@@ -19,18 +20,23 @@ namespace Android.Launcher
 
 	public sealed class Phone : IDisposable
 	{
-		readonly Func<string, string> run;
-		readonly Action stop;
+		// The line the launcher program prints after each screen.
+		public const string EndOfScreen = "-- end of screen --";
+
+		readonly Process process;
 
 		internal Phone(string appPath, string dataDir)
 		{
-			var context = new DeviceLoadContext(appPath);
-			var host = context.LoadFromAssemblyName(new AssemblyName("Mono.Android")).GetType("Android.App.DeviceHost", true);
-			const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
-			var start = host.GetMethod("Start", flags).CreateDelegate<Func<string, string, string>>();
-			run = host.GetMethod("Run", flags).CreateDelegate<Func<string, string>>();
-			stop = host.GetMethod("Stop", flags).CreateDelegate<Action>();
-			Screen = start(appPath, dataDir);
+			var start = new ProcessStartInfo("dotnet") {
+				UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
+				StandardInputEncoding = new UTF8Encoding(false), StandardOutputEncoding = Encoding.UTF8
+			};
+			foreach (string arg in new[] { Program(), "--data", dataDir, "--app", appPath })
+				start.ArgumentList.Add(arg);
+			start.Environment["HOME"] = dataDir;
+			start.Environment.Remove("XDG_CONFIG_HOME");
+			process = Process.Start(start);
+			Screen = Read();
 		}
 
 		// The screen after the last command.
@@ -39,37 +45,44 @@ namespace Android.Launcher
 		// Runs one launcher command (PLAN.md "The launcher") and returns the screen after it.
 		public string Run(string command)
 		{
-			return Screen = run(command);
+			process.StandardInput.WriteLine(command.Replace('\n', ' '));
+			return Screen = Read();
 		}
 
+		// The lines up to the end-of-screen marker, without the program's echo of the command.
+		string Read()
+		{
+			var screen = new StringBuilder();
+			string line;
+			while ((line = process.StandardOutput.ReadLine()) != null && line != EndOfScreen)
+			{
+				if (screen.Length > 0 || !line.StartsWith("> "))
+					screen.Append(line).Append('\n');
+			}
+			return line == null ? screen.Append("! the phone's process has ended\n").ToString() : screen.ToString();
+		}
+
+		// Ends the phone: its standard input closes (the program quits), then its process is ended
+		// by its id if it has not.
 		public void Dispose()
 		{
-			stop();
-		}
-	}
-
-	// Loads a device's assemblies from the app's folder (or the launcher's), never sharing them.
-	class DeviceLoadContext : AssemblyLoadContext
-	{
-		readonly string[] dirs;
-		readonly AssemblyDependencyResolver resolver;
-
-		internal DeviceLoadContext(string appPath) : base("device " + appPath)
-		{
-			dirs = new[] { Path.GetDirectoryName(appPath), Path.GetDirectoryName(typeof(DeviceLoadContext).Assembly.Location) };
-			try { resolver = new AssemblyDependencyResolver(appPath); } catch (Exception) { }
-		}
-
-		protected override Assembly Load(AssemblyName name)
-		{
-			foreach (var dir in dirs)
+			try { process.StandardInput.Close(); } catch (IOException) { }
+			if (!process.WaitForExit(3000))
 			{
-				string path = Path.Combine(dir, name.Name + ".dll");
-				if (File.Exists(path))
-					return LoadFromAssemblyPath(path);
+				try { Process.GetProcessById(process.Id).Kill(); } catch (ArgumentException) { } catch (InvalidOperationException) { }
+				process.WaitForExit();
 			}
-			string resolved = resolver?.ResolveAssemblyToPath(name);
-			return resolved != null ? LoadFromAssemblyPath(resolved) : null;
+			process.Dispose();
+		}
+
+		// The launcher program: beside this assembly, else built in the repository's stubs folder.
+		static string Program()
+		{
+			string here = Path.GetDirectoryName(typeof(Phone).Assembly.Location);
+			string path = Path.Combine(here, "Android.Launcher.dll");
+			for (var dir = new DirectoryInfo(here); !File.Exists(Path.ChangeExtension(path, ".runtimeconfig.json")) && dir != null; dir = dir.Parent)
+				path = Path.Combine(dir.FullName, "stubs", "Android.Launcher", "bin", "Debug", "net10.0", "Android.Launcher.dll");
+			return File.Exists(path) ? path : throw new FileNotFoundException("build stubs/Android.Launcher first", path);
 		}
 	}
 }
