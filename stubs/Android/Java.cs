@@ -230,8 +230,10 @@ namespace Java.Util
 
 		public string GetDisplayCountry(Locale locale)
 		{
-			if (Country == "001" || Country == "AC" || Country == "TA")
-				return Country == "001" ? "World" : Country == "AC" ? "Ascension Island" : "Tristan da Cunha";
+			// The regions of the phone-number list that .NET has no name for.
+			string other = Country == "001" ? "World" : Country == "AC" ? "Ascension Island" : Country == "TA" ? "Tristan da Cunha" : Country == "EH" ? "Western Sahara" : null;
+			if (other != null)
+				return other;
 			try { return Country.Length == 2 ? new RegionInfo(Country).EnglishName : Country; } catch (ArgumentException) { return Country; }
 		}
 
