@@ -180,7 +180,7 @@ namespace Android.Content
 				}
 				else if (op.Uri.Equals(ContactsContract.Data.ContentUri))
 				{
-					var contact = book.First(c => values.TryGetValue(ContactsContract.CommonDataKinds.Phone.InterfaceConsts.RawContactId, out object id) && c.Id == (long)id);
+					var contact = book.First(c => values.TryGetValue(ContactsContract.CommonDataKinds.Phone.InterfaceConsts.RawContactId, out object id) && c.Id == Convert.ToInt64(id));
 					values.TryGetValue(ContactsContract.Data.InterfaceConsts.Mimetype, out object type);
 					if ((string)type == ContactsContract.CommonDataKinds.StructuredName.ContentItemType)
 						contact.Name = (string)values[ContactsContract.CommonDataKinds.StructuredName.InterfaceConsts.Data2] ?? "";
