@@ -20,6 +20,8 @@ namespace Android.App
 			{
 				string title = top.ActionBar.Title;
 				lines.Add("== " + top.GetType().Name + (title != null ? " " + TextView.Quote(title) : "") + (Device.InBackground ? " (in background)" : ""));
+				if (top.ActionBar.TabCount > 0)
+					lines.Add("tabs: " + top.ActionBar.DescribeTabs());
 				if (top.ActionBar.CustomView != null)
 					Tree(top.ActionBar.CustomView, "actionbar: ", lines);
 				for (int i = 0; i < top.Content.ChildCount; i++)
