@@ -42,7 +42,7 @@ namespace Android.Graphics
 		public int Width { get; }
 		public int Height { get; }
 		public int Density { get; set; } = 160;
-		public bool IsRecycled { get; private set; }
+		internal bool IsRecycled;
 
 		public static Bitmap CreateBitmap(int width, int height, Config config)
 		{
@@ -250,9 +250,6 @@ namespace Android.Graphics
 			Right = r.Right;
 			Bottom = r.Bottom;
 		}
-
-		public float Width() => Right - Left;
-		public float Height() => Bottom - Top;
 	}
 
 	public partial class Path : Java.Lang.Object
@@ -296,10 +293,7 @@ namespace Android.Graphics
 	{
 		public PorterDuffXfermode(PorterDuff.Mode mode)
 		{
-			Mode = mode;
 		}
-
-		internal PorterDuff.Mode Mode { get; }
 	}
 
 	public partial class Paint : Java.Lang.Object
@@ -312,20 +306,15 @@ namespace Android.Graphics
 		public bool FilterBitmap { get; set; }
 		public bool Dither { get; set; }
 		public Color Color { get; set; }
-		public Xfermode Xfermode { get; private set; }
 
 		public Xfermode SetXfermode(Xfermode xfermode)
 		{
-			return Xfermode = xfermode;
+			return xfermode;
 		}
 	}
 
 	public partial class Canvas
 	{
-		public Canvas()
-		{
-		}
-
 		public Canvas(Bitmap bitmap)
 		{
 			if (bitmap.IsRecycled)
@@ -444,9 +433,9 @@ namespace Android.Content.Res
 			DefaultColor = color;
 		}
 
-		public Android.Graphics.Color DefaultColor { get; }
+		internal readonly Android.Graphics.Color DefaultColor;
 
-		public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList(color);
+		internal static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList(color);
 
 		public ColorStateList WithAlpha(int alpha)
 		{

@@ -106,9 +106,8 @@ namespace Android.Webkit
 		public bool LoadWithOverviewMode { get; set; }
 		public bool BuiltInZoomControls { get; set; }
 		public ZoomDensity DefaultZoom { get; set; }
-		public bool SupportZoom { get; private set; } = true;
 
-		public void SetSupportZoom(bool support) => SupportZoom = support;
+		public void SetSupportZoom(bool support) { }
 	}
 
 	// Loads nothing: it keeps the URL, which the screen shows.

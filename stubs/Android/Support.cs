@@ -53,13 +53,11 @@ namespace Android.App
 
 			public Java.Lang.Object Tag { get; private set; }
 			public string Text { get; private set; }
-			public int Position => bar.tabs.IndexOf(this);
 
 			public Tab SetTag(Java.Lang.Object obj) { Tag = obj; return this; }
 			public Tab SetText(string text) { Text = text; return this; }
 			public Tab SetText(int resId) => SetText(bar.activity.GetString(resId));
 			public Tab SetTabListener(ITabListener listener) { Listener = listener; return this; }
-			public void Select() => bar.SelectTab(this);
 		}
 
 		readonly List<Tab> tabs = new List<Tab>();
@@ -84,9 +82,7 @@ namespace Android.App
 		}
 
 		public ActionBarNavigationMode NavigationMode { get; set; }
-		public int SelectedNavigationIndex => selectedTab?.Position ?? -1;
-		public Tab SelectedTab => selectedTab;
-		public int TabCount => tabs.Count;
+		internal int TabCount => tabs.Count;
 
 		public Tab NewTab() => new Tab(this);
 
@@ -100,7 +96,7 @@ namespace Android.App
 
 		public void SetSelectedNavigationItem(int position) => SelectTab(tabs[position]);
 
-		public void SelectTab(Tab tab)
+		void SelectTab(Tab tab)
 		{
 			var ft = new FragmentTransaction();
 			if (tab == selectedTab)
@@ -147,12 +143,9 @@ namespace Android.Support.V4.App
 		public Bundle Arguments { get; set; }
 		public View View { get; internal set; }
 		public Resources Resources => Activity?.Resources ?? throw new InvalidOperationException("Fragment " + this + " not attached to Activity");
-		public bool IsAdded => Added;
-		public bool IsHidden => Hidden;
 		public bool IsVisible => Added && !Hidden && View != null && View.Visibility == ViewStates.Visible;
 
 		public void StartActivity(Intent intent) => Activity.StartActivity(intent);
-		public void StartActivityForResult(Intent intent, int requestCode) => Activity.StartActivityForResult(intent, requestCode);
 
 		public void RegisterForContextMenu(View view)
 		{
@@ -207,24 +200,22 @@ namespace Android.Support.V4.App
 
 		public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
-		public Fragment FindFragmentByTag(string tag) => added.LastOrDefault(f => f.FragmentTag == tag);
+		internal Fragment FindFragmentByTag(string tag) => added.LastOrDefault(f => f.FragmentTag == tag);
 
-		public bool ExecutePendingTransactions()
+		internal void ExecutePendingTransactions()
 		{
-			bool any = pending.Count > 0;
 			while (pending.Count > 0)
 			{
 				var t = pending[0];
 				pending.RemoveAt(0);
 				t.Run();
 			}
-			return any;
 		}
 
 		internal void Schedule(FragmentTransaction t)
 		{
 			pending.Add(t);
-			Looper.MainLooper.Post(() => ExecutePendingTransactions(), 0, null);
+			Looper.MainLooper.Post(ExecutePendingTransactions, 0, null);
 		}
 
 		// Adds a fragment: OnCreate, then OnCreateView, its view put under the container (by id) when
@@ -377,12 +368,6 @@ namespace Android.Support.V4.View
 					adapter.Changed += AdapterChanged;
 				AdapterChanged();
 			}
-		}
-
-		public int CurrentItem
-		{
-			get { return current; }
-			set { SetCurrentItem(value, true); }
 		}
 
 		public void SetOnPageChangeListener(IOnPageChangeListener listener) => this.listener = listener;
