@@ -1454,7 +1454,7 @@ namespace Gem.Droid
                 }
 
                 url = await GemApp.Bootstrapper.Resolve<RestUtils>().AddEmoticonAsync(imageToSend, Token);
-                DBManager._repository.AddEmoticon(new Emoticon
+                DBManager._repository.AddEmoticon(new Gem.SQLite.BL.Emoticon
                 {
                     Path = url
                 });

@@ -328,7 +328,7 @@ namespace Gem.Droid
             phoneNumberUtil = PhoneNumberUtil.GetInstance();
 
             _countries = new List<Tuple<string, string, string>>();
-            var map = CountryCodeToRegionCodeMap.GetCountryCodeToRegionCodeMap();
+            var map = phoneNumberUtil.GetSupportedRegions().GroupBy(phoneNumberUtil.GetCountryCodeForRegion).ToDictionary(g => g.Key, g => g.ToList());
 
             foreach (KeyValuePair<int, List<string>> code in map)
             {
