@@ -20,7 +20,7 @@ namespace Gem.Droid
 
         protected override void PlatformInitialize(ContainerBuilder builder)
         {
-            builder.Register(x => new DBRepository(new SqliteAndroid().GetConnection(), string.Empty));
+            builder.Register(x => new DBRepository(new SqliteAndroid().GetConnection(), string.Empty)).SingleInstance();
             builder.RegisterType<TextAndDateUtils>().InstancePerLifetimeScope();
             builder.Register(x => NotificationUtils.GetInstance(_context));
             builder.RegisterType<InsightsUtils>().InstancePerLifetimeScope();

@@ -23,6 +23,7 @@ namespace Gem.Droid
             if (!started)
             {
                 started = true;
+                GemApp.Bootstrapper.Resolve<NotificationUtils>(); // sets NotificationUtils.Instance, which incoming messages notify through
                 GemApp.Bootstrapper.Resolve<JabberUtils>().Initialize(activity);
             }
         }

@@ -376,10 +376,7 @@ namespace Gem.Droid
       this._context = context;
       prefs = PreferenceManager.GetDefaultSharedPreferences(context);
 
-      var sqlite = new SqliteAndroid();
-      var dbPath = sqlite.GetConnection();
-      string localPath = string.Empty;
-      new DBManager(new DBRepository(dbPath, localPath));
+      new DBManager(GemApp.Bootstrapper.Resolve<DBRepository>());
 
       LoadChatHistoryList();
       LoadContactList();
