@@ -32,20 +32,25 @@ namespace Android.Launcher
 				Console.Error.WriteLine("no app assembly at " + app + " (build 001_GEMAndroid/Gem.Droid.csproj, or give --app)");
 				return 2;
 			}
+			// The screens go to standard output; what the app itself writes to the console goes to the
+			// device's log, as on a phone (DIR/stdout.txt).
+			var screen = Console.Out;
+			Directory.CreateDirectory(data);
+			Console.SetOut(new StreamWriter(Path.Combine(data, "stdout.txt"), true) { AutoFlush = true });
 			// The device (the app, Mono.Android and the app's other dependencies) in its own load context.
 			var host = new DeviceLoadContext(app).LoadFromAssemblyName(new AssemblyName("Mono.Android")).GetType("Android.App.DeviceHost", true);
 			const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
 			var run = host.GetMethod("Run", flags).CreateDelegate<Func<string, string>>();
-			Console.Write(host.GetMethod("Start", flags).CreateDelegate<Func<string, string, string>>()(app, Path.GetFullPath(data)));
-			Console.WriteLine(Phone.EndOfScreen);
+			screen.Write(host.GetMethod("Start", flags).CreateDelegate<Func<string, string, string>>()(app, Path.GetFullPath(data)));
+			screen.WriteLine(Phone.EndOfScreen);
 			string line;
 			while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
 			{
 				if (line.Trim().Length == 0 || line.TrimStart().StartsWith("#"))
 					continue;
-				Console.WriteLine("> " + line.Trim());
-				Console.Write(run(line));
-				Console.WriteLine(Phone.EndOfScreen);
+				screen.WriteLine("> " + line.Trim());
+				screen.Write(run(line));
+				screen.WriteLine(Phone.EndOfScreen);
 			}
 			host.GetMethod("Stop", flags).CreateDelegate<Action>()();
 			return 0;
