@@ -20,6 +20,8 @@ namespace Gem.Droid
 
             Instance = this;
             InitUtil.Initialize(this);
+            // Signed in: the next start goes straight here (Splash), no longer through the profile screen.
+            GemApp.Bootstrapper.Resolve<CacheUtils>().FirstLaunch = false;
 
             SetContentView(Resource.Layout.Dashboard);
 
