@@ -49,6 +49,15 @@ namespace Gem.Tests
 			return Screen;
 		}
 
+		// Polls with `wait` while the screen contains text (a progress dialog, at most ms), and returns the screen after.
+		public string WaitGone(string text, int ms = 20000)
+		{
+			for (var end = DateTime.Now.AddMilliseconds(ms); Screen.Contains(text) && DateTime.Now < end; )
+				Run("wait 200");
+			Assert.DoesNotContain(text, Screen);
+			return Screen;
+		}
+
 		// Ends the phone's process and starts the app again on the same data folder.
 		public string Restart()
 		{
@@ -81,8 +90,7 @@ namespace Gem.Tests
 			Run("dialog positive");
 			string sms = SmsCode(code + number);
 			WaitFor("#etSmsCode");
-			for (var end = DateTime.Now.AddSeconds(20); Screen.Contains("Please wait") && DateTime.Now < end; )
-				Run("wait 200");
+			WaitGone("Please wait");
 			Run("type etSmsCode " + sms);
 			Run("click btnRegistrationContinue");
 			WaitFor("#etName");
