@@ -73,5 +73,77 @@ namespace Gem.Tests
 				Assert.DoesNotContain("crash", phone.WaitFor("== DashboardActivity"));
 			}
 		}
+
+		// J2, J3: an existing account's number on an empty phone: XMPP knows it, the code is asked, and it signs in
+		// straight to the dashboard, with no new registration (the profile stays).
+		[Fact]
+		public void KnownUserSignsInOnANewPhone()
+		{
+			string number = AppPhone.NewNumber(), account;
+			using (var first = new AppPhone())
+				account = first.SignUp(number, "Bob");
+			using (var phone = new AppPhone())
+			{
+				phone.WaitFor("#etPhoneNumberHome");
+				phone.Run("type etPhoneNumberHome " + number);
+				phone.Run("click btnLogin");
+				phone.WaitFor("dialog \"Phone number\"");
+				phone.Run("dialog positive");
+				phone.WaitFor("== RegistrationActivity");
+				phone.WaitGone("Please wait");
+				phone.Run("type etSmsCode " + AppPhone.SmsCode(account));
+				phone.Run("click btnRegistrationContinue");
+				phone.WaitFor("== DashboardActivity");
+				Assert.Equal("Bob", ServerProfile(account).nickname);
+			}
+		}
+
+		// J4 with EditFlag: settings' edit profile shows the saved nickname; a changed one reaches GemServer.
+		[Fact]
+		public void EditProfileFromSettings()
+		{
+			using (var phone = new AppPhone())
+			{
+				string account = phone.SignUp(AppPhone.NewNumber(), "Dave");
+				phone.Run("tab 3");
+				Assert.Contains("#etName \"Dave\"", phone.Run("click edit_profile_button"));
+				phone.Run("type etName David");
+				phone.Run("click btnContinue");
+				phone.WaitFor("== DashboardActivity");
+				Assert.Equal("David", ServerProfile(account).nickname);
+			}
+		}
+
+		// J5: sign out from settings, confirmed: GemServer ends the token, the app closes, and the next start is a first start.
+		[Fact]
+		public void SignOutEndsTheSession()
+		{
+			using (var phone = new AppPhone())
+			{
+				string account = phone.SignUp(AppPhone.NewNumber(), "Erin");
+				string token = Regex.Match(File.ReadAllText(Path.Combine(phone.Data, "shared_prefs", "gem.droid_preferences.xml")), "\"Token\">(\\w+)<").Groups[1].Value;
+				Assert.True(api.GetProfile(account, token).isSuccess);
+				phone.Run("tab 3");
+				phone.Run("click btnExit");
+				phone.Run("dialog positive");
+				phone.WaitFor("(no activity)");
+				Assert.True(api.GetProfile(account, token).isTokenExpired);
+				phone.Restart();
+				phone.WaitFor("== HomeActivity");
+			}
+		}
+
+		// J6: settings' change number runs the start flow again (Splash), which for a signed-in phone opens a new dashboard.
+		[Fact]
+		public void ChangeNumberRunsTheStartFlow()
+		{
+			using (var phone = new AppPhone())
+			{
+				phone.SignUp(AppPhone.NewNumber(), "Finn");
+				phone.Run("tab 3");
+				Assert.Contains("0 \"Chats\" (selected)", phone.Run("click change_code_button"));
+				Assert.DoesNotContain("crash", phone.Screen);
+			}
+		}
 	}
 }
