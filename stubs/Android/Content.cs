@@ -181,7 +181,8 @@ namespace Android.Content
 
 		public override string ToString()
 		{
-			return Component != null ? Component.Name : string.Join(" ", new[] { Action, Data?.ToString(), Type }.Where(s => s != null));
+			var texts = extras?.KeySet().Where(k => extras[k] is string).Select(k => k + "=\"" + extras[k] + "\"");
+			return Component != null ? Component.Name : string.Join(" ", new[] { Action, Data?.ToString(), Type }.Concat(texts ?? new string[0]).Where(s => s != null));
 		}
 	}
 
