@@ -365,7 +365,7 @@ namespace Gem.Core
       {
         return null;
       }
-      lock (_contactList) return _contactList.FirstOrDefault(x => x.Phone != null && x.Phone.Split(';').Contains(phone));
+      lock (_contactList) return _contactList.FirstOrDefault(x => x.Phone != null && (x.Phone == phone || x.Phone.Split(';').Contains(phone)));
     }
 
     // The GEM user as the user knows them: the phone book's name and photo where there is an entry.
