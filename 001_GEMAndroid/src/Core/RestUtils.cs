@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Gem.Rest;
 using Gem.SQLite.BL;
@@ -81,6 +82,30 @@ namespace Gem.Core
       var contact = new Contact(result.data, 0);
       _cacheUtils.InsertOrUpdateGemListItem(contact);
       return contact;
+    }
+
+    // The phone book's numbers to the server, whose GEM users among them join the cache's; only when the phone book
+    // has grown or shrunk since the last sync (signing out sets the count back to 0).
+    public void SyncContacts(string token)
+    {
+      var contacts = _cacheUtils.GetContactList();
+      if (contacts.Count == _cacheUtils.GetCachedContactListCount())
+      {
+        return;
+      }
+
+      var result = Api.SyncContacts(contacts.Select(x => new ContactRequest(x.Nickname, x.Phone)).ToArray(), token);
+      if (result == null || !result.isSuccess || result.data == null)
+      {
+        return;
+      }
+
+      foreach (var profile in result.data.contacts)
+      {
+        _cacheUtils.InsertOrUpdateGemListItem(new Contact(profile, 0));
+      }
+      _cacheUtils.UpdateContactListCount(contacts.Count);
+      ShowContactsWereUpdated();
     }
 
     public bool UpdateProfile(string phone, string nickname, byte[] image, string token)

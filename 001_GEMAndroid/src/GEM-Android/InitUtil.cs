@@ -5,7 +5,8 @@ namespace Gem.Droid
 {
     /// <summary>
     /// Makes the app ready behind a screen that may be the first one to open (the dashboard, or a chat opened
-    /// from a notification): the cache loaded, messages shown on that screen, the XMPP session started once.
+    /// from a notification): the cache loaded, messages shown on that screen, the XMPP session started once, the
+    /// phone book synced with the server.
     /// </summary>
     public static class InitUtil
     {
@@ -25,6 +26,16 @@ namespace Gem.Droid
                 started = true;
                 GemApp.Bootstrapper.Resolve<NotificationUtils>(); // sets NotificationUtils.Instance, which incoming messages notify through
                 GemApp.Bootstrapper.Resolve<JabberUtils>().Initialize(activity);
+                var token = GemApp.Bootstrapper.Resolve<CacheUtils>().Token;
+                System.Threading.Tasks.Task.Run(() =>
+                {
+                    // The phone book's GEM users (J52), shown on the contacts tab once known.
+                    GemApp.Bootstrapper.Resolve<RestUtils>().SyncContacts(token);
+                    if (ContactsTabFragment.contactsAdapter != null)
+                    {
+                        ContactsTabFragment.contactsAdapter.Refresh(ContactsTabFragment.SelectedFilter, null);
+                    }
+                });
             }
         }
 
