@@ -33,6 +33,13 @@ namespace Gem.Droid
             }
         }
 
+        // Back from a chat: the chat list shows what was sent there.
+        protected override void OnResume()
+        {
+            base.OnResume();
+            GemApp.Bootstrapper.Resolve<CacheUtils>().UpdateChatHistoryListUI();
+        }
+
         protected override void OnDestroy()
         {
             if (Instance == this)
