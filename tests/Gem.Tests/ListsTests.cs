@@ -20,6 +20,8 @@ namespace Gem.Tests
 				Phone.Run("contact add Bob " + NewAccount());
 				Phone.Run("contact add Zed 1" + AppPhone.NewNumber());
 				Account = Phone.SignUp(AppPhone.NewNumber(), "Gina");
+				Phone.Run("tab 1");
+				Phone.WaitFor("#tvContactName \"Bob\"");
 			}
 
 			public void Dispose()
@@ -129,8 +131,8 @@ namespace Gem.Tests
 			Assert.Contains("intent: com.android.contacts.action.SHOW_OR_CREATE_CONTACT", gina.Run("click btnAddContact"));
 		}
 
-		// J11: a GEM contact's details offer message and group message (the message opens the chat); a contact not on GEM
-		// offers the invitation (the referral screen).
+		// J11: a GEM contact's details offer message (the chat) and group message (the members, the contact checked); a
+		// contact not on GEM offers the invitation (the referral screen).
 		[Fact]
 		public void ContactDetailsOfferChatOrInvitation()
 		{
@@ -141,6 +143,10 @@ namespace Gem.Tests
 			Assert.Contains("#btnSendInvitation gone", bob);
 			Assert.Contains("== ChatActivity", gina.Run("click btnSendMessage"));
 			Assert.Contains("TextView \"Bob\"", gina.Screen);
+			gina.Run("back");
+			gina.Run("item lvContacts 0");
+			Assert.Contains("#checkBox \"\" checked", gina.Run("click btnSendGroupMessage"));
+			Assert.Contains("#TxtName \"Bob\"", gina.Screen);
 			gina.Run("back");
 			string zed = gina.Run("item lvContacts 1");
 			Assert.Contains("#llGroupChat gone", zed);
