@@ -359,7 +359,9 @@ namespace Android.App
 				case "screen":
 					break;
 				case "click":
-					Pressable(arg).PerformClick();
+					var pressed = Pressable(arg);
+					if (rest != "right" || !pressed.DispatchTouch(MotionEventActions.Down, pressed.Right))
+						pressed.PerformClick();
 					break;
 				case "longclick":
 					Pressable(arg).PerformLongClick();

@@ -420,6 +420,7 @@ namespace Gem.Droid
         {
             receiverGemUser = GemApp.Bootstrapper.Resolve<CacheUtils>().GetGemUser(receiverName);
             receiverUserFromContact = GemApp.Bootstrapper.Resolve<CacheUtils>().GetContactFromDevice(receiverName);
+            menuVisibility = receiverUserFromContact == null && ChatType == ChatType.Chat;
             userMine = GemApp.Bootstrapper.Resolve<CacheUtils>().GetGemUser(UserName);
 
             if (receiverGemUser == null && ChatType == ChatType.Chat)
@@ -443,7 +444,7 @@ namespace Gem.Droid
                     if (receiverGemUser != null)
                         RunOnUiThread(() =>
                         {
-                            menuVisibility = true;
+                            menuVisibility = receiverUserFromContact == null;
                             InvalidateOptionsMenu();
 
                             SetActionBarTitle(receiverGemUser != null ? receiverGemUser.Nickname : receiverName);
