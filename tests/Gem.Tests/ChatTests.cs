@@ -1,0 +1,260 @@
+using System;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Gem.Tests
+{
+	// Three signed-up phones for the chat tests: Alice has Bob and Carol in her phone book, Bob and Carol have nobody.
+	public sealed class ChatPhones : IDisposable
+	{
+		public readonly AppPhone Alice = new AppPhone(), Bob = new AppPhone(), Carol = new AppPhone();
+		public readonly string BobId, CarolId;
+
+		public ChatPhones()
+		{
+			BobId = Bob.SignUp(AppPhone.NewNumber(), "Bob");
+			CarolId = Carol.SignUp(AppPhone.NewNumber(), "Carol");
+			Alice.WaitFor("#etPhoneNumberHome");
+			Alice.Run("contact add Bob " + BobId);
+			Alice.Run("contact add Carol " + CarolId);
+			Alice.SignUp(AppPhone.NewNumber(), "Alice");
+		}
+
+		public void Dispose()
+		{
+			Alice.Dispose();
+			Bob.Dispose();
+			Carol.Dispose();
+		}
+	}
+
+	// The chat jobs (issue 18) on the app through the launcher, against GemServer and Prosody from tests/run.sh.
+	public class ChatTests : IClassFixture<ChatPhones>
+	{
+		readonly AppPhone alice, bob, carol;
+
+		public ChatTests(ChatPhones phones)
+		{
+			alice = phones.Alice;
+			bob = phones.Bob;
+			carol = phones.Carol;
+		}
+
+		// The position N of the list item "[N] ... line" on the screen.
+		static int Item(string screen, string line)
+		{
+			return int.Parse(Regex.Match(screen, "\\[(\\d+)\\]\\s+" + Regex.Escape(line)).Groups[1].Value);
+		}
+
+		static int Count(string screen, string text)
+		{
+			return Regex.Matches(screen, "#chatSmsText \"" + Regex.Escape(text) + "\"").Count;
+		}
+
+		// The delivery status shown under the message with this text, once it is status (at most 20 s).
+		static void WaitStatus(AppPhone phone, string text, string status)
+		{
+			Func<string> shown = () => Regex.Match(phone.Screen, "\\[" + Item(phone.Screen, "TextView #chatSmsText \"" + text + "\"") + "\\]\\s+TextView #chatStatus \"([^\"]*)\"").Groups[1].Value;
+			for (var end = DateTime.Now.AddSeconds(20); shown() != status && DateTime.Now < end; )
+				phone.Run("wait 200");
+			Assert.Equal(status, shown());
+		}
+
+		// Back to the dashboard (the app started again if back closed it).
+		static void Home(AppPhone phone)
+		{
+			for (int i = 0; i < 4 && !phone.Screen.Contains("== DashboardActivity"); i++)
+				phone.Run("back");
+			if (!phone.Screen.Contains("== DashboardActivity"))
+				phone.Restart();
+			phone.WaitFor("== DashboardActivity");
+		}
+
+		// Contacts tab, filter GEM (once the "all" list has asked GemServer who is a GEM user), the contact's details.
+		static string OpenContact(AppPhone phone, string name)
+		{
+			Home(phone);
+			phone.Run("tab 1");
+			phone.Run("click filterAllBtn");
+			string line = "TextView #tvContactName \"" + name + "\"";
+			for (var end = DateTime.Now.AddSeconds(20); !phone.Run("click filterGemBtn").Contains(line) && DateTime.Now < end; )
+				phone.Run("wait 200");
+			return phone.Run("item lvContacts " + Item(phone.Screen, line));
+		}
+
+		static string OpenChat(AppPhone phone, string name)
+		{
+			OpenContact(phone, name);
+			phone.Run("click btnSendMessage");
+			return phone.WaitFor("== ChatActivity");
+		}
+
+		// The chat whose last message is text, from the chat list.
+		static string OpenFromList(AppPhone phone, string text)
+		{
+			Home(phone);
+			phone.Run("tab 0");
+			string line = "TextView #tvLastMessage \"" + text + "\"";
+			phone.Run("item lvChats " + Item(phone.WaitFor(line), line));
+			return phone.WaitFor("== ChatActivity");
+		}
+
+		static string Send(AppPhone phone, string text)
+		{
+			phone.Run("type etMessage " + text);
+			return phone.Run("click ivSendMessage");
+		}
+
+		// J12, J13, J15, J48: an empty text opens the voice panel; a text shows at once and is delivered; the peer gets
+		// it in the chat list with a notification, then in the open chat.
+		[Fact]
+		public void TextReachesThePeer()
+		{
+			Assert.DoesNotContain("#tvHoldAndTalk", OpenChat(alice, "Bob"));
+			Assert.Contains("#tvHoldAndTalk", alice.Run("click ivSendMessage"));
+			Home(bob);
+			Assert.Contains("#chatSmsText \"j13 hello\"", Send(alice, "j13 hello"));
+			bob.WaitFor("\" \"j13 hello\"");
+			Assert.Contains("#chatSmsText \"j13 hello\"", OpenFromList(bob, "j13 hello"));
+			WaitStatus(alice, "j13 hello", "Delivered");
+			Send(alice, "j13 again");
+			bob.WaitFor("#chatSmsText \"j13 again\"");
+		}
+
+		// J16: while one types, the other's open chat shows the typing indicator.
+		[Fact]
+		public void TypingShowsOnThePeer()
+		{
+			OpenChat(alice, "Bob");
+			Send(alice, "j16 hi");
+			Assert.Contains("#tvComposing \"typing...\" gone", OpenFromList(bob, "j16 hi"));
+			alice.Run("wait 6000");
+			alice.Run("type etMessage j16 typing");
+			bob.WaitFor("#tvComposing \"typing...\"\n");
+		}
+
+		// J17: a text sent with the 5-second timer shows on both phones, then disappears from both.
+		[Fact]
+		public void SelfDestructingTextDisappears()
+		{
+			OpenChat(alice, "Bob");
+			Send(alice, "j17 open");
+			OpenFromList(bob, "j17 open");
+			Assert.Contains("\"5 seconds\"", alice.Run("click etMessage right"));
+			alice.Run("item listView 0");
+			Assert.Contains("\"j17 secret\"", Send(alice, "j17 secret"));
+			bob.WaitFor("\"j17 secret\"");
+			alice.WaitGone("\"j17 secret\"", 15000);
+			bob.WaitGone("\"j17 secret\"", 15000);
+		}
+
+		// J18: a reopened chat shows its newest ten messages; pulling down loads the older ones.
+		[Fact]
+		public void HistoryLoadsOlderMessages()
+		{
+			OpenChat(alice, "Carol");
+			for (int i = 1; i <= 12; i++)
+				Send(alice, "j18 m" + i);
+			string screen = OpenChat(alice, "Carol");
+			Assert.Contains("\"j18 m12\"", screen);
+			Assert.DoesNotContain("\"j18 m2\"", screen);
+			alice.Run("click swipe_refresh_layout");
+			alice.WaitFor("\"j18 m2\"");
+		}
+
+		// J19: messages that came while the chat was closed are counted unseen; reading them clears the count.
+		[Fact]
+		public void ReadingClearsTheUnseenCount()
+		{
+			Home(bob);
+			OpenChat(alice, "Bob");
+			Send(alice, "j19 one");
+			Send(alice, "j19 two");
+			string line = "#tvLastMessage \"j19 two\"";
+			int n = Item(bob.WaitFor(line), "TextView " + line);
+			Assert.Matches("\\[" + n + "\\]\\s+TextView #tvUnseenMessages \"[1-9]\\d*\"\n", bob.Screen);
+			Assert.Equal(1, Count(OpenFromList(bob, "j19 two"), "j19 one"));
+			bob.Run("wait 1500");
+			Home(bob);
+			n = Item(bob.Run("tab 0"), "TextView " + line);
+			Assert.Matches("\\[" + n + "\\]\\s+TextView #tvUnseenMessages \"0\" gone", bob.Screen);
+		}
+
+		// J32: a long press copies a message to the clipboard, or deletes it for good.
+		[Fact]
+		public void LongPressCopiesAndDeletes()
+		{
+			OpenChat(alice, "Bob");
+			Send(alice, "j32 copy");
+			Send(alice, "j32 delete");
+			alice.Run("longitem lvChat " + Item(alice.Screen, "TextView #chatSmsText \"j32 copy\""));
+			Assert.Contains("clipboard: \"j32 copy\"", alice.Run("dialog positive"));
+			alice.Run("longitem lvChat " + Item(alice.Screen, "TextView #chatSmsText \"j32 delete\""));
+			Assert.DoesNotContain("\"j32 delete\"", alice.Run("dialog negative"));
+			string screen = OpenChat(alice, "Bob");
+			Assert.Contains("\"j32 copy\"", screen);
+			Assert.DoesNotContain("\"j32 delete\"", screen);
+		}
+
+		// J33: forward picks another contact, whose chat opens and sends the message there.
+		[Fact]
+		public void ForwardSendsToAnotherChat()
+		{
+			OpenChat(alice, "Bob");
+			Send(alice, "j33 forward me");
+			alice.Run("longitem lvChat " + Item(alice.Screen, "TextView #chatSmsText \"j33 forward me\""));
+			alice.Run("dialog neutral");
+			string screen = alice.Run("click filterContacts");
+			alice.Run("item roster " + Item(screen, "TextView #tvContactName \"Carol\""));
+			Assert.Contains("\"j33 forward me\"", alice.WaitFor("== ChatActivity"));
+			Assert.Contains("\"j33 forward me\"", OpenFromList(carol, "j33 forward me"));
+		}
+
+		// J34: a message from someone not in the phone book: the chat offers to add the sender, which adds them.
+		[Fact]
+		public void UnknownSenderCanBeAdded()
+		{
+			OpenChat(alice, "Bob");
+			Send(alice, "j34 who am i");
+			OpenFromList(bob, "j34 who am i");
+			bob.WaitFor("menu: add \"Add contact\",");
+			Assert.Contains("intent: com.android.contacts.action.SHOW_OR_CREATE_CONTACT", bob.Run("menu add"));
+			Home(bob);
+			bob.Run("tab 1");
+			Assert.Contains("#tvContactName \"Alice\"", bob.Run("click filterAllBtn"));
+		}
+
+		// J14 (with J42's group creation): each member's phone shows each group message once.
+		[Fact]
+		public void GroupMessagesReachEveryMember()
+		{
+			OpenContact(alice, "Bob");
+			string screen = alice.Run("click btnSendGroupMessage");
+			alice.Run("item lvContacts " + Item(screen, "TextView #TxtName \"Carol\""));
+			alice.Run("menu done");
+			alice.Run("type etName Team 14");
+			alice.Run("dialog positive");
+			alice.WaitFor("== ChatActivity", 30000);
+			Send(alice, "j14 hi all");
+			Assert.Equal(1, Count(OpenFromList(bob, "j14 hi all"), "j14 hi all"));
+			Assert.Equal(1, Count(OpenFromList(carol, "j14 hi all"), "j14 hi all"));
+			Send(carol, "j14 from carol");
+			Assert.Equal(1, Count(alice.WaitFor("\"j14 from carol\""), "j14 from carol"));
+			Assert.Equal(1, Count(bob.WaitFor("\"j14 from carol\""), "j14 from carol"));
+		}
+
+		// J51: messages sent to a phone that was off arrive when it starts again.
+		[Fact]
+		public void MessagesToAPhoneThatWasOffArrive()
+		{
+			Home(bob);
+			bob.Run("quit");
+			OpenChat(alice, "Bob");
+			Send(alice, "j51 while off");
+			WaitStatus(alice, "j51 while off", "Sent");
+			bob.Restart();
+			Home(bob);
+			Assert.Contains("\"j51 while off\"", OpenFromList(bob, "j51 while off"));
+		}
+	}
+}
