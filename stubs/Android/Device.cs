@@ -83,6 +83,7 @@ namespace Android.App
 			// Environment.SpecialFolder.Personal is $HOME/Documents, in the data folder (one phone a process).
 			System.Environment.SetEnvironmentVariable("HOME", dataDir);
 			Directory.CreateDirectory(System.IO.Path.Combine(dataDir, "Documents"));
+			AppContext.SetData("Android.Net.Online", DeviceState.Get("online")); // the network, for the process's other stand-ins (jabber-net)
 			App = AssemblyLoadContext.GetLoadContext(typeof(Device).Assembly).LoadFromAssemblyPath(appPath);
 			try { AppTypes = App.GetTypes(); } catch (ReflectionTypeLoadException e) { AppTypes = e.Types.Where(t => t != null).ToArray(); }
 			Res.Load(App, System.IO.Path.GetDirectoryName(appPath));

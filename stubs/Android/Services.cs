@@ -54,6 +54,8 @@ namespace Android.App
 		{
 			lock (typeof(DeviceState))
 			{
+				if (key == "online")
+					AppContext.SetData("Android.Net.Online", value);
 				var state = Load();
 				state[key] = value;
 				File.WriteAllLines(FilePath, state.Select(kv => kv.Key + "=" + kv.Value));

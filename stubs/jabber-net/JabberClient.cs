@@ -104,13 +104,17 @@ public class JabberClient {
     private void Run() {
         TcpClient tcp = new TcpClient();
         try {
+            if (Offline) throw new SocketException((int)SocketError.NetworkUnreachable);
             tcp.Connect(NetworkHost ?? Server, Port);
         }
         catch (Exception ex) {
             State = new ClosedState();
             OnError?.Invoke(this, ex);
+            Reconnect();
             return;
         }
+        // The device's network going off takes the connection with it.
+        Timer watch = new Timer(_ => { if (Offline) tcp.Close(); }, null, 200, 200);
         try {
             lock (_writeLock) {
                 _stream = tcp.GetStream();
@@ -132,16 +136,24 @@ public class JabberClient {
             // The connection was lost.
         }
         lock (_writeLock) {
+            watch.Dispose();
             tcp.Close();
             _stream = null;
         }
         State = new ClosedState();
+        Reconnect();
+        OnDisconnect?.Invoke(this);
+    }
+
+    private void Reconnect() {
         if (!_closing && AutoReconnect >= 0) {
             State = new ReconnectingState();
             _reconnect = new Timer(_ => { if (!_closing) Connect(); }, null, (int)(AutoReconnect * 1000), Timeout.Infinite);
         }
-        OnDisconnect?.Invoke(this);
     }
+
+    // The device's network as its stand-in (stubs/Android, the launcher's offline/online) sets it for the process.
+    private static bool Offline { get { return "false".Equals(AppContext.GetData("Android.Net.Online")); } }
 
     private void OpenStream() {
         WriteText("<?xml version='1.0'?><stream:stream to='" + Server + "' xmlns='jabber:client' xmlns:stream='" + NS_STREAM + "' version='1.0'>");

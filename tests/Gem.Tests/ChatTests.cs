@@ -243,6 +243,22 @@ namespace Gem.Tests
 			Assert.Equal(1, Count(bob.WaitFor("\"j14 from carol\""), "j14 from carol"));
 		}
 
+		// J54: a text sent while the phone is offline waits as sending, the peer has nothing; online again, it goes.
+		[Fact]
+		public void TextSentOfflineGoesWhenOnline()
+		{
+			Home(bob);
+			OpenChat(alice, "Bob");
+			alice.Run("offline");
+			alice.Run("wait 500");
+			Send(alice, "j54 offline");
+			WaitStatus(alice, "j54 offline", "");
+			Assert.DoesNotContain("j54 offline", bob.Run("wait 2000"));
+			alice.Run("online");
+			WaitStatus(alice, "j54 offline", "Delivered");
+			bob.WaitFor("#tvLastMessage \"j54 offline\"");
+		}
+
 		// J51: messages sent to a phone that was off arrive when it starts again.
 		[Fact]
 		public void MessagesToAPhoneThatWasOffArrive()
