@@ -119,6 +119,8 @@ namespace Gem.Tests
 			WaitStatus(alice, "j13 hello", "Delivered");
 			Send(alice, "j13 again");
 			bob.WaitFor("#chatSmsText \"j13 again\"");
+			Home(alice);
+			Assert.Contains("#tvLastMessage \"j13 again\"", alice.Run("tab 0"));
 		}
 
 		// J16: while one types, the other's open chat shows the typing indicator.

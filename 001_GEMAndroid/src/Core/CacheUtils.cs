@@ -162,6 +162,7 @@ namespace Gem.Core
         }
         InsertOrUpdateHistoryItem(history);
       }
+      UpdateChatHistoryListUI();
     }
 
     public void UpdateLastChatMessage(string receiver)
