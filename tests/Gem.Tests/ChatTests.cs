@@ -242,6 +242,7 @@ namespace Gem.Tests
 			Assert.Equal(1, Count(OpenFromList(carol, "j14 hi all"), "j14 hi all"));
 			Send(carol, "j14 from carol");
 			Assert.Equal(1, Count(alice.WaitFor("\"j14 from carol\""), "j14 from carol"));
+			Assert.Equal(1, Count(alice.Screen, "j14 hi all"));
 			Assert.Equal(1, Count(bob.WaitFor("\"j14 from carol\""), "j14 from carol"));
 		}
 
