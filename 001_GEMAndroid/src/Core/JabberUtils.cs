@@ -96,6 +96,8 @@ namespace Gem.Core
         return;
       }
 
+      // Presence of every GEM user known by now (the contact sync may have found some since the login began).
+      _jabberWrapper.UpdateRoaster(DBManager._repository.GetUsersPhones());
       foreach (var history in _cacheUtils.GetChatHistoryList().Where(x => x.Type == ChatType.GroupChat))
       {
         _jabberWrapper.ConnectToChat(history.Receiver, _cacheUtils.UserName, Since(history.LastMessageDate));
