@@ -108,5 +108,93 @@ namespace Gem.Tests
 			Assert.Contains("#llChatName gone", screen);
 			Assert.Contains("#llLeaveAndDelete gone", screen);
 		}
+
+		// J36: a new name (the dialog shows the old one) reaches GemServer, the chat's title and the members' lists.
+		[Fact]
+		public void RenameReachesMembers()
+		{
+			NewGroup("G36", "Bob");
+			alice.Run("menu settings");
+			Assert.Contains("#etName \"G36\"", alice.Run("click llChatName"));
+			alice.Run("type etName G36 renamed");
+			alice.Run("dialog positive");
+			Assert.Contains("TextView \"G36 renamed\"", alice.Run("menu chatSave"));
+			Assert.Contains("TextView \"G36 renamed\"", OpenFromList(bob, "G36 renamed"));
+			Assert.NotNull(ServerChat(bobId, "G36 renamed"));
+		}
+
+		// J37: the picked background is kept for the chat and shown in its settings.
+		[Fact]
+		public void BackgroundIsKept()
+		{
+			NewGroup("G37", "Bob");
+			alice.Run("menu settings");
+			alice.Run("click llChatBackground");
+			Assert.Contains("#ivBackground image=30x30 bitmap", alice.Run("item gvBackgrounds 2"));
+			alice.Run("menu chatSave");
+			Assert.Contains("#ivBackground image=chat_background_3", alice.Run("menu settings"));
+		}
+
+		// J38: a member added from the settings (current members not offered) is on GemServer and gets the group.
+		[Fact]
+		public void AddedMemberGetsTheGroup()
+		{
+			NewGroup("G38", "Bob");
+			alice.Run("menu settings");
+			string screen = alice.WaitFor("#tvNickName \"Bob\"");
+			Assert.DoesNotContain("\"Bob\"", alice.Run("click llAddParticipants"));
+			alice.Run("item lvContacts " + Item(alice.Screen, "TextView #TxtName \"Carol\""));
+			Assert.Contains("\"Participants   (3)\"", alice.Run("menu done"));
+			Assert.Contains("TextView \"Alice, Bob, Carol\"", alice.Run("menu chatSave"));
+			OpenFromList(carol, "G38");
+			Assert.NotNull(ServerChat(carolId, "G38"));
+		}
+
+		// J39: a muted group's message comes in without a notification.
+		[Fact]
+		public void MutedGroupRaisesNoNotification()
+		{
+			NewGroup("G39", "Bob");
+			OpenFromList(bob, "G39");
+			bob.Run("menu settings");
+			Assert.Contains("#cbNotifications \"\"\n", bob.Run("click cbNotifications"));
+			bob.Run("menu chatSave");
+			Home(bob);
+			Send(alice, "j39 quiet");
+			string seen = "";
+			for (var end = DateTime.Now.AddSeconds(20); !seen.Contains("\"j39 quiet\"") && DateTime.Now < end; )
+				seen += bob.Run("wait 200");
+			Assert.Contains("#tvLastMessage \"j39 quiet\"", seen + bob.Run("wait 1000"));
+			Assert.DoesNotContain("notification", seen + bob.Screen);
+		}
+
+		// J40: clearing the history from the settings empties the chat, also when it opens again.
+		[Fact]
+		public void ClearHistoryEmptiesTheChat()
+		{
+			NewGroup("G40", "Bob");
+			Assert.Contains("\"j40 gone\"", Send(alice, "j40 gone"));
+			alice.Run("menu settings");
+			Assert.DoesNotContain("j40 gone", alice.Run("click llCleanHistory"));
+			Assert.DoesNotContain("j40 gone", OpenFromList(alice, "G40"));
+		}
+
+		// J41: a member who leaves loses the group (from the list, GemServer and the room: later messages miss them).
+		[Fact]
+		public void LeaveDeletesTheGroup()
+		{
+			NewGroup("G41", "Bob", "Carol");
+			OpenFromList(bob, "G41");
+			bob.Run("menu settings");
+			bob.WaitFor("#tvNickName \"Carol\"");
+			bob.Run("click llLeaveAndDelete");
+			Assert.DoesNotContain("\"G41\"", bob.WaitFor("== DashboardActivity"));
+			Assert.Null(ServerChat(bobId, "G41"));
+			Assert.NotNull(ServerChat(carolId, "G41"));
+			Send(alice, "j41 after");
+			OpenFromList(carol, "G41");
+			carol.WaitFor("\"j41 after\"");
+			Assert.DoesNotContain("G41", bob.Run("wait 1000"));
+		}
 	}
 }
