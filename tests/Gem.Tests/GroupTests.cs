@@ -141,7 +141,7 @@ namespace Gem.Tests
 		{
 			NewGroup("G38", "Bob");
 			alice.Run("menu settings");
-			string screen = alice.WaitFor("#tvNickName \"Bob\"");
+			alice.WaitFor("#tvNickName \"Bob\"");
 			Assert.DoesNotContain("\"Bob\"", alice.Run("click llAddParticipants"));
 			alice.Run("item lvContacts " + Item(alice.Screen, "TextView #TxtName \"Carol\""));
 			Assert.Contains("\"Participants   (3)\"", alice.Run("menu done"));
