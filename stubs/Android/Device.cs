@@ -366,6 +366,9 @@ namespace Android.App
 				case "longclick":
 					Pressable(arg).PerformLongClick();
 					break;
+				case "touch":
+					Pressable(arg).DispatchTouch(rest == "up" ? MotionEventActions.Up : MotionEventActions.Down, 0);
+					break;
 				case "type":
 					var field = Find(arg);
 					if (field is SearchView search)
@@ -438,14 +441,18 @@ namespace Android.App
 		}
 
 		// The view the launcher names by its id, on the open dialog if there is one, else on the top
-		// activity (content and action bar).
+		// activity (content and action bar); "ID/N/ID2" is the view ID2 in child N of that view (as the
+		// screen lists them: a list's item N), for views without an id of their own or with another's.
 		internal static View Find(string name)
 		{
-			int id = name == null ? 0 : Res.Id("id", name);
+			var path = (name ?? "").Split('/');
+			int id = name == null ? 0 : Res.Id("id", path[0]);
 			if (id == 0)
 				throw new CommandException("no id " + name);
 			var dialog = Device.Shown.LastOrDefault();
 			var view = dialog != null ? dialog.FindViewById(id) : Device.Top?.FindViewById(id);
+			foreach (var n in path.Skip(1))
+				view = int.TryParse(n, out int i) ? (view as ViewGroup)?.GetChildAt(i) : view?.FindViewById(Res.Id("id", n));
 			return view ?? throw new CommandException("no view " + name + (dialog != null ? " on the dialog" : " on the screen"));
 		}
 

@@ -216,20 +216,23 @@ namespace Android.Widget
 		public int SelectionStart { get; private set; }
 		public int SelectionEnd { get; private set; }
 
-		// Sets the text as the user or the app does: watchers and text events fire.
-		void SetText(string value, ICharSequence spanned)
+		// Sets the text as the user or the app does: watchers and text events fire (for the whole text, or
+		// for the before characters from start that an edit replaced).
+		internal void SetText(string value, ICharSequence spanned, int start = 0, int before = -1)
 		{
 			value = value ?? "";
 			string old = text;
+			before = before < 0 ? old.Length : before;
+			int count = value.Length - old.Length + before;
 			foreach (var w in watchers.ToList())
-				w.BeforeTextChanged(new SpannableString(old), 0, old.Length, value.Length);
-			BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(new SpannableString(old), 0, old.Length, value.Length));
+				w.BeforeTextChanged(new SpannableString(old), start, before, count);
+			BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(new SpannableString(old), start, before, count));
 			text = value;
 			formatted = spanned;
 			SelectionStart = SelectionEnd = Math.Min(SelectionStart, value.Length);
 			foreach (var w in watchers.ToList())
-				w.OnTextChanged(TextFormatted, 0, old.Length, value.Length);
-			TextChanged?.Invoke(this, new TextChangedEventArgs(TextFormatted, 0, old.Length, value.Length));
+				w.OnTextChanged(TextFormatted, start, before, count);
+			TextChanged?.Invoke(this, new TextChangedEventArgs(TextFormatted, start, before, count));
 			var editable = new SpannableStringBuilder(value);
 			foreach (var w in watchers.ToList())
 				w.AfterTextChanged(editable);
@@ -316,8 +319,8 @@ namespace Android.Widget
 				return true;
 			if (start == end)
 				start--;
-			Text = Text.Remove(start, end - start);
 			SetSelection(start);
+			SetText(Text.Remove(start, end - start), null, start, end - start);
 			return true;
 		}
 	}
