@@ -175,7 +175,8 @@ namespace Gem.Tests
 		}
 
 		// J31: "+" takes a photo that becomes an emoticon on GemServer and in the panel; a tap sends it to the peer;
-		// a long press deletes it from the panel and from GemServer.
+		// a long press deletes it from the panel and from GemServer; one added on GemServer elsewhere joins the panel
+		// when the chat opens again.
 		[Fact]
 		public void OwnEmoticonIsAddedSentAndDeleted()
 		{
@@ -193,6 +194,13 @@ namespace Gem.Tests
 			for (var end = DateTime.Now.AddSeconds(10); api.ListEmoticons(token).data.emoticonPathes.Length > 0 && DateTime.Now < end; )
 				alice.Run("wait 200");
 			Assert.Empty(api.ListEmoticons(token).data.emoticonPathes);
+			api.AddEmoticon(Wide, token);
+			for (int i = 0; i < 4 && !alice.Screen.Contains("== DashboardActivity"); i++)
+				alice.Run("back");
+			alice.Run("tab 0");
+			alice.Run("item lvChats 0");
+			Press(alice, "ivOpenSmileTab", "click llTabContent/3");
+			alice.WaitFor("[0] RoundedImageView #ivAnimatedSmile image=40x30 bitmap");
 		}
 	}
 }
