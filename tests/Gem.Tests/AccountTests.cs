@@ -121,7 +121,7 @@ namespace Gem.Tests
 			using (var phone = new AppPhone())
 			{
 				string account = phone.SignUp(AppPhone.NewNumber(), "Erin");
-				string token = Regex.Match(File.ReadAllText(Path.Combine(phone.Data, "shared_prefs", "gem.droid_preferences.xml")), "\"Token\">(\\w+)<").Groups[1].Value;
+				string token = phone.Token;
 				Assert.True(api.GetProfile(account, token).isSuccess);
 				phone.Run("tab 3");
 				phone.Run("click btnExit");

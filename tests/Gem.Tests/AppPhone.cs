@@ -58,6 +58,22 @@ namespace Gem.Tests
 			return Screen;
 		}
 
+		// The position N of the list item "[N] ... line" on the screen.
+		public static int Item(string screen, string line)
+		{
+			return int.Parse(Regex.Match(screen, "\\[(\\d+)\\]\\s+" + Regex.Escape(line)).Groups[1].Value);
+		}
+
+		// Types the text into the open chat's field and sends it; returns the screen after.
+		public string Send(string text)
+		{
+			Run("type etMessage " + text);
+			return Run("click ivSendMessage");
+		}
+
+		// The session token the app keeps in its preferences.
+		public string Token => Regex.Match(File.ReadAllText(Path.Combine(Data, "shared_prefs", "gem.droid_preferences.xml")), "\"Token\">(\\w+)<").Groups[1].Value;
+
 		// Ends the phone's process and starts the app again on the same data folder.
 		public string Restart()
 		{

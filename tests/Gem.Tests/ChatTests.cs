@@ -40,12 +40,6 @@ namespace Gem.Tests
 			carol = phones.Carol;
 		}
 
-		// The position N of the list item "[N] ... line" on the screen.
-		static int Item(string screen, string line)
-		{
-			return int.Parse(Regex.Match(screen, "\\[(\\d+)\\]\\s+" + Regex.Escape(line)).Groups[1].Value);
-		}
-
 		static int Count(string screen, string text)
 		{
 			return Regex.Matches(screen, "#chatSmsText \"" + Regex.Escape(text) + "\"").Count;
@@ -54,7 +48,7 @@ namespace Gem.Tests
 		// The delivery status shown under the message with this text, once it is status (at most 20 s).
 		static void WaitStatus(AppPhone phone, string text, string status)
 		{
-			Func<string> shown = () => Regex.Match(phone.Screen, "\\[" + Item(phone.Screen, "TextView #chatSmsText \"" + text + "\"") + "\\]\\s+TextView #chatStatus \"([^\"]*)\"").Groups[1].Value;
+			Func<string> shown = () => Regex.Match(phone.Screen, "\\[" + AppPhone.Item(phone.Screen, "TextView #chatSmsText \"" + text + "\"") + "\\]\\s+TextView #chatStatus \"([^\"]*)\"").Groups[1].Value;
 			for (var end = DateTime.Now.AddSeconds(20); shown() != status && DateTime.Now < end; )
 				phone.Run("wait 200");
 			Assert.Equal(status, shown());
@@ -79,7 +73,7 @@ namespace Gem.Tests
 			string line = "TextView #tvContactName \"" + name + "\"";
 			for (var end = DateTime.Now.AddSeconds(20); !phone.Run("click filterGemBtn").Contains(line) && DateTime.Now < end; )
 				phone.Run("wait 200");
-			return phone.Run("item lvContacts " + Item(phone.Screen, line));
+			return phone.Run("item lvContacts " + AppPhone.Item(phone.Screen, line));
 		}
 
 		static string OpenChat(AppPhone phone, string name)
@@ -95,14 +89,8 @@ namespace Gem.Tests
 			Home(phone);
 			phone.Run("tab 0");
 			string line = "TextView #tvLastMessage \"" + text + "\"";
-			phone.Run("item lvChats " + Item(phone.WaitFor(line), line));
+			phone.Run("item lvChats " + AppPhone.Item(phone.WaitFor(line), line));
 			return phone.WaitFor("== ChatActivity");
-		}
-
-		static string Send(AppPhone phone, string text)
-		{
-			phone.Run("type etMessage " + text);
-			return phone.Run("click ivSendMessage");
 		}
 
 		// J12, J13, J15, J48: an empty text opens the voice panel; a text shows at once and is delivered; the peer gets
@@ -113,11 +101,11 @@ namespace Gem.Tests
 			Assert.DoesNotContain("#tvHoldAndTalk", OpenChat(alice, "Bob"));
 			Assert.Contains("#tvHoldAndTalk", alice.Run("click ivSendMessage"));
 			Home(bob);
-			Assert.Contains("#chatSmsText \"j13 hello\"", Send(alice, "j13 hello"));
+			Assert.Contains("#chatSmsText \"j13 hello\"", alice.Send("j13 hello"));
 			bob.WaitFor("\" \"j13 hello\"");
 			Assert.Contains("#chatSmsText \"j13 hello\"", OpenFromList(bob, "j13 hello"));
 			WaitStatus(alice, "j13 hello", "Delivered");
-			Send(alice, "j13 again");
+			alice.Send("j13 again");
 			bob.WaitFor("#chatSmsText \"j13 again\"");
 			Home(alice);
 			Assert.Contains("#tvLastMessage \"j13 again\"", alice.Run("tab 0"));
@@ -128,7 +116,7 @@ namespace Gem.Tests
 		public void TypingShowsOnThePeer()
 		{
 			OpenChat(alice, "Bob");
-			Send(alice, "j16 hi");
+			alice.Send("j16 hi");
 			Assert.Contains("#tvComposing \"typing...\" gone", OpenFromList(bob, "j16 hi"));
 			alice.Run("wait 6000");
 			alice.Run("type etMessage j16 typing");
@@ -140,11 +128,11 @@ namespace Gem.Tests
 		public void SelfDestructingTextDisappears()
 		{
 			OpenChat(alice, "Bob");
-			Send(alice, "j17 open");
+			alice.Send("j17 open");
 			OpenFromList(bob, "j17 open");
 			Assert.Contains("\"5 seconds\"", alice.Run("click etMessage right"));
 			alice.Run("item listView 0");
-			Assert.Contains("\"j17 secret\"", Send(alice, "j17 secret"));
+			Assert.Contains("\"j17 secret\"", alice.Send("j17 secret"));
 			bob.WaitFor("\"j17 secret\"");
 			alice.WaitGone("\"j17 secret\"", 15000);
 			bob.WaitGone("\"j17 secret\"", 15000);
@@ -156,7 +144,7 @@ namespace Gem.Tests
 		{
 			OpenChat(alice, "Carol");
 			for (int i = 1; i <= 12; i++)
-				Send(alice, "j18 m" + i);
+				alice.Send("j18 m" + i);
 			string screen = OpenChat(alice, "Carol");
 			Assert.Contains("\"j18 m12\"", screen);
 			Assert.DoesNotContain("\"j18 m2\"", screen);
@@ -170,15 +158,15 @@ namespace Gem.Tests
 		{
 			Home(bob);
 			OpenChat(alice, "Bob");
-			Send(alice, "j19 one");
-			Send(alice, "j19 two");
+			alice.Send("j19 one");
+			alice.Send("j19 two");
 			string line = "#tvLastMessage \"j19 two\"";
-			int n = Item(bob.WaitFor(line), "TextView " + line);
+			int n = AppPhone.Item(bob.WaitFor(line), "TextView " + line);
 			Assert.Matches("\\[" + n + "\\]\\s+TextView #tvUnseenMessages \"[1-9]\\d*\"\n", bob.Screen);
 			Assert.Equal(1, Count(OpenFromList(bob, "j19 two"), "j19 one"));
 			bob.Run("wait 1500");
 			Home(bob);
-			n = Item(bob.Run("tab 0"), "TextView " + line);
+			n = AppPhone.Item(bob.Run("tab 0"), "TextView " + line);
 			Assert.Matches("\\[" + n + "\\]\\s+TextView #tvUnseenMessages \"0\" gone", bob.Screen);
 		}
 
@@ -187,11 +175,11 @@ namespace Gem.Tests
 		public void LongPressCopiesAndDeletes()
 		{
 			OpenChat(alice, "Bob");
-			Send(alice, "j32 copy");
-			Send(alice, "j32 delete");
-			alice.Run("longitem lvChat " + Item(alice.Screen, "TextView #chatSmsText \"j32 copy\""));
+			alice.Send("j32 copy");
+			alice.Send("j32 delete");
+			alice.Run("longitem lvChat " + AppPhone.Item(alice.Screen, "TextView #chatSmsText \"j32 copy\""));
 			Assert.Contains("clipboard: \"j32 copy\"", alice.Run("dialog positive"));
-			alice.Run("longitem lvChat " + Item(alice.Screen, "TextView #chatSmsText \"j32 delete\""));
+			alice.Run("longitem lvChat " + AppPhone.Item(alice.Screen, "TextView #chatSmsText \"j32 delete\""));
 			Assert.DoesNotContain("\"j32 delete\"", alice.Run("dialog negative"));
 			string screen = OpenChat(alice, "Bob");
 			Assert.Contains("\"j32 copy\"", screen);
@@ -203,11 +191,11 @@ namespace Gem.Tests
 		public void ForwardSendsToAnotherChat()
 		{
 			OpenChat(alice, "Bob");
-			Send(alice, "j33 forward me");
-			alice.Run("longitem lvChat " + Item(alice.Screen, "TextView #chatSmsText \"j33 forward me\""));
+			alice.Send("j33 forward me");
+			alice.Run("longitem lvChat " + AppPhone.Item(alice.Screen, "TextView #chatSmsText \"j33 forward me\""));
 			alice.Run("dialog neutral");
 			string screen = alice.Run("click filterContacts");
-			alice.Run("item roster " + Item(screen, "TextView #tvContactName \"Carol\""));
+			alice.Run("item roster " + AppPhone.Item(screen, "TextView #tvContactName \"Carol\""));
 			Assert.Contains("\"j33 forward me\"", alice.WaitFor("== ChatActivity"));
 			Assert.Contains("\"j33 forward me\"", OpenFromList(carol, "j33 forward me"));
 		}
@@ -217,7 +205,7 @@ namespace Gem.Tests
 		public void UnknownSenderCanBeAdded()
 		{
 			OpenChat(alice, "Bob");
-			Send(alice, "j34 who am i");
+			alice.Send("j34 who am i");
 			OpenFromList(bob, "j34 who am i");
 			bob.WaitFor("menu: add \"Add contact\",");
 			Assert.Contains("intent: com.android.contacts.action.SHOW_OR_CREATE_CONTACT", bob.Run("menu add"));
@@ -232,15 +220,15 @@ namespace Gem.Tests
 		{
 			OpenContact(alice, "Bob");
 			string screen = alice.Run("click btnSendGroupMessage");
-			alice.Run("item lvContacts " + Item(screen, "TextView #TxtName \"Carol\""));
+			alice.Run("item lvContacts " + AppPhone.Item(screen, "TextView #TxtName \"Carol\""));
 			alice.Run("menu done");
 			alice.Run("type etName Team 14");
 			alice.Run("dialog positive");
 			alice.WaitFor("== ChatActivity", 30000);
-			Send(alice, "j14 hi all");
+			alice.Send("j14 hi all");
 			Assert.Equal(1, Count(OpenFromList(bob, "j14 hi all"), "j14 hi all"));
 			Assert.Equal(1, Count(OpenFromList(carol, "j14 hi all"), "j14 hi all"));
-			Send(carol, "j14 from carol");
+			carol.Send("j14 from carol");
 			Assert.Equal(1, Count(alice.WaitFor("\"j14 from carol\""), "j14 from carol"));
 			Assert.Equal(1, Count(alice.Screen, "j14 hi all"));
 			Assert.Equal(1, Count(bob.WaitFor("\"j14 from carol\""), "j14 from carol"));
@@ -254,7 +242,7 @@ namespace Gem.Tests
 			OpenChat(alice, "Bob");
 			alice.Run("offline");
 			alice.Run("wait 500");
-			Send(alice, "j54 offline");
+			alice.Send("j54 offline");
 			WaitStatus(alice, "j54 offline", "");
 			Assert.DoesNotContain("j54 offline", bob.Run("wait 2000"));
 			alice.Run("online");
@@ -269,7 +257,7 @@ namespace Gem.Tests
 			Home(bob);
 			bob.Run("quit");
 			OpenChat(alice, "Bob");
-			Send(alice, "j51 while off");
+			alice.Send("j51 while off");
 			WaitStatus(alice, "j51 while off", "Sent");
 			bob.Restart();
 			Home(bob);

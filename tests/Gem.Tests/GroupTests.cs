@@ -22,11 +22,6 @@ namespace Gem.Tests
 			carolId = phones.CarolId;
 		}
 
-		static int Item(string screen, string line)
-		{
-			return int.Parse(Regex.Match(screen, "\\[(\\d+)\\]\\s+" + Regex.Escape(line)).Groups[1].Value);
-		}
-
 		static void Home(AppPhone phone)
 		{
 			for (int i = 0; i < 4 && !phone.Screen.Contains("== DashboardActivity"); i++)
@@ -50,10 +45,10 @@ namespace Gem.Tests
 			string line = "TextView #tvContactName \"" + members[0] + "\"";
 			for (var end = DateTime.Now.AddSeconds(20); !alice.Run("click filterGemBtn").Contains(line) && DateTime.Now < end; )
 				alice.Run("wait 200");
-			alice.Run("item lvContacts " + Item(alice.Screen, line));
+			alice.Run("item lvContacts " + AppPhone.Item(alice.Screen, line));
 			string screen = alice.Run("click btnSendGroupMessage");
 			foreach (var member in members.Skip(1))
-				alice.Run("item lvContacts " + Item(screen, "TextView #TxtName \"" + member + "\""));
+				alice.Run("item lvContacts " + AppPhone.Item(screen, "TextView #TxtName \"" + member + "\""));
 			alice.Run("menu done");
 			alice.Run("type etName " + name);
 			alice.Run("dialog positive");
@@ -66,14 +61,8 @@ namespace Gem.Tests
 			Home(phone);
 			string line = "TextView #tvContactName \"" + name + "\"";
 			phone.Run("tab 0");
-			phone.Run("item lvChats " + Item(phone.WaitFor(line), line));
+			phone.Run("item lvChats " + AppPhone.Item(phone.WaitFor(line), line));
 			return phone.WaitFor("== ChatActivity");
-		}
-
-		static string Send(AppPhone phone, string text)
-		{
-			phone.Run("type etMessage " + text);
-			return phone.Run("click ivSendMessage");
 		}
 
 		// J42: a group made from contact details is on GemServer with its members, and on each member's chat list.
@@ -101,9 +90,9 @@ namespace Gem.Tests
 				Assert.Contains("#ivStatus image=status_online_on\n      TextView #tvNickName \"" + member + "\"", alice.WaitFor("status_online_on\n      TextView #tvNickName \"" + member + "\""));
 			Home(alice);
 			alice.Run("tab 1");
-			alice.Run("item lvContacts " + Item(alice.Run("click filterGemBtn"), "TextView #tvContactName \"Bob\""));
+			alice.Run("item lvContacts " + AppPhone.Item(alice.Run("click filterGemBtn"), "TextView #tvContactName \"Bob\""));
 			alice.Run("click btnSendMessage");
-			Send(alice, "j35 hi");
+			alice.Send("j35 hi");
 			string screen = alice.Run("menu settings");
 			Assert.Contains("#llChatName gone", screen);
 			Assert.Contains("#llLeaveAndDelete gone", screen);
@@ -143,7 +132,7 @@ namespace Gem.Tests
 			alice.Run("menu settings");
 			alice.WaitFor("#tvNickName \"Bob\"");
 			Assert.DoesNotContain("\"Bob\"", alice.Run("click llAddParticipants"));
-			alice.Run("item lvContacts " + Item(alice.Screen, "TextView #TxtName \"Carol\""));
+			alice.Run("item lvContacts " + AppPhone.Item(alice.Screen, "TextView #TxtName \"Carol\""));
 			Assert.Contains("\"Participants   (3)\"", alice.Run("menu done"));
 			Assert.Contains("TextView \"Alice, Bob, Carol\"", alice.Run("menu chatSave"));
 			OpenFromList(carol, "G38");
@@ -160,7 +149,7 @@ namespace Gem.Tests
 			Assert.Contains("#cbNotifications \"\"\n", bob.Run("click cbNotifications"));
 			bob.Run("menu chatSave");
 			Home(bob);
-			Send(alice, "j39 quiet");
+			alice.Send("j39 quiet");
 			string seen = "";
 			for (var end = DateTime.Now.AddSeconds(20); !seen.Contains("\"j39 quiet\"") && DateTime.Now < end; )
 				seen += bob.Run("wait 200");
@@ -173,7 +162,7 @@ namespace Gem.Tests
 		public void ClearHistoryEmptiesTheChat()
 		{
 			NewGroup("G40", "Bob");
-			Assert.Contains("\"j40 gone\"", Send(alice, "j40 gone"));
+			Assert.Contains("\"j40 gone\"", alice.Send("j40 gone"));
 			alice.Run("menu settings");
 			Assert.DoesNotContain("j40 gone", alice.Run("click llCleanHistory"));
 			Assert.DoesNotContain("j40 gone", OpenFromList(alice, "G40"));
@@ -191,7 +180,7 @@ namespace Gem.Tests
 			Assert.DoesNotContain("\"G41\"", bob.WaitFor("== DashboardActivity"));
 			Assert.Null(ServerChat(bobId, "G41"));
 			Assert.NotNull(ServerChat(carolId, "G41"));
-			Send(alice, "j41 after");
+			alice.Send("j41 after");
 			OpenFromList(carol, "G41");
 			carol.WaitFor("\"j41 after\"");
 			Assert.DoesNotContain("G41", bob.Run("wait 1000"));

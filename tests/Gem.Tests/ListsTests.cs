@@ -77,14 +77,12 @@ namespace Gem.Tests
 				{
 					alice.Run("item lvContacts " + to.Split(' ')[0]);
 					alice.Run("click btnSendMessage");
-					alice.Run("type etMessage hello " + to.Split(' ')[1]);
-					alice.Run("click ivSendMessage");
+					alice.Send("hello " + to.Split(' ')[1]);
 					alice.Run("back");
 				}
 				bob.WaitFor("\"hello Bobby\"");
 				bob.Run("item lvChats 0");
-				bob.Run("type etMessage hi Alice");
-				bob.Run("click ivSendMessage");
+				bob.Send("hi Alice");
 				alice.Run("tab 0");
 				Assert.Matches("\\[0\\]\\s+TextView #tvContactName \"Bobby\"\\s+\\[0\\]\\s+TextView #tvLastMessage \"hi Alice\"\\s+\\[0\\]\\s+LinearLayout"
 					+ "\\s+\\[0\\]\\s+TextView #tvDateTime \"\\d\\d:\\d\\d\"\\s+\\[0\\]\\s+TextView #tvUnseenMessages \"1\"", alice.WaitFor("\"hi Alice\""));
@@ -102,8 +100,7 @@ namespace Gem.Tests
 			gina.Run("click filterGemBtn");
 			gina.Run("item lvContacts 0");
 			gina.Run("click btnSendMessage");
-			gina.Run("type etMessage to be cleared");
-			gina.Run("click ivSendMessage");
+			gina.Send("to be cleared");
 			gina.Run("back");
 			gina.Run("tab 0");
 			Assert.Contains("\"to be cleared\"", gina.WaitFor("#tvContactName \"Bob\""));

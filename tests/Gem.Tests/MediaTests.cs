@@ -24,8 +24,7 @@ namespace Gem.Tests
 				Alice.Run("wait 200");
 			Alice.Run("item lvContacts 0");
 			Alice.Run("click btnSendMessage");
-			Alice.Run("type etMessage hello");
-			Alice.Run("click ivSendMessage");
+			Alice.Send("hello");
 			Bob.WaitFor("#tvLastMessage \"hello\"");
 			Bob.Run("item lvChats 0");
 			Bob.WaitFor("== ChatActivity");
@@ -169,8 +168,7 @@ namespace Gem.Tests
 			Assert.Contains("#etMessage \"(smile)\"", alice.Run("click llBackspace"));
 			alice.Run("click ivSendMessage");
 			Assert.Matches("#LlAnimatedSmiles\n[^\n]+GifAnimatedView\n", bob.WaitFor("#LlAnimatedSmiles\n"));
-			alice.Run("type etMessage hi (wink)");
-			alice.Run("click ivSendMessage");
+			alice.Send("hi (wink)");
 			bob.WaitFor("#chatSmsText \"hi (wink)\"");
 		}
 
@@ -181,7 +179,7 @@ namespace Gem.Tests
 		public void OwnEmoticonIsAddedSentAndDeleted()
 		{
 			var api = RestApiHelper.Instance;
-			string token = Regex.Match(File.ReadAllText(Path.Combine(alice.Data, "shared_prefs", "gem.droid_preferences.xml")), "\"Token\">(\\w+)<").Groups[1].Value;
+			string token = alice.Token;
 			Assert.Contains("[0] RoundedImageView #ivAnimatedSmile image=ic_add", Press(alice, "ivOpenSmileTab", "click llTabContent/3"));
 			alice.Run("item gvEmoticons 0");
 			alice.Run("pick " + Make(alice, "face.png", Tall));

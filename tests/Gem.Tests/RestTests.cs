@@ -26,17 +26,11 @@ namespace Gem.Tests
 			return "1555" + Interlocked.Increment(ref last).ToString("D7");
 		}
 
-		static string SmsCode(string phone)
-		{
-			var sms = Regex.Matches(File.ReadAllText(Environment.GetEnvironmentVariable("GEM_SERVER_LOG")), "SMS to " + phone + ": your GEM code is (\\d+)");
-			return sms.Last().Groups[1].Value;
-		}
-
 		static string SignUp(string phone)
 		{
 			var sent = api.SendCode(phone, "1", "1.0");
 			string raw;
-			return api.SingUp(phone, phone, "test device", "device-1", "1.0", SmsCode(phone), sent.data.guid, out raw).data.token;
+			return api.SingUp(phone, phone, "test device", "device-1", "1.0", AppPhone.SmsCode(phone), sent.data.guid, out raw).data.token;
 		}
 
 		[Fact]
@@ -45,7 +39,7 @@ namespace Gem.Tests
 			var phone = NewPhone();
 			Assert.Equal(2, api.RequestCode(phone, "1", "device-1", "1.0").errorMessage.code);
 			var sent = api.SendCode(phone, "1", "1.0");
-			var code = SmsCode(phone);
+			var code = AppPhone.SmsCode(phone);
 			Assert.Equal(5, code.Length);
 			Assert.Equal(Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(code))), sent.data.phoneCodeHash);
 			Assert.False(sent.data.phoneRegistered);
@@ -211,7 +205,7 @@ namespace Gem.Tests
 		{
 			var phone = NewPhone();
 			var sent = await RestApi.SendSms(phone, "1", "1.0", CancellationToken.None);
-			var signUp = await RestApi.SingUp(phone, "Carol", "test device", "1.0", SmsCode(phone), sent.data.guid, Cancellation.Create(CancellationToken.None));
+			var signUp = await RestApi.SingUp(phone, "Carol", "test device", "1.0", AppPhone.SmsCode(phone), sent.data.guid, Cancellation.Create(CancellationToken.None));
 			Assert.True(api.SingOut(signUp.data.token).isSuccess);
 
 			var profile = await RestApi.GetProfileInfo(phone, Cancellation.Create(CancellationToken.None));
