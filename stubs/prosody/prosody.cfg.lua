@@ -39,5 +39,6 @@ VirtualHost "chat-server.example"
 Component "conference.chat-server.example" "muc"
 	muc_room_locking = false
 	muc_room_default_persistent = true
+	muc_room_default_change_subject = true -- every participant may rename the group, as the app lets them
 	muc_room_default_history_length = 50
 	max_history_messages = 50

@@ -98,17 +98,18 @@ namespace Gem.Tests
 			Assert.Contains("#llLeaveAndDelete gone", screen);
 		}
 
-		// J36: a new name (the dialog shows the old one) reaches GemServer, the chat's title and the members' lists.
+		// J36: a member's new name (the dialog shows the old one) reaches GemServer, the chat's title and the other members' lists.
 		[Fact]
 		public void RenameReachesMembers()
 		{
 			NewGroup("G36", "Bob");
-			alice.Run("menu settings");
-			Assert.Contains("#etName \"G36\"", alice.Run("click llChatName"));
-			alice.Run("type etName G36 renamed");
-			alice.Run("dialog positive");
-			Assert.Contains("TextView \"G36 renamed\"", alice.Run("menu chatSave"));
-			Assert.Contains("TextView \"G36 renamed\"", OpenFromList(bob, "G36 renamed"));
+			OpenFromList(bob, "G36");
+			bob.Run("menu settings");
+			Assert.Contains("#etName \"G36\"", bob.Run("click llChatName"));
+			bob.Run("type etName G36 renamed");
+			bob.Run("dialog positive");
+			Assert.Contains("TextView \"G36 renamed\"", bob.Run("menu chatSave"));
+			Assert.Contains("TextView \"G36 renamed\"", OpenFromList(alice, "G36 renamed"));
 			Assert.NotNull(ServerChat(bobId, "G36 renamed"));
 		}
 

@@ -12,7 +12,8 @@ namespace Gem.Tests
 		static readonly RestApiHelper api = RestApiHelper.Instance;
 
 		// J43 from settings: a friend from the phone book gets the edited invitation text, a typed number is added
-		// too, its SMS is sent again and it is rejected (gone on GemServer); the friend signs up and shows as joined.
+		// too, its SMS is sent again and it is rejected (gone on GemServer); the friend signs up and shows as joined,
+		// without the SMS and reject buttons.
 		[Fact]
 		public void InviteFriendsFromSettings()
 		{
@@ -44,6 +45,7 @@ namespace Gem.Tests
 				phone.Run("click referal_button");
 				Assert.Contains("#Nickname \"Zed\"", phone.WaitFor("\"Connected (1)\""));
 				Assert.Contains("\"Pending (0)\"", phone.Screen);
+				Assert.Matches("#smsButton gone\n.*#rejectButton gone", phone.Screen); // a joined friend has no invitation buttons
 			}
 		}
 

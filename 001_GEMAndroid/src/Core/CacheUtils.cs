@@ -247,6 +247,11 @@ namespace Gem.Core
         }
       }
       DBManager._repository.InsertMessage(message, receiver);
+      var action = _chatMessageAction;
+      if (action != null && message.Status > MessageStatus.Sending)
+      {
+        action(message, message.Status); // the status came before the id was stored: the open chat shows it now
+      }
     }
 
     // Moves a sent message's status on (never back) and tells the open chat.

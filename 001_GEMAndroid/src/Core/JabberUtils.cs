@@ -61,7 +61,7 @@ namespace Gem.Core
         }
       }
 
-      _jabberWrapper.Reconnect(_cacheUtils.UserName, DBManager._repository.GetUsersPhones(), _cacheUtils.DeviceName,
+      _jabberWrapper.Reconnect(_cacheUtils.UserName, OtherUsersPhones(), _cacheUtils.DeviceName,
         _cacheUtils.XmppStreamResumptionId, _cacheUtils.XmppLastHandledStanza, _cacheUtils.XmppReceivedStanzaCount);
     }
 
@@ -83,6 +83,12 @@ namespace Gem.Core
       }
     }
 
+    // The GEM users whose presence the roster follows: all but the phone's own account (no subscription to oneself).
+    public List<string> OtherUsersPhones()
+    {
+      return DBManager._repository.GetUsersPhones().Where(x => x != _cacheUtils.UserName).ToList();
+    }
+
     public bool CheckSentId(string id)
     {
       lock (_sentIds) return id != null && _sentIds.Contains(id);
@@ -97,7 +103,7 @@ namespace Gem.Core
       }
 
       // Presence of every GEM user known by now (the contact sync may have found some since the login began).
-      _jabberWrapper.UpdateRoaster(DBManager._repository.GetUsersPhones());
+      _jabberWrapper.UpdateRoaster(OtherUsersPhones());
       foreach (var history in _cacheUtils.GetChatHistoryList().Where(x => x.Type == ChatType.GroupChat))
       {
         _jabberWrapper.ConnectToChat(history.Receiver, _cacheUtils.UserName, Since(history.LastMessageDate));
