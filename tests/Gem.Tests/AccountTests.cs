@@ -133,16 +133,37 @@ namespace Gem.Tests
 			}
 		}
 
-		// J6: settings' change number runs the start flow again (Splash), which for a signed-in phone opens a new dashboard.
+		// J6: settings' change number opens the phone-number screen, and back returns to the dashboard still signed in
+		// (a chat goes through and leaving it keeps the app open); a new number, its SMS code and profile then make it
+		// the phone's account on one dashboard: Gina gets a message from the new number, and her reply comes back.
 		[Fact]
-		public void ChangeNumberRunsTheStartFlow()
+		public void ChangeNumberFromSettings()
 		{
 			using (var phone = new AppPhone())
+			using (var gina = new AppPhone())
 			{
-				phone.SignUp(AppPhone.NewNumber(), "Finn");
+				phone.WaitFor("#etPhoneNumberHome");
+				phone.Run("contact add Gina " + gina.SignUp(AppPhone.NewNumber(), "Gina"));
+				string account = phone.SignUp(AppPhone.NewNumber(), "Finn");
 				phone.Run("tab 3");
-				Assert.Contains("0 \"Chats\" (selected)", phone.Run("click change_code_button"));
-				Assert.DoesNotContain("crash", phone.Screen);
+				Assert.Contains("== HomeActivity", phone.Run("click change_code_button"));
+				Assert.Contains("== DashboardActivity", phone.Run("back"));
+				ChatTests.OpenChat(phone, "Gina");
+				phone.Send("j6 before");
+				gina.WaitFor("\"" + account + "\" \"j6 before\"");
+				Assert.Contains("== DashboardActivity", phone.Run("back"));
+				phone.Run("tab 3");
+				phone.Run("click change_code_button");
+				account = phone.SignUp(AppPhone.NewNumber(), "Fred");
+				ChatTests.OpenChat(phone, "Gina");
+				phone.Send("j6 after");
+				gina.WaitFor("\"" + account + "\" \"j6 after\"");
+				string line = "TextView #tvLastMessage \"j6 after\"";
+				gina.Run("item lvChats " + AppPhone.Item(gina.WaitFor(line), line));
+				gina.Send("j6 reply");
+				phone.WaitFor("#chatSmsText \"j6 reply\"");
+				Assert.Contains("== DashboardActivity", phone.Run("back"));
+				Assert.Contains("(no activity)", phone.Run("back"));
 			}
 		}
 	}

@@ -76,7 +76,7 @@ namespace Gem.Tests
 			return phone.Run("item lvContacts " + AppPhone.Item(phone.Screen, line));
 		}
 
-		static string OpenChat(AppPhone phone, string name)
+		internal static string OpenChat(AppPhone phone, string name)
 		{
 			OpenContact(phone, name);
 			phone.Run("click btnSendMessage");

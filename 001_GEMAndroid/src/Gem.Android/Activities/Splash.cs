@@ -30,7 +30,11 @@ namespace Gem.Droid
 
             Instance = this;
 
-            if (!FirstLaunch)
+            if (Intent.GetBooleanExtra(GemConstants.EditFlag, false))
+            {
+                StartActivity(typeof(HomeActivity)); // settings' change number: a new number over the open dashboard
+            }
+            else if (!FirstLaunch)
             {
                 if(IsOnline())
                 {

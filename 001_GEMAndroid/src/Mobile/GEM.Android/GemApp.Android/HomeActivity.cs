@@ -139,6 +139,11 @@ namespace Gem.Droid
 
         public override void OnBackPressed()
         {
+            if (DashboardActivity.Instance != null)
+            {
+                Finish(); // from settings' change number, no new number: back to the dashboard, still signed in
+                return;
+            }
             Logout();
             MoveTaskToBack(true);
             _jabberWrapper.CloseConnectionLogin();
@@ -298,6 +303,11 @@ namespace Gem.Droid
                 var isOnline = GemApp.Bootstrapper.Resolve<CacheUtils>().IsOnline;
                 if (isOnline)
                 {
+                    if (DashboardActivity.Instance != null)
+                    {
+                        DashboardActivity.Instance.Finish(); // a new number: the signed-in account's dashboard and chat session end
+                        Logout();
+                    }
                     ThreadPool.QueueUserWorkItem(CheckUserSignedIn);
                 }
                 else
