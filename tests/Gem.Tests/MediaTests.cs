@@ -57,6 +57,16 @@ namespace Gem.Tests
 			return int.Parse(Regex.Matches(screen, "\\[(\\d+)\\][^\\n]*" + Regex.Escape(text)).Last().Groups[1].Value);
 		}
 
+		// Polls until the screen has count lines with this text, and returns the list items N of those lines.
+		static int[] Rows(AppPhone phone, string text, int count)
+		{
+			for (var end = DateTime.Now.AddSeconds(20); Regex.Matches(phone.Screen, Regex.Escape(text)).Count < count && DateTime.Now < end; )
+				phone.Run("wait 200");
+			var rows = Regex.Matches(phone.Screen, "\\[(\\d+)\\][^\\n]*" + Regex.Escape(text)).Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+			Assert.Equal(count, rows.Length);
+			return rows;
+		}
+
 		// Runs command; if its view is not shown, clicks open first (the panel that shows it) and runs it again.
 		static string Press(AppPhone phone, string open, string command)
 		{
@@ -97,17 +107,25 @@ namespace Gem.Tests
 			bob.WaitFor("#IvImageMessage image=30x40 bitmap");
 		}
 
-		// J22, J23: a file is uploaded in chunks and sent with its name; the peer's tap downloads the same bytes and opens them.
+		// J22, J23: a file is uploaded in chunks and sent with its name; the peer's tap downloads the same bytes and opens them;
+		// two files of one name each open their own.
 		[Fact]
 		public void FileIsSentAndOpened()
 		{
-			var text = System.Text.Encoding.ASCII.GetBytes(string.Concat(Enumerable.Range(0, 4000).Select(i => "line " + i + "\n")));
-			Press(alice, "ivOpenActionsTab", "click btnFile");
-			alice.Run("pick " + Make(alice, "notes-19.txt", text));
-			bob.Run("item lvChat " + Last(bob.WaitFor("#chatFileName \"notes-19.txt\""), "#chatFileName \"notes-19.txt\""));
-			string file = Regex.Match(bob.WaitFor("intent: android.intent.action.VIEW file:"), "VIEW file:/+(\\S+)").Groups[1].Value;
-			Assert.EndsWith("notes-19.txt", file);
-			Assert.Equal(text, File.ReadAllBytes("/" + file));
+			var texts = new[] { string.Concat(Enumerable.Range(0, 4000).Select(i => "line " + i + "\n")), "plan version two\n" }
+				.Select(System.Text.Encoding.ASCII.GetBytes).ToArray();
+			for (int i = 0; i < 2; i++)
+			{
+				Press(alice, "ivOpenActionsTab", "click btnFile");
+				alice.Run("pick " + Make(alice, "plan.txt", texts[i]));
+				Rows(bob, "#chatFileName \"plan.txt\"", i + 1);
+			}
+			foreach (int i in new[] { 0, 1, 0 })
+			{
+				bob.Run("item lvChat " + Rows(bob, "#chatFileName \"plan.txt\"", 2)[i]);
+				string file = Regex.Match(bob.WaitFor("intent: android.intent.action.VIEW file:"), "VIEW file:/+(\\S+)").Groups[1].Value;
+				Assert.Equal(texts[i], File.ReadAllBytes("/" + file));
+			}
 		}
 
 		// J24, J25: no location fix: an error; else the location is sent with a note, or alone; a tap opens the map there.
@@ -127,23 +145,35 @@ namespace Gem.Tests
 			Assert.Contains("geo:48.85,2.35?q=48.85%2C2.35&z=16", alice.Run("item lvChat " + Last(alice.Screen, "image=icon_location")));
 		}
 
-		// J27, J28: hold to record, release, listen, send; the peer downloads the same recording and plays it.
+		// J27, J28: hold to record, release, listen, send, twice while the peer is on the dashboard; when the peer opens the
+		// chat, each message downloads its own recording and plays it.
 		[Fact]
 		public void VoiceMessageIsRecordedSentAndPlayed()
 		{
-			Press(alice, "ivSendMessage", "touch tvHoldAndTalk down");
-			alice.Run("wait 1200");
-			alice.Run("touch tvHoldAndTalk up");
-			alice.WaitFor("#btnSendVoice \"\"\n");
-			Assert.Contains("#btnSendVoice \"\" invisible", alice.Run("click btnPlayStopVoice"));
-			alice.WaitFor("#btnSendVoice \"\"\n");
-			alice.Run("click btnSendVoice");
-			int n = Last(bob.WaitFor("#IvChatPlayStop image=play"), "#IvChatPlayStop image=play");
-			Assert.Contains("#IvChatPlayStop image=pause", bob.Run("click lvChat/" + n + "/IvChatPlayStop"));
-			bob.WaitFor("#IvChatPlayStop image=play");
-			var recorded = File.ReadAllBytes(Path.Combine(alice.Data, "sdcard", "Download", "GEM", "tmp_voice_message_0.amr"));
-			Assert.True(recorded.Length > 1000);
-			Assert.Equal(recorded, File.ReadAllBytes(Directory.GetFiles(Path.Combine(bob.Data, "sdcard"), "*.amr", SearchOption.AllDirectories).Single()));
+			bob.Run("back");
+			var recorded = new byte[2][];
+			for (int i = 0; i < 2; i++)
+			{
+				Press(alice, "ivSendMessage", "touch tvHoldAndTalk down");
+				alice.Run("wait " + 1200 * (i + 1));
+				alice.Run("touch tvHoldAndTalk up");
+				alice.WaitFor("#btnSendVoice \"\"\n");
+				Assert.Contains("#btnSendVoice \"\" invisible", alice.Run("click btnPlayStopVoice"));
+				alice.WaitFor("#btnSendVoice \"\"\n");
+				recorded[i] = File.ReadAllBytes(Path.Combine(alice.Data, "sdcard", "Download", "GEM", "tmp_voice_message_0.amr"));
+				alice.Run("click btnSendVoice");
+				bob.WaitFor("#tvUnseenMessages \"" + (i + 1) + "\"");
+			}
+			Assert.True(recorded[0].Length > 1000);
+			bob.Run("item lvChats 0");
+			bob.WaitGone("] View\n"); // the line over the new messages, gone once they are seen
+			foreach (int n in Rows(bob, "#IvChatPlayStop image=play\n", 2))
+			{
+				Assert.Matches("\\[" + n + "\\][^\\n]*#IvChatPlayStop image=pause", bob.Run("click lvChat/" + n + "/IvChatPlayStop"));
+				bob.WaitGone("#IvChatPlayStop image=pause");
+			}
+			Assert.Equal(recorded, Directory.GetFiles(Path.Combine(bob.Data, "sdcard"), "*.amr", SearchOption.AllDirectories)
+				.Select(File.ReadAllBytes).OrderBy(b => b.Length));
 		}
 
 		// J29: one tab per sticker pack from GemServer; a tap sends the sticker, which the peer shows.

@@ -371,15 +371,15 @@ namespace Gem.Droid
 							holder.ivPlayStop.SetOnClickListener (this);
 							if (!GemApp.Bootstrapper.Resolve<CacheUtils>().CheckFileDownloadedList (localPath)) {
 								handler.Post (() => {
-									if (!App._file.Exists () && !GemApp.Bootstrapper.Resolve<CacheUtils>().CheckFileRequestList (mes.Image)) {
+									if (!File.Exists (localPath) && !GemApp.Bootstrapper.Resolve<CacheUtils>().CheckFileRequestList (mes.Image)) {
 										GemApp.Bootstrapper.Resolve<CacheUtils>().AddToFileRequestList (mes.Image);
 										BitmapUtils.GetFileFromUrlWithCancellation ((s, e) => {
 										}, (data) => {
 
 											if (data != null) {
 												try {
-													File.WriteAllBytes (App._file.Path, data);
-													GemApp.Bootstrapper.Resolve<CacheUtils>().AddToFileDownloadedList (App._file.Path);
+													File.WriteAllBytes (localPath, data);
+													GemApp.Bootstrapper.Resolve<CacheUtils>().AddToFileDownloadedList (localPath);
 													ctx.RunOnUiThread (() => {
 														NotifyDataSetChanged ();
 													});

@@ -11,8 +11,9 @@ using Android.Widget;
 namespace Gem.Droid
 {
     /// <summary>
-    /// Shows a received file: downloads GemConstants.FileUrl to the device's downloads as GemConstants.FileName
-    /// (once) and opens it with the device.
+    /// Shows a received file: downloads GemConstants.FileUrl to the device's downloads (once, under the URL's last
+    /// segment, as ImagePreview keeps pictures, so two files of one name keep their own copies) and opens it with the
+    /// device; the name shown is GemConstants.FileName.
     /// </summary>
     [Activity(Label = "FileView", Theme = "@android:style/Theme.Holo.Light.NoActionBar")]
     public class FileView : BaseActivity
@@ -53,7 +54,7 @@ namespace Gem.Droid
             {
                 dir.Mkdirs();
             }
-            file = new Java.IO.File(dir, fileName);
+            file = new Java.IO.File(dir, System.IO.Path.GetFileName(fileUrl));
             if (file.Exists())
             {
                 OpenFile();
