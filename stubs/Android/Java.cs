@@ -111,6 +111,19 @@ namespace Java.Lang
 		}
 	}
 
+	// A Java class, named by the binding type it stands for.
+	public partial class Class : Object
+	{
+		internal readonly Type Type;
+
+		Class(Type type)
+		{
+			Type = type;
+		}
+
+		public static Class FromType(Type type) => new Class(type);
+	}
+
 	public static partial class JavaSystem
 	{
 		public static long CurrentTimeMillis()

@@ -411,6 +411,12 @@ namespace Android.Graphics.Drawables
 			Bounds = new Rect(left, top, right, bottom);
 		}
 
+		// Kept by its source name, e.g. an asset's path (nothing is decoded).
+		public static Drawable CreateFromStream(Stream stream, string srcName)
+		{
+			return new Drawable(srcName);
+		}
+
 		public override string ToString()
 		{
 			return Name ?? GetType().Name;

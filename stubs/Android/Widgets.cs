@@ -1,5 +1,6 @@
 // Stands in for Mono.Android's Android.Widget (text fields, buttons, images, layouts, lists and
-// grids driven by their adapters, toasts), Android.Text and Android.Views.InputMethods.ImeAction.
+// grids driven by their adapters, toasts), Android.Text (spans kept, ImageSpan) and
+// Android.Views.InputMethods.ImeAction.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,6 +11,7 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Text;
+using Android.Text.Style;
 using Android.Util;
 using Android.Views;
 using Android.Views.InputMethods;
@@ -32,11 +34,23 @@ namespace Android.Views.InputMethods
 
 namespace Android.Text
 {
-	public interface ISpanned : ICharSequence
+	public enum SpanTypes
 	{
+		ExclusiveExclusive = 33
 	}
 
-	public interface IEditable : ISpanned
+	public interface ISpanned : ICharSequence
+	{
+		Java.Lang.Object[] GetSpans(int start, int end, Class type);
+	}
+
+	public interface ISpannable : ISpanned
+	{
+		void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags);
+		void RemoveSpan(Java.Lang.Object what);
+	}
+
+	public interface IEditable : ISpannable
 	{
 	}
 
@@ -47,10 +61,15 @@ namespace Android.Text
 		void OnTextChanged(ICharSequence s, int start, int before, int count);
 	}
 
-	public partial class SpannableString : Java.Lang.Object, ISpanned
+	// Keeps the spans set on it (a copy keeps the source's spans).
+	public partial class SpannableString : Java.Lang.Object, ISpannable
 	{
+		internal readonly List<(Java.Lang.Object What, int Start, int End)> Spans = new List<(Java.Lang.Object, int, int)>();
+
 		public SpannableString(ICharSequence source) : base(source?.ToString() ?? "")
 		{
+			if (source is SpannableString spanned)
+				Spans.AddRange(spanned.Spans);
 		}
 
 		public SpannableString(string source) : base(source ?? "")
@@ -59,11 +78,22 @@ namespace Android.Text
 
 		public int Length() => ToString().Length;
 		public char CharAt(int index) => ToString()[index];
+		public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) => Spans.Add((what, start, end));
+		public void RemoveSpan(Java.Lang.Object what) => Spans.RemoveAll(s => s.What == what);
+
+		public Java.Lang.Object[] GetSpans(int start, int end, Class type)
+		{
+			return Spans.Where(s => s.Start <= end && s.End >= start && type.Type.IsInstanceOfType(s.What)).Select(s => s.What).ToArray();
+		}
 	}
 
 	public partial class SpannableStringBuilder : SpannableString, IEditable
 	{
 		public SpannableStringBuilder(string text) : base(text)
+		{
+		}
+
+		public SpannableStringBuilder(ICharSequence text) : base(text)
 		{
 		}
 	}
@@ -92,6 +122,20 @@ namespace Android.Text
 		}
 
 		public IEditable Editable { get; }
+	}
+}
+
+namespace Android.Text.Style
+{
+	// A picture drawn over the text it spans.
+	public partial class ImageSpan : Java.Lang.Object
+	{
+		public ImageSpan(Drawable d)
+		{
+			Drawable = d;
+		}
+
+		public Drawable Drawable { get; }
 	}
 }
 
@@ -227,13 +271,13 @@ namespace Android.Widget
 			foreach (var w in watchers.ToList())
 				w.BeforeTextChanged(new SpannableString(old), start, before, count);
 			BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(new SpannableString(old), start, before, count));
+			var editable = spanned as IEditable ?? (spanned != null ? new SpannableStringBuilder(spanned) : new SpannableStringBuilder(value));
 			text = value;
-			formatted = spanned;
+			formatted = editable;
 			SelectionStart = SelectionEnd = Math.Min(SelectionStart, value.Length);
 			foreach (var w in watchers.ToList())
 				w.OnTextChanged(TextFormatted, start, before, count);
 			TextChanged?.Invoke(this, new TextChangedEventArgs(TextFormatted, start, before, count));
-			var editable = new SpannableStringBuilder(value);
 			foreach (var w in watchers.ToList())
 				w.AfterTextChanged(editable);
 			AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(editable));
@@ -291,6 +335,9 @@ namespace Android.Widget
 		internal override void Describe(List<string> parts)
 		{
 			parts.Add(Quote(text));
+			var images = (formatted as SpannableString)?.Spans.Where(s => s.What is ImageSpan).OrderBy(s => s.Start).ToList();
+			if (images?.Count > 0)
+				parts.Add("images: " + string.Join(" ", images.Select(s => formatted.ToString().Substring(s.Start, s.End - s.Start) + "=" + ((ImageSpan)s.What).Drawable)));
 			if (text.Length == 0 && Hint != null)
 				parts.Add("hint=" + Quote(Hint));
 			if (Error != null)

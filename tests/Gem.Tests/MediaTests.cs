@@ -158,7 +158,7 @@ namespace Gem.Tests
 		}
 
 		// J30: the smiley panel inserts codes, backspace removes a whole code; the peer shows smileys alone as pictures,
-		// and in a text as their codes.
+		// and in a text as pictures over their codes, as the sender's field does.
 		[Fact]
 		public void SmileysAreInsertedAndSent()
 		{
@@ -168,8 +168,9 @@ namespace Gem.Tests
 			Assert.Contains("#etMessage \"(smile)\"", alice.Run("click llBackspace"));
 			alice.Run("click ivSendMessage");
 			Assert.Matches("#LlAnimatedSmiles\n[^\n]+GifAnimatedView\n", bob.WaitFor("#LlAnimatedSmiles\n"));
-			alice.Send("hi (wink)");
-			bob.WaitFor("#chatSmsText \"hi (wink)\"");
+			Assert.Contains("#etMessage \"hi (wink)\" images: (wink)=Gif/3.gif", alice.Run("type etMessage hi (wink)"));
+			alice.Run("click ivSendMessage");
+			bob.WaitFor("#chatSmsText \"hi (wink)\" images: (wink)=Gif/3.gif");
 		}
 
 		// J31: "+" takes a photo that becomes an emoticon on GemServer and in the panel; a tap sends it to the peer;

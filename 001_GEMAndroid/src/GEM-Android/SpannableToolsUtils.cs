@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Android.Content;
+using Android.Graphics.Drawables;
 using Android.Text;
+using Android.Text.Style;
 
 namespace Gem.Droid
 {
@@ -23,16 +26,41 @@ namespace Gem.Droid
             return !text.Split(',').All(it => Emoticons.Contains(it.Trim()));
         }
 
-        // The text with its smileys, for a text view. Drawing each smiley's picture over its code is the renderer's:
-        // the device stand-in draws no pictures, so the codes are what it shows.
+        // The text with each smiley's picture over its code, for a text view.
         public static Java.Lang.ICharSequence GetSmiledText(Context context, Java.Lang.ICharSequence text)
         {
-            return new SpannableString(text);
+            var spannable = new SpannableString(text);
+            AddSmiles(context, spannable);
+            return spannable;
         }
 
         // The same for the text being typed, in place; the codes stay in the text that is sent.
-        public static void AddSmiles(Context context, IEditable text)
+        public static void AddSmiles(Context context, ISpannable text)
         {
+            foreach (var span in text.GetSpans(0, text.Length(), Java.Lang.Class.FromType(typeof(ImageSpan))))
+            {
+                text.RemoveSpan(span);
+            }
+
+            for (int i = 0; i < Emoticons.Count; i++)
+            {
+                foreach (Match match in Regex.Matches(text.ToString(), Regex.Escape(Emoticons[i])))
+                {
+                    text.SetSpan(new ImageSpan(LoadSmile(context, i)), match.Index, match.Index + match.Length, SpanTypes.ExclusiveExclusive);
+                }
+            }
+        }
+
+        // The smiley's picture, Assets/Gif/<index>.gif, sized for a line of text.
+        static Drawable LoadSmile(Context context, int index)
+        {
+            string name = string.Format("Gif/{0}.gif", index);
+            using (var strm = context.Assets.Open(name))
+            {
+                var drawable = Drawable.CreateFromStream(strm, name);
+                drawable.SetBounds(0, 0, BitmapUtils.dpToPx(20), BitmapUtils.dpToPx(20));
+                return drawable;
+            }
         }
     }
 }
