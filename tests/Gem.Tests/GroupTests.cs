@@ -146,7 +146,7 @@ namespace Gem.Tests
 			NewGroup("G39", "Bob");
 			OpenFromList(bob, "G39");
 			bob.Run("menu settings");
-			Assert.Contains("#cbNotifications \"\"\n", bob.Run("click cbNotifications"));
+			Assert.Contains("#cbNotifications \"Notifications\"\n", bob.Run("click cbNotifications"));
 			bob.Run("menu chatSave");
 			Home(bob);
 			alice.Send("j39 quiet");

@@ -134,9 +134,9 @@ namespace Gem.Tests
 			Press(alice, "ivSendMessage", "touch tvHoldAndTalk down");
 			alice.Run("wait 1200");
 			alice.Run("touch tvHoldAndTalk up");
-			alice.WaitFor("#btnSendVoice \"\"\n");
-			Assert.Contains("#btnSendVoice \"\" invisible", alice.Run("click btnPlayStopVoice"));
-			alice.WaitFor("#btnSendVoice \"\"\n");
+			alice.WaitFor("#btnSendVoice \"Send\"\n");
+			Assert.Contains("#btnSendVoice \"Send\" invisible", alice.Run("click btnPlayStopVoice"));
+			alice.WaitFor("#btnSendVoice \"Send\"\n");
 			alice.Run("click btnSendVoice");
 			int n = Last(bob.WaitFor("#IvChatPlayStop image=play"), "#IvChatPlayStop image=play");
 			Assert.Contains("#IvChatPlayStop image=pause", bob.Run("click lvChat/" + n + "/IvChatPlayStop"));
