@@ -157,16 +157,16 @@ namespace Gem.Tests
 				Press(alice, "ivSendMessage", "touch tvHoldAndTalk down");
 				alice.Run("wait " + 1200 * (i + 1));
 				alice.Run("touch tvHoldAndTalk up");
-				alice.WaitFor("#btnSendVoice \"\"\n");
-				Assert.Contains("#btnSendVoice \"\" invisible", alice.Run("click btnPlayStopVoice"));
-				alice.WaitFor("#btnSendVoice \"\"\n");
+				alice.WaitFor("#btnSendVoice \"Send\"\n");
+				Assert.Contains("#btnSendVoice \"Send\" invisible", alice.Run("click btnPlayStopVoice"));
+				alice.WaitFor("#btnSendVoice \"Send\"\n");
 				recorded[i] = File.ReadAllBytes(Path.Combine(alice.Data, "sdcard", "Download", "GEM", "tmp_voice_message_0.amr"));
 				alice.Run("click btnSendVoice");
 				bob.WaitFor("#tvUnseenMessages \"" + (i + 1) + "\"");
 			}
 			Assert.True(recorded[0].Length > 1000);
 			bob.Run("item lvChats 0");
-			bob.WaitGone("] View\n"); // the line over the new messages, gone once they are seen
+			bob.WaitGone("] TextView \"New messages\"\n"); // the line over the new messages, gone once they are seen
 			foreach (int n in Rows(bob, "#IvChatPlayStop image=play\n", 2))
 			{
 				Assert.Matches("\\[" + n + "\\][^\\n]*#IvChatPlayStop image=pause", bob.Run("click lvChat/" + n + "/IvChatPlayStop"));
