@@ -126,7 +126,9 @@ namespace Android.App
 			InBackground = false;
 			if (intent.Component == null)
 			{
-				// Another app's activity: it stays pending until the launcher answers it (pick).
+				// Another app's activity: the top one pauses until that app ends (back, or the pick that answers it).
+				if (Top != null && Top.Resumed)
+					Pause(Top);
 				PendingIntent = intent;
 				PendingCaller = caller;
 				PendingRequestCode = requestCode;
@@ -229,6 +231,18 @@ namespace Android.App
 			if (top && Top != null)
 				Show(Top);
 			Destroy(a);
+		}
+
+		// The other app ends: its answer goes to the activity that asked, then the top activity resumes.
+		internal static void EndOtherApp(Result resultCode, Intent data)
+		{
+			var caller = PendingCaller;
+			PendingIntent = null;
+			PendingCaller = null;
+			if (caller != null && PendingRequestCode >= 0 && !caller.Destroyed)
+				caller.OnActivityResult(PendingRequestCode, resultCode, data);
+			if (Top != null && !Top.Resumed && !Top.IsFinishing)
+				Resume(Top);
 		}
 
 		internal static void MoveToBack()
@@ -423,7 +437,9 @@ namespace Android.App
 					break;
 				case "back":
 					var open = Device.Shown.LastOrDefault();
-					if (Device.ContextMenu != null)
+					if (Device.PendingIntent != null)
+						Device.EndOtherApp(Result.Canceled, null);
+					else if (Device.ContextMenu != null)
 						Device.ContextMenu = null;
 					else if (open != null)
 					{

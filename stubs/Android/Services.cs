@@ -106,12 +106,7 @@ namespace Android.App
 				data = new Intent().SetData(MediaIndex.UriOf(path));
 			else
 				throw new CommandException("the pending request (" + intent + ") takes no file");
-			var caller = Device.PendingCaller;
-			int requestCode = Device.PendingRequestCode;
-			Device.PendingIntent = null;
-			Device.PendingCaller = null;
-			if (caller != null && requestCode >= 0 && !caller.Destroyed)
-				caller.OnActivityResult(requestCode, Result.Ok, data);
+			Device.EndOtherApp(Result.Ok, data);
 		}
 	}
 

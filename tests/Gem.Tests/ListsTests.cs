@@ -40,11 +40,11 @@ namespace Gem.Tests
 		}
 
 		// A GEM account made on GemServer alone (no phone, no chat account).
-		static string NewAccount()
+		static string NewAccount(string nickname = "Bob")
 		{
 			string account = "1" + AppPhone.NewNumber(), raw;
 			var sent = RestApiHelper.Instance.SendCode(account, "1", "1.0");
-			RestApiHelper.Instance.SingUp(account, "Bob", "test", "test-device", "1.0", AppPhone.SmsCode(account), sent.data.guid, out raw);
+			RestApiHelper.Instance.SingUp(account, nickname, "test", "test-device", "1.0", AppPhone.SmsCode(account), sent.data.guid, out raw);
 			return account;
 		}
 
@@ -92,28 +92,31 @@ namespace Gem.Tests
 			}
 		}
 
-		// J9: clearing a chat from the chat list's context menu empties it; its entry stays.
+		// J9: clearing a chat from the chat list's context menu empties it and its unseen count; its entry stays.
 		[Fact]
 		public void ClearChatKeepsItsEntry()
 		{
-			gina.Run("tab 1");
-			gina.Run("click filterGemBtn");
-			gina.Run("item lvContacts 0");
-			gina.Run("click btnSendMessage");
-			gina.Send("to be cleared");
-			gina.Run("back");
-			gina.Run("tab 0");
-			Assert.Contains("\"to be cleared\"", gina.WaitFor("#tvContactName \"Bob\""));
+			using (var hal = new AppPhone())
+			{
+				hal.Run("contact add Gina " + account);
+				hal.SignUp(AppPhone.NewNumber(), "Hal");
+				hal.Run("tab 1");
+				hal.Run("item lvContacts " + AppPhone.Item(hal.WaitFor("\"Gina\""), "TextView #tvContactName \"Gina\""));
+				hal.Run("click btnSendMessage");
+				hal.Send("to be");
+				hal.Send("cleared");
+				gina.Run("tab 0");
+				Assert.Matches("\\[0\\]\\s+TextView #tvUnseenMessages \"2\"", gina.WaitFor("#tvLastMessage \"cleared\""));
+			}
 			Assert.Contains("0 \"Delete chat\"", gina.Run("contextmenu lvChats 0"));
-			Assert.Contains("#tvLastMessage \"\"", gina.Run("menu 0"));
-			Assert.Contains("#tvContactName \"Bob\"", gina.Screen);
-			Assert.DoesNotContain("to be cleared", gina.Run("item lvChats 0"));
+			Assert.Matches("\\[0\\]\\s+TextView #tvLastMessage \"\"\\s+(\\[0\\].*\\s+)*\\[0\\]\\s+TextView #tvUnseenMessages \"0\" gone", gina.Run("menu 0"));
+			Assert.DoesNotContain("cleared", gina.Run("item lvChats 0"));
 			Assert.Contains("== ChatActivity", gina.Screen);
 			gina.Run("back");
 		}
 
 		// J10, J52: the phone book merged with the GEM users GemServer's sync found: "GEM" shows Bob only, "all" both,
-		// search by name; the add button opens the device's add-contact screen.
+		// search by name; the add button opens the device's add-contact screen, and a GEM user added there shows on return.
 		[Fact]
 		public void ContactsFilterAndSearch()
 		{
@@ -126,15 +129,31 @@ namespace Gem.Tests
 			Assert.DoesNotContain("\"Bob\"", gina.Run("type etSearchContact ze"));
 			Assert.Contains("#tvContactName \"Zed\"", gina.Screen);
 			Assert.Contains("intent: com.android.contacts.action.SHOW_OR_CREATE_CONTACT", gina.Run("click btnAddContact"));
+			gina.Run("contact add Eve " + NewAccount("Eve"));
+			gina.Run("back");
+			Assert.Contains("#tvContactName \"Eve\"", gina.Run("click filterAllBtn"));
+			gina.Run("click filterGemBtn");
+			gina.WaitFor("#tvContactName \"Eve\"");
 		}
 
-		// J11: a GEM contact's details offer message (the chat) and group message (the members, the contact checked); a
-		// contact not on GEM offers the invitation (the referral screen).
+		// J11: a GEM contact's details offer message (the chat) and group message (the members, the contact checked), also
+		// for a contact whose second number is on GEM; a contact not on GEM offers the invitation (the referral screen).
 		[Fact]
 		public void ContactDetailsOfferChatOrInvitation()
 		{
 			gina.Run("tab 1");
-			gina.Run("click filterAllBtn");
+			gina.Run("click btnAddContact");
+			gina.Run("contact add Fay 1" + AppPhone.NewNumber());
+			gina.Run("contact add Fay " + NewAccount("Fiona"));
+			gina.Run("back");
+			gina.Run("click filterGemBtn");
+			gina.WaitFor("#tvContactName \"Fay\"");
+			string all = gina.Run("click filterAllBtn");
+			Assert.Matches("#tvContactName \"Fay\"\\s+\\[\\d+\\]\\s+ImageView #ivMyGem\\r?\\n", all);
+			string fay = gina.Run("item lvContacts " + AppPhone.Item(all, "TextView #tvContactName \"Fay\""));
+			Assert.Contains("TextView \"Fay (Fiona)\"", fay);
+			Assert.Contains("#btnSendInvitation gone", fay);
+			gina.Run("back");
 			string bob = gina.Run("item lvContacts 0");
 			Assert.Contains("RelativeLayout #btnSendGroupMessage", bob);
 			Assert.Contains("#btnSendInvitation gone", bob);
@@ -145,7 +164,7 @@ namespace Gem.Tests
 			Assert.Contains("#checkBox \"\" checked", gina.Run("click btnSendGroupMessage"));
 			Assert.Contains("#TxtName \"Bob\"", gina.Screen);
 			gina.Run("back");
-			string zed = gina.Run("item lvContacts 1");
+			string zed = gina.Run("item lvContacts " + AppPhone.Item(all, "TextView #tvContactName \"Zed\""));
 			Assert.Contains("#llGroupChat gone", zed);
 			Assert.Contains("== ReferalActivity", gina.Run("click btnSendInvitation"));
 			gina.Run("back");

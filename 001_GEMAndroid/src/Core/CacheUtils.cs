@@ -325,7 +325,7 @@ namespace Gem.Core
 
     public void LoadContactList()
     {
-      UpdateContactsFromDevice();
+      lock (_contactList) UpdateContactsFromDevice();
     }
 
     public virtual Contact GetGemUser(string phone)

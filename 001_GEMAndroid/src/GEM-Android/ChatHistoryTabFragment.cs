@@ -81,6 +81,7 @@ namespace Gem.Droid
                 History historyItem = GemApp.Bootstrapper.Resolve<CacheUtils>().GetHistoryListItem(chatHistoryAdapter.GetReceiverName(info.Position));
                 historyItem.LastMessageDate = DateTime.MinValue;
                 historyItem.LastMessageText = "";
+                historyItem.UnseenMessageCount = 0;
                 GemApp.Bootstrapper.Resolve<CacheUtils>().InsertOrUpdateHistoryItem(historyItem);
                 GemApp.Bootstrapper.Resolve<CacheUtils>().UpdateChatHistoryListUI();
             }

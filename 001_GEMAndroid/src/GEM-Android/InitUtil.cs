@@ -32,11 +32,17 @@ namespace Gem.Droid
                     // The phone book's GEM users (J52), shown on the contacts tab once known.
                     GemApp.Bootstrapper.Resolve<RestUtils>().SyncContacts(token);
                     GemApp.Bootstrapper.Resolve<Gem.Jabber.JabberWrapper>().UpdateRoaster(DBManager._repository.GetUsersPhones());
-                    if (ContactsTabFragment.contactsAdapter != null)
-                    {
-                        ContactsTabFragment.contactsAdapter.Refresh(ContactsTabFragment.SelectedFilter, null);
-                    }
+                    RefreshContacts();
                 });
+            }
+        }
+
+        // The contacts tab, if it is there, shows the cache's phone book and GEM users again.
+        public static void RefreshContacts()
+        {
+            if (ContactsTabFragment.contactsAdapter != null)
+            {
+                ContactsTabFragment.contactsAdapter.Refresh(ContactsTabFragment.SelectedFilter, null);
             }
         }
 

@@ -47,7 +47,7 @@ namespace Gem.Droid
             SetContentView(Resource.Layout.ContactDetailsLayout);
 
             var user = GemApp.Bootstrapper.Resolve<CacheUtils>().GetContactFromDevice(Intent.GetStringExtra(GemConstants.ReceiverPhoneNumber));
-            var userGem = GemApp.Bootstrapper.Resolve<CacheUtils>().GetGemUser(Intent.GetStringExtra(GemConstants.ReceiverPhoneNumber));
+            var userGem = GemApp.Bootstrapper.Resolve<CacheUtils>().GetGemUserFromPhones(Intent.GetStringExtra(GemConstants.ReceiverPhoneNumber));
 
             ActionBar.SetDisplayHomeAsUpEnabled(true);
             ActionBar.SetDisplayShowHomeEnabled(false);

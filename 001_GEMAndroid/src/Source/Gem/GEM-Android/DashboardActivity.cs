@@ -33,11 +33,34 @@ namespace Gem.Droid
             }
         }
 
-        // Back from a chat: the chat list shows what was sent there.
+        // Set once the dashboard has been left (a chat, the phone's contacts app).
+        private bool paused;
+
+        // Back from a chat: the chat list shows what was sent there. Back from elsewhere, e.g. the phone's contacts app:
+        // the contacts tab shows the phone book as it is now, and its new GEM users once the server has synced them
+        // (on the first start InitUtil has done both).
         protected override void OnResume()
         {
             base.OnResume();
-            GemApp.Bootstrapper.Resolve<CacheUtils>().UpdateChatHistoryListUI();
+            var cacheUtils = GemApp.Bootstrapper.Resolve<CacheUtils>();
+            cacheUtils.UpdateChatHistoryListUI();
+            if (paused)
+            {
+                cacheUtils.LoadContactList();
+                InitUtil.RefreshContacts();
+                var token = cacheUtils.Token;
+                System.Threading.Tasks.Task.Run(() =>
+                {
+                    GemApp.Bootstrapper.Resolve<RestUtils>().SyncContacts(token);
+                    InitUtil.RefreshContacts();
+                });
+            }
+        }
+
+        protected override void OnPause()
+        {
+            base.OnPause();
+            paused = true;
         }
 
         protected override void OnDestroy()
