@@ -108,6 +108,7 @@ namespace Gem.Tests
 			string file = Regex.Match(bob.WaitFor("intent: android.intent.action.VIEW file:"), "VIEW file:/+(\\S+)").Groups[1].Value;
 			Assert.EndsWith("notes-19.txt", file);
 			Assert.Equal(text, File.ReadAllBytes("/" + file));
+			bob.Run("back");
 		}
 
 		// J24, J25: no location fix: an error; else the location is sent with a note, or alone; a tap opens the map there.
@@ -121,10 +122,12 @@ namespace Gem.Tests
 			alice.Run("dialog positive");
 			bob.Run("item lvChat " + Last(bob.WaitFor("image=icon_location"), "image=icon_location"));
 			Assert.Contains("intent: android.intent.action.VIEW geo:52.52,13.405?q=52.52%2C13.405%28Alice%3AGate%29&z=16", bob.Screen);
+			bob.Run("back");
 			alice.Run("gps 48.85 2.35");
 			Press(alice, "ivOpenActionsTab", "click btnLocation");
 			alice.Run("dialog negative");
 			Assert.Contains("geo:48.85,2.35?q=48.85%2C2.35&z=16", alice.Run("item lvChat " + Last(alice.Screen, "image=icon_location")));
+			alice.Run("back");
 		}
 
 		// J27, J28: hold to record, release, listen, send; the peer downloads the same recording and plays it.

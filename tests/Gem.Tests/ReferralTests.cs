@@ -30,11 +30,13 @@ namespace Gem.Tests
 				phone.Run("dialog positive");
 				phone.Run("item listView 1");
 				Assert.Contains("intent: android.intent.action.SENDTO smsto:%2B" + friend + " sms_body=\"Join me!\"", phone.Run("item lvContacts 0"));
+				phone.Run("back");
 				phone.Run("menu plus");
 				phone.Run("item listView 2");
 				phone.Run("type etName " + other);
 				Assert.Contains("\"Pending (2)\"", phone.Run("dialog positive"));
 				Assert.Contains("smsto:%2B" + other + " sms_body=\"Join me!\"", phone.Run("click smsButton"));
+				phone.Run("back");
 				phone.Run("click rejectButton");
 				Assert.Contains("\"Pending (1)\"", phone.Run("dialog positive"));
 				Assert.Equal(new[] { friend }, api.GetReferals(me).Result.Select(r => r.phone));
@@ -66,6 +68,7 @@ namespace Gem.Tests
 				Assert.Contains("smsto:%2B" + number + " sms_body=\"Join me on GEM", phone.Run("item listView 1"));
 				Assert.Contains("#Nickname \"Ivy\"", phone.Screen);
 				Assert.Contains("#Phone \"" + number + "\"", phone.Screen);
+				phone.Run("back");
 				phone.Run("menu plus");
 				phone.Run("item listView 2");
 				phone.Run("type etName " + number);
