@@ -392,6 +392,7 @@ namespace Android.App
 					int n = int.Parse(rest);
 					if (n < 0 || n >= list.ChildCount)
 						throw new CommandException(arg + " has no item " + n);
+					InView(list, n);
 					if (cmd == "item")
 						list.PerformItemClick(list.GetChildAt(n), n, list.Adapter.GetItemId(n));
 					else
@@ -402,10 +403,14 @@ namespace Android.App
 					if (rest != null && target is AdapterView adapterView)
 					{
 						int i = int.Parse(rest);
+						InView(adapterView, i);
 						Device.OpenContextMenu(adapterView, new AdapterView.AdapterContextMenuInfo(adapterView.GetChildAt(i), i, adapterView.Adapter.GetItemId(i)));
 					}
 					else
 						Device.OpenContextMenu(target, null);
+					break;
+				case "scroll":
+					(Find(arg) as AdapterView ?? throw new CommandException(arg + " is not a list")).ScrollTo(int.Parse(rest));
 					break;
 				case "menu":
 					var menu = Device.ContextMenu ?? top?.OptionsMenu ?? throw new CommandException("no menu");
@@ -453,8 +458,20 @@ namespace Android.App
 			var dialog = Device.Shown.LastOrDefault();
 			var view = dialog != null ? dialog.FindViewById(id) : Device.Top?.FindViewById(id);
 			foreach (var n in path.Skip(1))
-				view = int.TryParse(n, out int i) ? (view as ViewGroup)?.GetChildAt(i) : view?.FindViewById(Res.Id("id", n));
+			{
+				bool child = int.TryParse(n, out int i);
+				if (child && view is AdapterView list)
+					InView(list, i);
+				view = child ? (view as ViewGroup)?.GetChildAt(i) : view?.FindViewById(Res.Id("id", n));
+			}
 			return view ?? throw new CommandException("no view " + name + (dialog != null ? " on the dialog" : " on the screen"));
+		}
+
+		// A finger reaches only the rows in a list's window (`scroll` moves it).
+		static void InView(AdapterView list, int row)
+		{
+			if (row < list.FirstVisiblePosition || row > list.LastVisiblePosition)
+				throw new CommandException("item " + row + " is not in view (rows " + list.FirstVisiblePosition + "-" + list.LastVisiblePosition + ")");
 		}
 
 		static View Pressable(string name)

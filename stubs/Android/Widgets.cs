@@ -611,6 +611,7 @@ namespace Android.Widget
 
 		IListAdapter adapter;
 		View emptyView;
+		int first;
 
 		protected AdapterView(Context context) : base(context) { }
 		protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -629,6 +630,7 @@ namespace Android.Widget
 				adapter = value;
 				if (adapter is BaseAdapter now)
 					now.Changed += Refresh;
+				first = 0;
 				Refresh();
 			}
 		}
@@ -640,11 +642,21 @@ namespace Android.Widget
 		}
 
 		public int Count => adapter?.Count ?? 0;
-		public int FirstVisiblePosition => 0;
-		public int LastVisiblePosition => Count - 1;
-		public virtual void SetSelection(int position) { }
+		public int FirstVisiblePosition => first;
+		public int LastVisiblePosition => Math.Min(first + Rows, Count) - 1;
+		public virtual void SetSelection(int position) => ScrollTo(position);
 
-		// Asks the adapter for every item's view (the stand-in shows them all).
+		// The rows the screen has room for: every item, except in a ListView (ListView.Rows).
+		internal virtual int Rows => Count;
+
+		// Puts row position at the top of the window, or the window at the end when fewer rows follow.
+		internal void ScrollTo(int position)
+		{
+			first = Math.Max(0, Math.Min(position, Count - Rows));
+			OnMoved();
+		}
+
+		// Asks the adapter for every item's view (the stand-in keeps them all; the window stays where it was).
 		void Refresh()
 		{
 			if (!Looper.MainLooper.IsCurrent)
@@ -658,10 +670,10 @@ namespace Android.Widget
 				AddView(adapter.GetView(i, null, this));
 			if (emptyView != null)
 				emptyView.Visibility = n == 0 ? ViewStates.Visible : ViewStates.Gone;
-			OnRefreshed();
+			ScrollTo(first);
 		}
 
-		internal virtual void OnRefreshed()
+		internal virtual void OnMoved()
 		{
 		}
 
@@ -699,6 +711,7 @@ namespace Android.Widget
 		}
 
 		IOnScrollListener scrollListener;
+		bool layoutDue;
 
 		protected AbsListView(Context context) : base(context) { }
 		protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -707,13 +720,32 @@ namespace Android.Widget
 		public ChoiceMode ChoiceMode { get; set; }
 
 
-		public void SetOnScrollListener(IOnScrollListener l) => scrollListener = l;
-		public void SmoothScrollToPosition(int position) => SetSelection(position);
-
-		// Every item is on screen, so each change is a scroll showing all of them.
-		internal override void OnRefreshed()
+		public void SetOnScrollListener(IOnScrollListener l)
 		{
-			scrollListener?.OnScroll(this, 0, Count, Count);
+			scrollListener = l;
+			OnMoved();
+		}
+
+		// Scrolls just far enough to bring the row into the window.
+		public void SmoothScrollToPosition(int position)
+		{
+			if (position > LastVisiblePosition)
+				ScrollTo(position - Rows + 1);
+			else if (position < FirstVisiblePosition)
+				ScrollTo(position);
+		}
+
+		// The window moved or the rows changed: as on a device, the next layout pass (one for all changes made
+		// until then) tells the scroll listener which rows are in the window.
+		internal override void OnMoved()
+		{
+			if (layoutDue)
+				return;
+			layoutDue = true;
+			Post(() => {
+				layoutDue = false;
+				scrollListener?.OnScroll(this, FirstVisiblePosition, LastVisiblePosition - FirstVisiblePosition + 1, Count);
+			});
 		}
 	}
 
@@ -725,6 +757,14 @@ namespace Android.Widget
 
 		public int HeaderViewsCount => 0;
 		public void SetSelectionFromTop(int position, int y) => SetSelection(position);
+
+		// A phone's screen has room for this many rows of a list.
+		internal override int Rows => 8;
+
+		internal override void Describe(List<string> parts)
+		{
+			parts.Add(Count == 0 ? "no rows" : "rows " + FirstVisiblePosition + "-" + LastVisiblePosition + " of " + Count);
+		}
 	}
 
 	public partial class GridView : AbsListView

@@ -30,6 +30,7 @@ namespace Gem.Tests
 				Assert.Contains("error=\"Bad phone number\"", phone.Run("click btnLogin"));
 				Assert.DoesNotContain("dialog", phone.Screen);
 				string germany = Regex.Match(phone.Run("click ivPlus"), "\\[(\\d+)\\] TextView #tvEmoje \"Germany  \\(49\\)\"").Groups[1].Value;
+				phone.Run("scroll lvSettings " + germany);
 				Assert.Contains("#tvCountryCode \"(49)\"", phone.Run("item lvSettings " + germany));
 				string number = AppPhone.NewNumber(), account = "49" + number;
 				phone.Run("click etPhoneNumberHome");

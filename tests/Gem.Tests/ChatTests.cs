@@ -152,21 +152,30 @@ namespace Gem.Tests
 			alice.WaitFor("\"j18 m2\"");
 		}
 
-		// J19: messages that came while the chat was closed are counted unseen; reading them clears the count.
+		// J19: messages that came while the chat was closed are counted unseen. Scrolled up to older ones, a new message
+		// shows the "New messages" banner; its tap shows the last rows, hides it and marks the messages seen (the row
+		// marking the first unseen one goes).
 		[Fact]
 		public void ReadingClearsTheUnseenCount()
 		{
 			Home(bob);
 			OpenChat(alice, "Bob");
-			alice.Send("j19 one");
-			alice.Send("j19 two");
-			string line = "#tvLastMessage \"j19 two\"";
+			for (int i = 1; i <= 9; i++)
+				alice.Send("j19 m" + i);
+			string line = "#tvLastMessage \"j19 m9\"", unseenMark = "\\] View\n";
 			int n = AppPhone.Item(bob.WaitFor(line), "TextView " + line);
 			Assert.Matches("\\[" + n + "\\]\\s+TextView #tvUnseenMessages \"[1-9]\\d*\"\n", bob.Screen);
-			Assert.Equal(1, Count(OpenFromList(bob, "j19 two"), "j19 one"));
-			bob.Run("wait 1500");
+			Assert.Equal(1, Count(OpenFromList(bob, "j19 m9"), "j19 m1"));
+			bob.Run("scroll lvChat 0");
+			alice.Send("j19 new");
+			Assert.Matches(unseenMark, bob.WaitFor("#tvNewMessages \"New messages\"\n"));
+			var rows = Regex.Match(bob.Run("click tvNewMessages"), "#lvChat rows (\\d+)-(\\d+) of (\\d+)").Groups;
+			Assert.Contains("#tvNewMessages \"New messages\" gone", bob.Screen);
+			Assert.Equal(int.Parse(rows[3].Value) - 1, int.Parse(rows[2].Value));
+			Assert.InRange(AppPhone.Item(bob.Screen, "TextView #chatSmsText \"j19 new\""), int.Parse(rows[1].Value), int.Parse(rows[2].Value));
+			Assert.DoesNotMatch(unseenMark, bob.Run("wait 2500"));
 			Home(bob);
-			n = AppPhone.Item(bob.Run("tab 0"), "TextView " + line);
+			n = AppPhone.Item(bob.Run("tab 0"), "TextView " + line.Replace("m9", "new"));
 			Assert.Matches("\\[" + n + "\\]\\s+TextView #tvUnseenMessages \"0\" gone", bob.Screen);
 		}
 
