@@ -162,7 +162,7 @@ namespace Gem.Tests
 			OpenChat(alice, "Bob");
 			for (int i = 1; i <= 9; i++)
 				alice.Send("j19 m" + i);
-			string line = "#tvLastMessage \"j19 m9\"", unseenMark = "\\] View\n";
+			string line = "#tvLastMessage \"j19 m9\"", unseenMark = "\\] TextView \"New messages\"\n";
 			int n = AppPhone.Item(bob.WaitFor(line), "TextView " + line);
 			Assert.Matches("\\[" + n + "\\]\\s+TextView #tvUnseenMessages \"[1-9]\\d*\"\n", bob.Screen);
 			Assert.Equal(1, Count(OpenFromList(bob, "j19 m9"), "j19 m1"));
