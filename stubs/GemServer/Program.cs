@@ -159,7 +159,8 @@ namespace Gem.Server
 				chats = chats.Values.Where(c => c.Phones.Contains(me.Phone)).Select(c => new { id = c.Id, name = c.Name, createdAt = c.CreatedAt, participants = Participants(c) })
 			}));
 
-			// Blobs: chunks of one file (same token, name, container, storage) in order from index 0.
+			// Blobs: chunks of one file (same token, name, container, storage) in order from index 0; the file is served
+			// once the chunk marked isComplete has come.
 			Post(app, "api/Blobs/UploadFileChunks", true, (b, me, host) =>
 			{
 				var key = string.Join("|", Str(b, "token"), Str(b, "fileName"), Str(b, "containerName"), Str(b, "storageName"));
@@ -170,9 +171,11 @@ namespace Gem.Server
 					return Fail(1, "Chunk out of order");
 				var chunk = Bytes(b, "chunkFile");
 				u.Chunks.Add(int.TryParse(Str(b, "chunkSize"), out var size) && size < chunk.Length ? chunk[..size] : chunk);
-				files[u.FileId] = u.Chunks.SelectMany(c => c).ToArray();
 				if (Str(b, "isComplete") == "True")
+				{
+					files[u.FileId] = u.Chunks.SelectMany(c => c).ToArray();
 					uploads.Remove(key);
+				}
 				return Ok(new { blobUrl = host + "files/" + u.FileId, mimeType = Mime(u.FileId), fileGuid = u.FileId });
 			});
 

@@ -119,7 +119,7 @@ namespace Gem.Tests
 		public async Task FileUploadedInChunksIsServedBackByteForByte()
 		{
 			var token = SignUp(NewPhone());
-			// 40960 bytes are two whole chunks, for which the client never says isComplete; the next upload starts anew.
+			// 40960 bytes are two whole chunks, the second of them the last; the file is served once its last chunk is up.
 			foreach (var size in new[] { 40960, 50000 })
 			{
 				var bytes = new byte[size];

@@ -260,7 +260,7 @@ namespace Gem.Rest
                         new KeyValuePair<string, string>("deviceInfo", deviceInfo),
                         new KeyValuePair<string, string>("phoneCode", phoneCode),
                         new KeyValuePair<string, string>("guid", guid),
-                        
+                        new KeyValuePair<string, string>("appVersion", appVersion),
                     });
                     var response = httpClient.PostAsync(SignInWithCodeUrl, content).Result;
                     var res = response.Content.ReadAsStringAsync().Result;
@@ -341,7 +341,7 @@ namespace Gem.Rest
             var uploaded = 0;
 
             int chunkSize = 20480;
-            int chunkCount = (int)(fileSize / chunkSize);
+            int chunkCount = (int)((fileSize + chunkSize - 1) / chunkSize);
             byte[] buffer = new byte[chunkSize];
 
 
@@ -357,7 +357,7 @@ namespace Gem.Rest
                     var progressPercent = (uploaded * 100.0) / fileSize;
                     System.Diagnostics.Debug.WriteLine("uploaded: {0} / {1} = {2}", uploaded, fileSize, progressPercent);
                     progress((int)progressPercent);
-                    if (idx < chunkCount)
+                    if (idx < chunkCount - 1)
                     {
                         result = await this.UploadOneFileChunkAsync(fileName, buffer, numBytesRead, idx, containerName, storageName, token, false);
                         System.Diagnostics.Debug.WriteLine("result from web-api: {0}", result);
