@@ -210,6 +210,23 @@ namespace Gem.Tests
 
 			var profile = await RestApi.GetProfileInfo(phone, Cancellation.Create(CancellationToken.None));
 			Assert.Equal("Carol", profile.data.nickname);
+			Assert.Equal(2, (await RestApi.GetProfileInfo(NewPhone(), Cancellation.Create(CancellationToken.None))).errorMessage.code);
+		}
+
+		[Fact]
+		public async Task RestApiReportsARefusedSignInAndRefreshesAgainAfterAFailedRefresh()
+		{
+			var phone = NewPhone();
+			var sent = await RestApi.SendSms(phone, "1", "1.0", CancellationToken.None);
+			var token = (await RestApi.SingUp(phone, "Dave", "test device", "1.0", AppPhone.SmsCode(phone), sent.data.guid, Cancellation.Create(CancellationToken.None))).data.token;
+			// A phone that is not registered is refused; the refresh then signs in as it, and is refused too.
+			Assert.Equal(2, (await RestApi.SingIn(NewPhone(), token, "test device", "1.0", Cancellation.Create(CancellationToken.None))).errorMessage.code);
+			Assert.True(api.SingOut(token).isSuccess);
+			await Assert.ThrowsAsync<ConnectionTimeoutException>(() => RestApi.GetProfileInfo(phone, Cancellation.Create(CancellationToken.None)));
+
+			token = (await RestApi.SingIn(phone, token, "test device", "1.0", Cancellation.Create(CancellationToken.None))).data.token;
+			Assert.True(api.SingOut(token).isSuccess);
+			Assert.Equal("Dave", (await RestApi.GetProfileInfo(phone, Cancellation.Create(CancellationToken.None))).data.nickname);
 		}
 	}
 }

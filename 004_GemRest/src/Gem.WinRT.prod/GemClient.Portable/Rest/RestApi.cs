@@ -225,9 +225,12 @@ namespace Gem.Rest
                 await Task.Delay(5000);
             }
 
-            if (result != null && result.data != null)
+            if (result != null)
             {
-                tokenTask.SetToken(result.data.token);
+                if (result.data != null)
+                {
+                    tokenTask.SetToken(result.data.token);
+                }
                 System.Diagnostics.Debug.WriteLine("Finish SingIn << ");
                 return result;
             }
@@ -284,10 +287,11 @@ namespace Gem.Rest
             public async void ProcessToken(Func<Task<string>> gettoken)
             {
                 object copy;
+                Task<string> old;
                 bool executing;
                 lock (sync)
                 {
-                    copy = this.tokenTask;
+                    copy = old = this.tokenTask;
                     executing = state != 0;
                     if (!executing) copy = this.tokenTask = gettoken();
                     this.state = 1;
@@ -295,7 +299,17 @@ namespace Gem.Rest
 
                 if (!executing)
                 {
-                    this.SetToken(await (Task<string>)copy);
+                    try
+                    {
+                        this.SetToken(await (Task<string>)copy);
+                    }
+                    catch (Exception)
+                    {
+                        lock (sync)
+                        {
+                            this.tokenTask = old;
+                        }
+                    }
                     lock (sync)
                     {
                         this.state = 0;
@@ -369,7 +383,10 @@ namespace Gem.Rest
                     {
                     }
                 }
-
+                else
+                {
+                    return result;
+                }
             }
             ct--;
 
