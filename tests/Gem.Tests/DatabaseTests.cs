@@ -1,6 +1,7 @@
 using Gem.SQLite.BL;
 using Gem.SQLite.BL.Managers;
 using Gem.SQLite.DAL;
+using Gem.SQLite.DL;
 using Gem.SQLite.DL.SQLite;
 using System;
 using System.Collections.Generic;
@@ -70,6 +71,10 @@ namespace Gem.Tests
 			Assert.Equal(2, db.GetChatHistoryUnseen(Chat).Count);
 			Assert.True(db.CheckMessage(new Message { JabberId = first.JabberId }, Chat));
 			Assert.False(db.CheckMessage(new Message { JabberId = "other" }, Chat));
+			// DBRepository does not pass GetLastChatMessage on, so it is asked of TaskDatabase on the same connection.
+			var tasks = new TaskDatabase(connection, path);
+			Assert.Equal(Start.AddMinutes(2), tasks.GetLastChatMessage(Chat, 0).Stamp);
+			Assert.Equal(Start.AddMinutes(1), tasks.GetLastChatMessage(Chat, 1).Stamp);
 		}
 
 		[Fact]

@@ -123,9 +123,8 @@ namespace Gem.SQLite.DL
 		{
 			lock (locker)
 			{
-				string sql = string.Format("select * from [{0}] order by Id desc limit 10 and rownum > "
-										  + lastRowId + " and rownum < " + lastRowId + 10, EscapeTableName(tableName));
-				var result = database.Query<Message>(sql);
+				string sql = string.Format("select * from [{0}] order by Id desc limit 10 offset ?", EscapeTableName(tableName));
+				var result = database.Query<Message>(sql, lastRowId);
 
 				if (result.Count() > 0)
 				{
