@@ -16,8 +16,8 @@ namespace Gem.DB
         public GemDB(SQLiteAsyncConnection conn)
         {
             _database = conn;
-            _database.CreateTableAsync<GemContact>();
-            _database.CreateTableAsync<GemContactData>();
+            _database.CreateTableAsync<GemContact>().Wait();
+            _database.CreateTableAsync<GemContactData>().Wait();
         }
 
         public Task<List<T>> GetItems<T>(CancellationToken ct)
