@@ -349,7 +349,7 @@ namespace Gem.Server
 			var guid = Guid.NewGuid().ToString();
 			codes[phone] = new[] { code, guid };
 			Console.WriteLine("SMS to " + phone + ": your GEM code is " + code);
-			return Ok(new { phoneRegistered = accounts.ContainsKey(phone), phoneCodeHash = Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(code))), guid });
+			return Ok(new { phoneRegistered = accounts.ContainsKey(phone), guid });
 		}
 
 		// A code is good once, for the phone and guid it was issued with.

@@ -42,7 +42,8 @@ namespace Gem.Tests
 				phone.WaitFor("== RegistrationActivity");
 				phone.WaitGone("Please wait");
 				phone.Run("type etSmsCode " + (code == "12345" ? "54321" : "12345"));
-				Assert.Contains("Wrong SMS code", phone.Run("click btnRegistrationContinue"));
+				phone.Run("click btnRegistrationContinue");
+				phone.WaitFor("Wrong SMS code");
 				phone.Run("type etSmsCode " + code);
 				phone.Run("click btnRegistrationContinue");
 				phone.WaitFor("#etName");
@@ -75,8 +76,9 @@ namespace Gem.Tests
 			}
 		}
 
-		// J2, J3: an existing account's number on an empty phone: XMPP knows it, the code is asked, and it signs in
-		// straight to the dashboard, with no new registration (the profile stays).
+		// J2, J3: an existing account's number on an empty phone: XMPP knows it, the code is asked (a wrong one is
+		// refused), and it signs in straight to the dashboard, with no new registration (the profile stays). The
+		// server checks the code: its reply to a code request tells nothing of the code.
 		[Fact]
 		public void KnownUserSignsInOnANewPhone()
 		{
@@ -92,10 +94,15 @@ namespace Gem.Tests
 				phone.Run("dialog positive");
 				phone.WaitFor("== RegistrationActivity");
 				phone.WaitGone("Please wait");
-				phone.Run("type etSmsCode " + AppPhone.SmsCode(account));
+				string code = AppPhone.SmsCode(account);
+				phone.Run("type etSmsCode " + (code == "12345" ? "54321" : "12345"));
+				phone.Run("click btnRegistrationContinue");
+				phone.WaitFor("Wrong SMS code");
+				phone.Run("type etSmsCode " + code);
 				phone.Run("click btnRegistrationContinue");
 				phone.WaitFor("== DashboardActivity");
 				Assert.Equal("Bob", ServerProfile(account).nickname);
+				Assert.Null(api.RequestCode(account, "1", "test-device", "1.0").data.phoneCodeHash);
 			}
 		}
 

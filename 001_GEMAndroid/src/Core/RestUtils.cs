@@ -37,6 +37,12 @@ namespace Gem.Core
       return Api.SingIn(phone, deviceName, deviceId, appVersion);
     }
 
+    // Signs an existing account in with the SMS code and the guid it was sent with; the server checks the code.
+    public SignInResult SignInWithCode(string phone, string deviceName, string code, string guid, string appVersion)
+    {
+      return Api.SignInWithCode(phone, deviceName, code, guid, appVersion);
+    }
+
     public RequestCode RequestCode(string phone, string countryCode, string deviceId, string appVersion)
     {
       return Api.RequestCode(phone, countryCode, deviceId, appVersion);

@@ -117,41 +117,49 @@ namespace Gem.Droid
                   {
                       if (ValidateSmsCode(etSmsCode.Text))
                       {
-                          if (GetMD5Hash(etSmsCode.Text) == CodeHash)
+                          if (!String.IsNullOrEmpty(GuidString)) // the server checks the code against the guid it was sent with
                           {
                               ShowDialog(Resources.GetString(Resource.String.pleaseWait), Resources.GetString(Resource.String.login_wait), false);
 
                               if (OnlyValidationOfAccount)
                               {
-                                  var responce = GemApp.Bootstrapper.Resolve<RestUtils>().SignIn(UserName, DeviceName(), DeviceUniqueId, AppVersion());
-
-                                  if (responce != null && responce.isSuccess)
+                                  Task.Run(new Action(() =>
                                   {
-                                      CodeSended = false;
-                                      JabberRegistered = true;
-                                      OnlyValidationOfAccount = false;
-                                      Token = responce.data.token;
+                                      var responce = GemApp.Bootstrapper.Resolve<RestUtils>().SignInWithCode(UserName, DeviceName(), etSmsCode.Text, GuidString, AppVersion());
 
-                                      if (String.IsNullOrEmpty(Token))
+                                      RunOnUiThread(() =>
                                       {
-                                          GemApp.Bootstrapper.Resolve<RestUtils>().Exit(Token);
-                                      }
-                                      else
-                                      {
+                                          if (responce != null && responce.isSuccess)
+                                          {
+                                              CodeSended = false;
+                                              JabberRegistered = true;
+                                              OnlyValidationOfAccount = false;
+                                              Token = responce.data.token;
 
-                                          var intent = new Intent(this, typeof(DashboardActivity));
-                                          intent.AddFlags(ActivityFlags.NoAnimation);
-                                          StartActivity(intent);
-                                          HideDialog();
-                                          Finish();
-                                      }
-                                  }
-                                  else
-                                  {
-                                      HideDialog();
-                                  }
+                                              if (String.IsNullOrEmpty(Token))
+                                              {
+                                                  HideDialog();
+                                                  GemApp.Bootstrapper.Resolve<RestUtils>().Exit(Token);
+                                              }
+                                              else
+                                              {
+
+                                                  var intent = new Intent(this, typeof(DashboardActivity));
+                                                  intent.AddFlags(ActivityFlags.NoAnimation);
+                                                  StartActivity(intent);
+                                                  HideDialog();
+                                                  Finish();
+                                              }
+                                          }
+                                          else
+                                          {
+                                              HideDialog();
+                                              Toast.MakeText(this, Resources.GetString(Resource.String.wrong_sms), ToastLength.Short).Show();
+                                          }
+                                      });
+                                  }));
                               }
-                              else if (!JabberRegistered)
+                              else if (!JabberRegistered && !RegistrationApiFlag) // once registered in Jabber here, a new code goes to Register() alone
                               {
                                   RegistrationJabberFlag = true;
                                   _jabberWrapper.RegisterUser(UserName);
@@ -266,12 +274,12 @@ namespace Gem.Droid
                     {
                         GemApp.Bootstrapper.Resolve<InsightsUtils>().Track("RegistrationActivity Get bad sms responce");
 
-                        RunOnUiThread(() =>
+                        RunOnUiThread(async () =>
                         {
                             HideDialog();
 
                             Toast.MakeText(this, Resources.GetString(Resource.String.sms_sending_error), ToastLength.Short).Show();
-                            Task.Delay(1500);
+                            await Task.Delay(1500);
                             var intent = new Intent(this, typeof(HomeActivity));
                             intent.AddFlags(ActivityFlags.NoAnimation);
                             StartActivity(intent);
@@ -320,6 +328,7 @@ namespace Gem.Droid
                 {
                     handler.Post(() =>
                     {
+                        HideDialog();
                         Toast.MakeText(Instance, Resources.GetString(Resource.String.jabber_login_error), ToastLength.Short).Show();
                     });
                 }
@@ -341,7 +350,7 @@ namespace Gem.Droid
                     RunOnUiThread(() =>
                     {
                         HideDialog();
-                        Toast.MakeText(this, Resources.GetString(Resource.String.jabber_register_error), ToastLength.Short).Show();
+                        Toast.MakeText(this, Resources.GetString(Resource.String.wrong_sms), ToastLength.Short).Show();
                     });
                 }
                 else
