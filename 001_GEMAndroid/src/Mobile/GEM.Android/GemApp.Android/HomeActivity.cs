@@ -392,6 +392,12 @@ namespace Gem.Droid
 
                     if (string.IsNullOrEmpty(Token)) //Rest arror: on some phones get Token:"" from request and cant be sent all time
                     {
+                        RunOnUiThread(() =>
+                        {
+                            etPhoneNumber.Enabled = true;
+                            btnContinue.Enabled = true;
+                            HideDialog();
+                        });
                         restUtils.Exit(Token);
                     }
                     else
