@@ -98,7 +98,7 @@ namespace Gem.Droid
                 {
                     try
                     {
-                        GemApp.Bootstrapper.Resolve<RestUtils>().SignOut(((DashboardActivity)Activity).Token);
+                        GemApp.Bootstrapper.Resolve<RestUtils>().SignOut(((DashboardActivity)mContext).Token);
 
                         GemApp.Bootstrapper.Resolve<JabberUtils>().Logout();
 
@@ -118,10 +118,10 @@ namespace Gem.Droid
 
                     Console.WriteLine("if first : " + GemApp.Bootstrapper.Resolve<CacheUtils>().FirstLaunch);
 
-                    Activity.RunOnUiThread(() =>
+                    ((DashboardActivity)mContext).RunOnUiThread(() =>
                     {
-                        ((DashboardActivity)Activity).HideDialog();
-                        ((DashboardActivity)Activity).OnBackPressed();
+                        ((DashboardActivity)mContext).HideDialog();
+                        ((DashboardActivity)mContext).OnBackPressed();
                     });
                 });
             });
