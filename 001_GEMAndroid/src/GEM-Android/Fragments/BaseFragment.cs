@@ -37,14 +37,14 @@ namespace Gem.Droid
         {
             int divierId3 = dialog.Context.Resources.GetIdentifier("android:id/titleDivider", null, null);
             View divider3 = dialog.FindViewById(divierId3);
-            divider3.SetBackgroundColor(Resources.GetColor(Resource.Color.red));
+            divider3?.SetBackgroundColor(Resources.GetColor(Resource.Color.red));
         }
 
         public void SetRedLineAlertDialog(Android.App.AlertDialog dialog)
         {
             int divierId3 = dialog.Context.Resources.GetIdentifier("android:id/titleDivider", null, null);
             View divider3 = dialog.FindViewById(divierId3);
-            divider3.SetBackgroundColor(Resources.GetColor(Resource.Color.red));
+            divider3?.SetBackgroundColor(Resources.GetColor(Resource.Color.red));
         }
     }
 }

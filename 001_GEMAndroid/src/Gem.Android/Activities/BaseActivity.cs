@@ -194,7 +194,7 @@ namespace Gem.Droid
         {
             int titleDividerId = dialog.Context.Resources.GetIdentifier("android:id/titleDivider", null, null);
             View titleDivider = dialog.FindViewById(titleDividerId);
-            titleDivider.SetBackgroundColor(Resources.GetColor(Resource.Color.red));
+            titleDivider?.SetBackgroundColor(Resources.GetColor(Resource.Color.red));
         }
 
         public void SetRedLineAlertDialog(AlertDialog dialog)

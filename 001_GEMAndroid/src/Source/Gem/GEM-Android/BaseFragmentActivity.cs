@@ -58,6 +58,19 @@ namespace Gem.Droid
             _jabberWrapper.GroupChatInviteReceived += InviteChanged;
         }
 
+        protected override void OnDestroy()
+        {
+            AndroidEnvironment.UnhandledExceptionRaiser -= UnhandledExceptionHandler;
+
+            _jabberWrapper.Authenticated -= AuthentificateChanged;
+            _jabberWrapper.Disconnected -= DisconnectChanged;
+            _jabberWrapper.Error -= ErrorChanged;
+            _jabberWrapper.PresenceReceived -= PresenceChanged;
+            _jabberWrapper.GroupChatInviteReceived -= InviteChanged;
+
+            base.OnDestroy();
+        }
+
         private void UnhandledExceptionHandler(object sender, RaiseThrowableEventArgs e)
         {
             Log.Error(TAG, e.Exception + e.Exception.Message + e.Exception.StackTrace);
@@ -86,11 +99,12 @@ namespace Gem.Droid
 		
 		public void ShowDialog(string title, string message)
 		{
+			HideDialog();
 			progressDialog = ProgressDialog.Show(this, title, message, true);
 
 		    int titleDividerId = progressDialog.Context.Resources.GetIdentifier("android:id/titleDivider", null, null);
 		    View titleDivider = progressDialog.FindViewById(titleDividerId);
-            titleDivider.SetBackgroundColor(Resources.GetColor(Resource.Color.tealish));
+            titleDivider?.SetBackgroundColor(Resources.GetColor(Resource.Color.tealish));
 
 
             int alertTitleId = progressDialog.Context.Resources.GetIdentifier("android:id/alertTitle", null, null);
@@ -110,13 +124,13 @@ namespace Gem.Droid
         {
             int titleDividerId = dialog.Context.Resources.GetIdentifier("android:id/titleDivider", null, null);
             View titleDivider = dialog.FindViewById(titleDividerId);
-            titleDivider.SetBackgroundColor(Resources.GetColor(Resource.Color.tealish));
+            titleDivider?.SetBackgroundColor(Resources.GetColor(Resource.Color.tealish));
         }
         public void SetRedLineAlertDialog(AlertDialog dialog)
         {
             int titleDividerId = dialog.Context.Resources.GetIdentifier("android:id/titleDivider", null, null);
             View titleDivider = dialog.FindViewById(titleDividerId);
-            titleDivider.SetBackgroundColor(Resources.GetColor(Resource.Color.tealish));
+            titleDivider?.SetBackgroundColor(Resources.GetColor(Resource.Color.tealish));
         }
 
 
@@ -125,6 +139,7 @@ namespace Gem.Droid
             if (progressDialog!=null)
 			{
 				progressDialog.Cancel();
+				progressDialog = null;
 			}
 		}
 
