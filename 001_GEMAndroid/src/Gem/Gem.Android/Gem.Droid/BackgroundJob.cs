@@ -30,6 +30,11 @@ namespace Gem.Droid
         /// </summary>
 		private Handler handler;
 
+        /// <summary>
+        /// The activity's handlers, removed when the job ends.
+        /// </summary>
+		private EventHandler onDestroying, onStopping, onStarting;
+
         public BackgroundJob (MonitoredActivity activity, Action job, ProgressDialog progressDialog, Handler handler)
 		{
 			this.activity = activity;
@@ -37,16 +42,16 @@ namespace Gem.Droid
 			this.job = job;
 			this.handler = handler;
 
-			activity.Destroying += (sender, e) =>
+			activity.Destroying += onDestroying = (sender, e) =>
 			{
 				cleanUp();
 				handler.RemoveCallbacks(cleanUp);
 			};
-			activity.Stopping += (sender, e) =>
+			activity.Stopping += onStopping = (sender, e) =>
 			{
 				progressDialog.Hide();
 			};
-			activity.Starting += (sender, e) =>
+			activity.Starting += onStarting = (sender, e) =>
 			{
 				progressDialog.Show();
 			};
@@ -91,6 +96,9 @@ namespace Gem.Droid
         /// </summary>
 		private void cleanUp() 
 		{
+			activity.Destroying -= onDestroying;
+			activity.Stopping -= onStopping;
+			activity.Starting -= onStarting;
 			if (progressDialog.Window != null) 
 			{
 				progressDialog.Dismiss();
