@@ -69,9 +69,9 @@ namespace Gem.Droid
 		public static Task WithProgressDialog<T>(this T self, BaseActivity activity, string title, string message, string error = null) where T : Task
 		{
 			var t = UIFactory.StartNew(() => activity.ShowDialog(title, message, false));
-			Task.WhenAll(self, t).ContinueWith(task =>
+			Task.WhenAll(self, t).ContinueWith(async task =>
 				{
-					Thread.Sleep(3000);
+					await Task.Delay(3000);
 					activity.HideDialog();
 
 					if (task.IsFaulted)
