@@ -77,8 +77,7 @@ namespace Gem.Tests
 		}
 
 		// J2, J3: an existing account's number on an empty phone: XMPP knows it, the code is asked (a wrong one is
-		// refused), and it signs in straight to the dashboard, with no new registration (the profile stays). The
-		// server checks the code: its reply to a code request tells nothing of the code.
+		// refused), and it signs in straight to the dashboard, with no new registration (the profile stays).
 		[Fact]
 		public void KnownUserSignsInOnANewPhone()
 		{
@@ -102,7 +101,6 @@ namespace Gem.Tests
 				phone.Run("click btnRegistrationContinue");
 				phone.WaitFor("== DashboardActivity");
 				Assert.Equal("Bob", ServerProfile(account).nickname);
-				Assert.Null(api.RequestCode(account, "1", "test-device", "1.0").data.phoneCodeHash);
 			}
 		}
 

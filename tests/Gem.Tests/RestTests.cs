@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -41,7 +39,7 @@ namespace Gem.Tests
 			var sent = api.SendCode(phone, "1", "1.0");
 			var code = AppPhone.SmsCode(phone);
 			Assert.Equal(5, code.Length);
-			Assert.Equal(Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(code))), sent.data.phoneCodeHash);
+			Assert.Null(sent.data.phoneCodeHash); // the server checks the code; its reply tells nothing of it
 			Assert.False(sent.data.phoneRegistered);
 
 			string raw;
