@@ -395,6 +395,12 @@ namespace Android.App
 						text.SetSelection(text.Text.Length);
 					}
 					break;
+				case "cursor":
+					var edited = Find(arg) as TextView ?? throw new CommandException(arg + " is not a text field");
+					if (!int.TryParse(rest, out int at) || at < 0 || at > edited.Text.Length)
+						throw new CommandException("no position " + rest + " in " + arg);
+					edited.SetSelection(at);
+					break;
 				case "key":
 					if (!Enum.TryParse(rest, true, out ImeAction action))
 						throw new CommandException("no key " + rest);

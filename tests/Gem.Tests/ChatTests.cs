@@ -1,23 +1,30 @@
 using System;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using System.Threading;
+using Gem.Jabber;
+using Gem.SQLite;
+using Gem.SQLite.BL;
 using Xunit;
 
 namespace Gem.Tests
 {
-	// Three signed-up phones for the chat tests: Alice has Bob and Carol in her phone book, Bob and Carol have nobody.
+	// Three signed-up phones for the chat tests: Alice has Bob and Carol in her phone book, Carol has Bob, Bob has nobody.
 	public sealed class ChatPhones : IDisposable
 	{
 		public readonly AppPhone Alice = new AppPhone(), Bob = new AppPhone(), Carol = new AppPhone();
-		public readonly string BobId, CarolId;
+		public readonly string AliceId, BobId, CarolId;
 
 		public ChatPhones()
 		{
 			BobId = Bob.SignUp(AppPhone.NewNumber(), "Bob");
+			Carol.WaitFor("#etPhoneNumberHome");
+			Carol.Run("contact add Bob " + BobId);
 			CarolId = Carol.SignUp(AppPhone.NewNumber(), "Carol");
 			Alice.WaitFor("#etPhoneNumberHome");
 			Alice.Run("contact add Bob " + BobId);
 			Alice.Run("contact add Carol " + CarolId);
-			Alice.SignUp(AppPhone.NewNumber(), "Alice");
+			AliceId = Alice.SignUp(AppPhone.NewNumber(), "Alice");
 		}
 
 		public void Dispose()
@@ -32,12 +39,15 @@ namespace Gem.Tests
 	public class ChatTests : IClassFixture<ChatPhones>
 	{
 		readonly AppPhone alice, bob, carol;
+		readonly string aliceId, bobId;
 
 		public ChatTests(ChatPhones phones)
 		{
 			alice = phones.Alice;
 			bob = phones.Bob;
 			carol = phones.Carol;
+			aliceId = phones.AliceId;
+			bobId = phones.BobId;
 		}
 
 		static int Count(string screen, string text)
@@ -123,6 +133,17 @@ namespace Gem.Tests
 			bob.WaitFor("#tvComposing \"typing...\"\n");
 		}
 
+		// J30 in the text field: backspace after a smiley code inside the text removes the code and keeps the rest.
+		[Fact]
+		public void BackspaceRemovesASmileyCodeInsideTheText()
+		{
+			OpenChat(alice, "Bob");
+			alice.Run("click ivOpenSmileTab");
+			alice.Run("type etMessage j30 (smile) end");
+			alice.Run("cursor etMessage 11");
+			Assert.Contains("#etMessage \"j30  end\"", alice.Run("click llBackspace"));
+		}
+
 		// J17: a text sent with the 5-second timer shows on both phones, then disappears from both.
 		[Fact]
 		public void SelfDestructingTextDisappears()
@@ -138,13 +159,41 @@ namespace Gem.Tests
 			bob.WaitGone("\"j17 secret\"", 15000);
 		}
 
-		// J18: a reopened chat shows its newest ten messages; pulling down loads the older ones.
+		// J17: a text sent with the 10-second timer goes 10 s after sending, also from the chat opened again meanwhile; a
+		// secured text that comes without a timer (here from Bob's other device) stays for the default time.
+		[Fact]
+		public void SelfDestructingTextKeepsItsTime()
+		{
+			OpenChat(alice, "Bob");
+			alice.Run("click etMessage right");
+			alice.Run("item listView 1");
+			var sent = DateTime.Now;
+			alice.Send("j17 ten seconds");
+			var bobElsewhere = new JabberWrapper();
+			var signedIn = new ManualResetEventSlim();
+			bobElsewhere.Authenticated += (s, e) => signedIn.Set();
+			bobElsewhere.Reconnect(bobId, new List<string> { aliceId }, "j17 other device");
+			Assert.True(signedIn.Wait(10000));
+			bobElsewhere.SendMessage(aliceId, MessageUtil.Encode(new MessageClass { Type = Enums.MessageType.Secured, Body = "j17 no timer", Par1 = "" }));
+			alice.WaitFor("\"j17 no timer\"");
+			Assert.Contains("\"j17 no timer\"", alice.Run("wait 1000"));
+			bobElsewhere.CloseConnectionLogin();
+			Home(alice);
+			alice.Run("wait " + Math.Max(0, (int)(sent.AddSeconds(5) - DateTime.Now).TotalMilliseconds));
+			OpenChat(alice, "Bob");
+			alice.WaitGone("\"j17 ten seconds\"", (int)(sent.AddSeconds(13) - DateTime.Now).TotalMilliseconds);
+		}
+
+		// J18: a pull with nothing older keeps one date row for today's messages; a reopened chat shows its newest ten
+		// messages; pulling down loads the older ones.
 		[Fact]
 		public void HistoryLoadsOlderMessages()
 		{
 			OpenChat(alice, "Carol");
 			for (int i = 1; i <= 12; i++)
 				alice.Send("j18 m" + i);
+			alice.Run("click swipe_refresh_layout");
+			Assert.Single(Regex.Matches(alice.Send("j18 m13"), "#chatDate \"Today\""));
 			string screen = OpenChat(alice, "Carol");
 			Assert.Contains("\"j18 m12\"", screen);
 			Assert.DoesNotContain("\"j18 m2\"", screen);
@@ -221,6 +270,17 @@ namespace Gem.Tests
 			Home(bob);
 			bob.Run("tab 1");
 			Assert.Contains("#tvContactName \"Alice\"", bob.Run("click filterAllBtn"));
+		}
+
+		// J35 on a new 1:1 chat: its settings saved after the first message, the chat stays open.
+		[Fact]
+		public void NewChatSettingsAreSaved()
+		{
+			OpenChat(carol, "Bob");
+			carol.Send("j35 first");
+			carol.Run("menu settings");
+			carol.Run("menu chatSave");
+			Assert.Contains("== ChatActivity", carol.Run("wait 500"));
 		}
 
 		// J14 (with J42's group creation): each member's phone shows each group message once.

@@ -85,8 +85,9 @@ namespace Gem.Droid
 		{
 			messages.InsertRange (0, topMessages);
 			if (messages != null && messages.Count () > 0) {
-				dates = topMessages.Select (x => x.message.Stamp.Date).Distinct().ToList();
-				foreach (var date in dates) {
+				var topDates = topMessages.Select (x => x.message.Stamp.Date).Distinct().ToList();
+				dates = dates.Union (topDates).ToList ();
+				foreach (var date in topDates) {
 					var indexer = messages.IndexOf (messages.Where (x => x.message.Stamp.Date == date).First ());
 					var newChatDate = new MessageAdapterItem{ message = new Message{ Stamp = date, Seen = true },
 						chaType = ChatType.Date
@@ -289,7 +290,9 @@ namespace Gem.Droid
 								holder.ivLockRight.Visibility = ViewStates.Visible;
 							}
 							var securitySeconds = GemConstants.SecuritySeconds;
-							int.TryParse (mes.Par1, out securitySeconds);
+							if (!int.TryParse (mes.Par1, out securitySeconds)) {
+								securitySeconds = GemConstants.SecuritySeconds;
+							}
 							if (coment.message.Validity == DateTime.MinValue) {
 								coment.message.Validity = DateTime.Now.AddSeconds (securitySeconds);
 								DBManager._repository.UpdateMessage (coment.message,ChatActivity.Instance.receiverName);
@@ -298,7 +301,7 @@ namespace Gem.Droid
 								Remove (coment);
 								NotifyDataSetChanged ();                                 
 								DBManager._repository.DeleteMessage (coment.message,ChatActivity.Instance.receiverName);
-							}, securitySeconds*1000);
+							}, System.Math.Max (0, (long)(coment.message.Validity - DateTime.Now).TotalMilliseconds));
 							break;
 						case MessageType.Text:
 							holder.llText.Visibility = ViewStates.Visible;

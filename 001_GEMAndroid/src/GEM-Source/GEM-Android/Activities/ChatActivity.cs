@@ -985,7 +985,7 @@ namespace Gem.Droid
                         Receiver = receiverName,
                         Sender = UserName,
                         Stamp = DateTime.Now,
-                        Validity = isSecuredMessage ? DateTime.Now.AddSeconds(30.00) : DateTime.MinValue,
+                        Validity = isSecuredMessage ? DateTime.Now.AddSeconds(secureMessageTimer) : DateTime.MinValue,
                         Text = MessageUtil.Encode(messageClass),
                         Seen = true,
                         Status = MessageStatus.Sending
@@ -1315,6 +1315,8 @@ namespace Gem.Droid
                         }
                         if (requestCode == SettingsId && resultCode == Result.Ok)
                         {
+                            history = history ?? GemApp.Bootstrapper.Resolve<CacheUtils>().GetHistoryListItem(receiverName);
+
                             var cleanHistory = data.GetBooleanExtra(GemConstants.CleanHistory, false);
 
                             if (!cleanHistory)
@@ -1771,7 +1773,7 @@ namespace Gem.Droid
                     messageCount = portionCount;
                 }
 
-                if (lastSeenRowId != 0 && history.UnseenMessageCount > 0)
+                if (lastSeenRowId != 0 && history != null && history.UnseenMessageCount > 0)
                 {
                     tvNewMessages.Visibility = ViewStates.Visible;
                 }
@@ -2234,10 +2236,10 @@ namespace Gem.Droid
                         {
                             etMessage.Text = str.Substring(0, start - emotion.Length + 1);
 
-                            if (start < str.Length - 1)
+                            if (start < str.Length)
                             {
                                 etMessage.Text =
-                                    str.Substring(0, start - ind) + str.Substring(start, str.Length - start);
+                                    str.Substring(0, ind) + str.Substring(start, str.Length - start);
                                 etMessage.SetSelection(start - emotion.Length + 1);
 
                             }
