@@ -543,7 +543,7 @@ namespace Gem.Droid
             });
 
             if (messagesFromDB.Count() < portionCount)
-                mSwipeRefreshLayout.Enabled = false;
+                RunOnUiThread(() => mSwipeRefreshLayout.Enabled = false);
         }
 
         protected override void OnCreate(Bundle bundle)
@@ -776,6 +776,7 @@ namespace Gem.Droid
             }
             catch (Exception)
             {
+                throw;
             }
 
             await Utils.UIFactory.StartNew(() =>
@@ -1224,14 +1225,16 @@ namespace Gem.Droid
                             BitmapFactory.Options options = new BitmapFactory.Options();
                             options.InJustDecodeBounds = true;
 
-                            using (BitmapFactory.DecodeStream(ContentResolver.OpenInputStream(selectedImage), null, options))
+                            using (var boundsStream = ContentResolver.OpenInputStream(selectedImage))
+                            using (BitmapFactory.DecodeStream(boundsStream, null, options))
                             {
                             }
 
                             options.InSampleSize = BitmapUtils.CalculateInSampleSize(options, 800, 800);
                             options.InJustDecodeBounds = false;
 
-                            using (var smallerBitmap = BitmapFactory.DecodeStream(ContentResolver.OpenInputStream(selectedImage), null, options))
+                            using (var imageStream = ContentResolver.OpenInputStream(selectedImage))
+                            using (var smallerBitmap = BitmapFactory.DecodeStream(imageStream, null, options))
                             {
                                 byte[] imageToSend;
 
@@ -1269,7 +1272,7 @@ namespace Gem.Droid
                             {
                             }
 
-                            options.InSampleSize = BitmapUtils.CalculateInSampleSize(options, options.OutWidth, options.OutHeight);
+                            options.InSampleSize = BitmapUtils.CalculateInSampleSize(options, 800, 800);
                             options.InJustDecodeBounds = false;
 
                             options.InScaled = true;
