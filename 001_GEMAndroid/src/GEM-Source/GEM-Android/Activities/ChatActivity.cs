@@ -543,7 +543,7 @@ namespace Gem.Droid
             });
 
             if (messagesFromDB.Count() < portionCount)
-                mSwipeRefreshLayout.Enabled = false;
+                RunOnUiThread(() => mSwipeRefreshLayout.Enabled = false);
         }
 
         protected override void OnCreate(Bundle bundle)
@@ -776,6 +776,7 @@ namespace Gem.Droid
             }
             catch (Exception)
             {
+                throw;
             }
 
             await Utils.UIFactory.StartNew(() =>
@@ -985,7 +986,7 @@ namespace Gem.Droid
                         Receiver = receiverName,
                         Sender = UserName,
                         Stamp = DateTime.Now,
-                        Validity = isSecuredMessage ? DateTime.Now.AddSeconds(30.00) : DateTime.MinValue,
+                        Validity = isSecuredMessage ? DateTime.Now.AddSeconds(secureMessageTimer) : DateTime.MinValue,
                         Text = MessageUtil.Encode(messageClass),
                         Seen = true,
                         Status = MessageStatus.Sending
@@ -1224,14 +1225,16 @@ namespace Gem.Droid
                             BitmapFactory.Options options = new BitmapFactory.Options();
                             options.InJustDecodeBounds = true;
 
-                            using (BitmapFactory.DecodeStream(ContentResolver.OpenInputStream(selectedImage), null, options))
+                            using (var boundsStream = ContentResolver.OpenInputStream(selectedImage))
+                            using (BitmapFactory.DecodeStream(boundsStream, null, options))
                             {
                             }
 
                             options.InSampleSize = BitmapUtils.CalculateInSampleSize(options, 800, 800);
                             options.InJustDecodeBounds = false;
 
-                            using (var smallerBitmap = BitmapFactory.DecodeStream(ContentResolver.OpenInputStream(selectedImage), null, options))
+                            using (var imageStream = ContentResolver.OpenInputStream(selectedImage))
+                            using (var smallerBitmap = BitmapFactory.DecodeStream(imageStream, null, options))
                             {
                                 byte[] imageToSend;
 
@@ -1269,7 +1272,7 @@ namespace Gem.Droid
                             {
                             }
 
-                            options.InSampleSize = BitmapUtils.CalculateInSampleSize(options, options.OutWidth, options.OutHeight);
+                            options.InSampleSize = BitmapUtils.CalculateInSampleSize(options, 800, 800);
                             options.InJustDecodeBounds = false;
 
                             options.InScaled = true;
@@ -1315,6 +1318,8 @@ namespace Gem.Droid
                         }
                         if (requestCode == SettingsId && resultCode == Result.Ok)
                         {
+                            history = history ?? GemApp.Bootstrapper.Resolve<CacheUtils>().GetHistoryListItem(receiverName);
+
                             var cleanHistory = data.GetBooleanExtra(GemConstants.CleanHistory, false);
 
                             if (!cleanHistory)
@@ -1771,7 +1776,7 @@ namespace Gem.Droid
                     messageCount = portionCount;
                 }
 
-                if (lastSeenRowId != 0 && history.UnseenMessageCount > 0)
+                if (lastSeenRowId != 0 && history != null && history.UnseenMessageCount > 0)
                 {
                     tvNewMessages.Visibility = ViewStates.Visible;
                 }
@@ -2234,10 +2239,10 @@ namespace Gem.Droid
                         {
                             etMessage.Text = str.Substring(0, start - emotion.Length + 1);
 
-                            if (start < str.Length - 1)
+                            if (start < str.Length)
                             {
                                 etMessage.Text =
-                                    str.Substring(0, start - ind) + str.Substring(start, str.Length - start);
+                                    str.Substring(0, ind) + str.Substring(start, str.Length - start);
                                 etMessage.SetSelection(start - emotion.Length + 1);
 
                             }
