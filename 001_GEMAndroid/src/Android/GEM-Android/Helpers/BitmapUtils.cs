@@ -67,8 +67,8 @@ namespace Gem.Droid {
       paint.Dither = true;
       canvas.DrawARGB(0, 0, 0, 0);
       paint.Color = Color.ParseColor("#BAB399");
-      canvas.DrawCircle((int)(bmp.Width / 2) + 0.7f, (int)(bmp.Height / 2) + 0.7f,
-          (int)(bmp.Width / 2) + 0.1f, paint);
+      canvas.DrawCircle((int)(output.Width / 2) + 0.7f, (int)(output.Height / 2) + 0.7f,
+          (int)(output.Width / 2) + 0.1f, paint);
       paint.SetXfermode(new PorterDuffXfermode(PorterDuff.Mode.SrcIn));
       canvas.DrawBitmap(bmp, rect, rect, paint);
 
@@ -127,8 +127,8 @@ namespace Gem.Droid {
       paint.Dither = true;
       canvas.DrawARGB(0, 0, 0, 0);
       paint.Color = Color.ParseColor("#BAB399");
-      canvas.DrawCircle((int)(bmp.Width / 2) + 0.7f, (int)(bmp.Height / 2) + 0.7f,
-          (int)(bmp.Width / 2) + 0.1f, paint);
+      canvas.DrawCircle((int)(output.Width / 2) + 0.7f, (int)(output.Height / 2) + 0.7f,
+          (int)(output.Width / 2) + 0.1f, paint);
       paint.SetXfermode(new PorterDuffXfermode(PorterDuff.Mode.SrcIn));
       canvas.DrawBitmap(bmp, rect, rect, paint);
 
