@@ -82,6 +82,8 @@ namespace Gem.Droid
 
           client.DownloadDataCompleted += (sender, e) =>
           {
+            if (e.Cancelled)
+              return;
             try
             {
               data = e.Result;
@@ -98,7 +100,8 @@ namespace Gem.Droid
           {
             if (action != null)
               action(sender, e);
-            ct.ThrowIfCancellationRequested();
+            if (ct.IsCancellationRequested)
+              client.CancelAsync();
           };
 
           client.DownloadDataAsync(new Uri(url));
