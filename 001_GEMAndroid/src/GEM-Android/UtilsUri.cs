@@ -39,8 +39,14 @@ namespace Gem.Droid
 				// DownloadsProvider
 				else if (isDownloadsDocument(uri)) {
 					string id = DocumentsContract.GetDocumentId(uri);
+					// Newer versions give "raw:" and the path, or an id that is not a plain number (e.g. "msf:12").
+					if (id.StartsWith("raw:"))
+						return id.Substring(4);
+					long number;
+					if (!long.TryParse(id, out number))
+						return getDataColumn(context, uri, null, null);
                     Uri contentUri = ContentUris.WithAppendedId(
-						Uri.Parse("content://downloads/public_downloads"), long.Parse(id));
+						Uri.Parse("content://downloads/public_downloads"), number);
 
 					return getDataColumn(context, contentUri, null, null);
 				}
@@ -57,6 +63,8 @@ namespace Gem.Droid
 						contentUri = MediaStore.Video.Media.ExternalContentUri;
 					} else if ("audio".Equals(type)) {
 						contentUri = MediaStore.Audio.Media.ExternalContentUri;
+					} else {
+						return getDataColumn(context, uri, null, null);
 					}
 
 					string selection = "_id=?";
