@@ -110,6 +110,7 @@ namespace Gem.Droid
 			}
 			catch (Exception ex)
 			{
+				Log.Error("GifAnimatedView", ex.ToString());
 				SetMovie(null);
 			}
 		}
@@ -128,6 +129,12 @@ namespace Gem.Droid
 			movieHeight = movie.Height();
 
 			await Task.Yield();
+
+			// Cleanup or another SetMovie ran meanwhile: that one decides the bitmap
+			if (movie != m || tmpBitmap != null)
+			{
+				return;
+			}
 
 			tmpBitmap = Android.Graphics.Bitmap.CreateBitmap(movieWidth, movieHeight, Bitmap.Config.Argb8888);
 			tmpCanvas = new Canvas(tmpBitmap);
