@@ -26,6 +26,13 @@ namespace Gem.Droid
         {
             base.OnCreate(bundle);
 
+            // Recreated while the camera is open: its picture goes to the file asked for then.
+            if (bundle != null)
+            {
+                file = new Java.IO.File(bundle.GetString("file"));
+                return;
+            }
+
             var dir = new Java.IO.File(
                 Android.OS.Environment.GetExternalStoragePublicDirectory(
                     Android.OS.Environment.DirectoryPictures), Resources.GetString(Resource.String.appName));
@@ -38,6 +45,12 @@ namespace Gem.Droid
             var intent = new Intent(MediaStore.ActionImageCapture);
             intent.PutExtra(MediaStore.ExtraOutput, Android.Net.Uri.FromFile(file));
             StartActivityForResult(intent, CameraImageId);
+        }
+
+        protected override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            outState.PutString("file", file.Path);
         }
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
