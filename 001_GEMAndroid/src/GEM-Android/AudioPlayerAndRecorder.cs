@@ -48,8 +48,16 @@ namespace Gem.Droid
                     Stop();
                 }
             };
-            started.SetDataSource(path);
-            started.Prepare();
+            try
+            {
+                started.SetDataSource(path);
+                started.Prepare();
+            }
+            catch
+            {
+                started.Release();
+                throw;
+            }
             player = started;
             Start(StatusTypes.Playing);
             started.Start();
@@ -81,7 +89,14 @@ namespace Gem.Droid
 
                 if (recorder != null)
                 {
-                    recorder.Stop();
+                    try
+                    {
+                        recorder.Stop();
+                    }
+                    catch (Exception)
+                    {
+                        // Nothing was recorded: stopped at once, or never started.
+                    }
                     recorder.Release();
                     recorder = null;
                 }
