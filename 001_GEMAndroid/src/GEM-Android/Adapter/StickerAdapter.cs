@@ -76,7 +76,14 @@ namespace Gem.Droid
                     var tempImg = new Java.IO.File(UrlImageViewHelper.GetRealFilePath(url));
                     var b = new byte[(int)tempImg.Length()];
                     var file = new Java.IO.FileInputStream(tempImg);
-                    file.Read(b);
+                    try
+                    {
+                        file.Read(b);
+                    }
+                    finally
+                    {
+                        file.Close();
+                    }
                     
                     cache[url] = BitmapFactory.DecodeByteArray(b, 0, b.Length);
                 }
