@@ -69,7 +69,8 @@ namespace Gem.Droid
         public void GetImage(CancellationToken token)
         {
             CreateDirectoryForPictures();
-            if (!App._file.Exists())
+            var imageFile = new Java.IO.File(App._dir, ImageName);
+            if (!imageFile.Exists())
             {
                 BitmapUtils.GetFileFromUrlWithCancellation((s, e) =>
                     RunOnUiThread(() =>
@@ -84,9 +85,9 @@ namespace Gem.Droid
                             try
                             {
                                 using (var os = new System.IO.FileStream(file.AbsolutePath, System.IO.FileMode.Create))
+                                using (var bitmap = Android.Graphics.BitmapFactory.DecodeByteArray(data, 0, data.Length))
                                 {
-                                    Android.Graphics.BitmapFactory.DecodeByteArray(data, 0, data.Length)
-                                        .Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 50, os);
+                                    bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 50, os);
                                 }
                             }
                             catch (OperationCanceledException)
@@ -95,10 +96,17 @@ namespace Gem.Droid
                             catch (Exception ex)
                             {
                                 Android.Util.Log.Error(tag, ex + ex.Message + ex.StackTrace);
+                                file.Delete();
+                                RunOnUiThread(() =>
+                                {
+                                    HideDialog();
+                                    Finish();
+                                });
+                                return;
                             }
                             RunOnUiThread(() =>
                             {
-                                wvImage.LoadUrl("file:///" + App._file);
+                                wvImage.LoadUrl("file:///" + imageFile);
                                 HideDialog();
                             });
                         }
@@ -117,7 +125,7 @@ namespace Gem.Droid
             {
                 RunOnUiThread(() =>
                 {
-                    wvImage.LoadUrl("file:///" + App._file);
+                    wvImage.LoadUrl("file:///" + imageFile);
                     HideDialog();
                 });
             }
