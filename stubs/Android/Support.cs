@@ -156,6 +156,7 @@ namespace Android.Support.V4.App
 		public virtual void OnCreate(Bundle savedInstanceState) { }
 		public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
 		public virtual void OnDestroy() { }
+		public virtual void OnDestroyView() { }
 		public virtual void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo) { }
 		public virtual bool OnContextItemSelected(IMenuItem item) => false;
 

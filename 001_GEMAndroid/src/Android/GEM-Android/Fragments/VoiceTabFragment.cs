@@ -51,6 +51,12 @@ namespace Gem.Droid {
       disposables.Dispose();
     }
 
+    // The subscriptions are made again with the next view.
+    public override void OnDestroyView() {
+      base.OnDestroyView();
+      disposables.Clear();
+    }
+
     public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) {
       // Use this to return your custom view for this Fragment
       Utils.Init();
