@@ -79,7 +79,8 @@ namespace Gem.Tests
 			Assert.Contains(bobId, members);
 		}
 
-		// J35: a group's settings list its members with their nicknames and online state; a 1:1 chat's have no group rows.
+		// J35: a group's settings list its members with their nicknames and online state, also offline; a 1:1 chat's have no
+		// group rows.
 		[Fact]
 		public void SettingsShowMembers()
 		{
@@ -88,6 +89,12 @@ namespace Gem.Tests
 			Assert.Contains("#tvParticipants \"Participants   (3)\"", alice.WaitFor("#tvNickName \"Carol\""));
 			foreach (var member in new[] { "Alice", "Bob", "Carol" })
 				Assert.Contains("#ivStatus image=status_online_on\n      TextView #tvNickName \"" + member + "\"", alice.WaitFor("status_online_on\n      TextView #tvNickName \"" + member + "\""));
+			alice.Run("back");
+			alice.Run("offline");
+			string offline = alice.Run("menu settings"); // offline, the members known on the phone
+			alice.Run("online");
+			Assert.Contains("#tvParticipants \"Participants   (3)\"", offline);
+			Assert.Contains("#tvNickName \"Bob\"", offline);
 			Home(alice);
 			alice.Run("tab 1");
 			alice.Run("item lvContacts " + AppPhone.Item(alice.Run("click filterGemBtn"), "TextView #tvContactName \"Bob\""));

@@ -209,6 +209,10 @@ namespace Gem.Droid
 						
 					}).Start();
 			}
+			else
+			{
+				ShowParticipants();
+			}
 
           
 			imageViewBackground.SetImageResource(ChangeBackground.imageId[backgroundId]);
@@ -320,7 +324,7 @@ namespace Gem.Droid
 						int participantsCount = 0;
 						if(!string.IsNullOrEmpty(settings.Participants))
 						{
-							participantsCount = settings.Participants.IndexesOf(";").Count()+1;
+							participantsCount = settings.Participants.Split(';').Distinct().Count();
 						}
 						textViewParticipants.Text = string.Format("{0}   ({1})",Resources.GetString(Resource.String.participants),participantsCount);
 						
@@ -374,7 +378,7 @@ namespace Gem.Droid
 									status.SetImageResource(Resource.Drawable.status_online_off);
 								}
                                 status.Visibility = ViewStates.Visible;
-                                textView.Text = contact.Nickname;
+                                textView.Text = !string.IsNullOrEmpty(contact.Nickname) ? contact.Nickname : contact.Phone;
 							}
 							else
 							{
