@@ -122,7 +122,8 @@ namespace Gem.Droid
 
                     int divierId3 = alert.Context.Resources.GetIdentifier("android:id/titleDivider", null, null);
                     View divider3 = alert.FindViewById(divierId3);
-                    divider3.SetBackgroundColor(ReferalActivity.instance.Resources.GetColor(Resource.Color.red));
+                    if (divider3 != null)
+                        divider3.SetBackgroundColor(ReferalActivity.instance.Resources.GetColor(Resource.Color.red));
 
                     break;
                 case Resource.Id.smsButton:
@@ -138,6 +139,7 @@ namespace Gem.Droid
                     }
                     catch(System.Exception ex)
                     {
+                        Toast.MakeText(_activity, Resource.String.sms_sending_error, ToastLength.Short).Show();
                     }
                     break;
             }

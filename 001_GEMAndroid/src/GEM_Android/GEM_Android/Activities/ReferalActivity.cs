@@ -198,7 +198,7 @@ namespace Gem.Droid
 		}
         public void RemoveReferal(string phoneReferal)
 		{
-			RestApiHelper.Instance.RemoveReferal(phoneReferal);
+			Task.Run(() => RestApiHelper.Instance.RemoveReferal(phoneReferal));
 			pendingList.RemoveAll(x => x.phone == phoneReferal);
 			RunOnUiThread(() => {
 				pendingAdapter = new ReferalsPendingListAdapter(instance, pendingList);
@@ -208,8 +208,9 @@ namespace Gem.Droid
 		}
 
         public void AddReferal(string phoneReferal){
+            Task.Run(() => {
 			var response = RestApiHelper.Instance.AddReferal(UserName, phoneReferal);
-            if(response.status == 0){
+            if(response?.status == 0){
                 pendingList.Add(new ReferalItem() { createdAt = DateTime.Now, phone = phoneReferal, signUp = false });
                 RunOnUiThread(() => {
                     pendingAdapter = new ReferalsPendingListAdapter(instance,pendingList);
@@ -221,15 +222,18 @@ namespace Gem.Droid
                     var intent = new Intent (Intent.ActionSendto, uri);
                     intent.PutExtra ("sms_body", ReferalInvitationText ?? Resources.GetString(Resource.String.inviteMessage));
                     StartActivity (intent);
-                }catch(Exception){}
+                }catch(Exception){
+                    GemApp.Bootstrapper.Resolve<TextAndDateUtils>().ShowMessage(Resources.GetString(Resource.String.sms_sending_error));
+                }
             }else{
-				if (response.status == 1)
+				if (response?.status == 1)
 					GemApp.Bootstrapper.Resolve<TextAndDateUtils>().ShowMessage(Resources.GetString(Resource.String.ReferralExist));
 				
-				if (response.status == 2)
+				if (response?.status == 2)
 					GemApp.Bootstrapper.Resolve<TextAndDateUtils>().ShowMessage(Resources.GetString(Resource.String.ReferralWrongPhone));				
             }
 			RunOnUiThread(HideDialog);
+            });
 		}
 	}
 }
