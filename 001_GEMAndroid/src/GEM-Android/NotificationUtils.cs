@@ -62,14 +62,15 @@ namespace Gem.Droid
             }
             else
             {
+                int id = lastId;
                 handler.Post(() =>
                     {
                         lock (notificationLocker)
                         {
                             if (!notifications.ContainsKey(owner))
                             {
-                                notifications.Add(owner, new DataCointainer(lastId, 1, DateTime.Now));
-                                this.manager.Notify(lastId, notification);
+                                notifications.Add(owner, new DataCointainer(id, 1, DateTime.Now));
+                                this.manager.Notify(id, notification);
                             }
                         }
                     });
