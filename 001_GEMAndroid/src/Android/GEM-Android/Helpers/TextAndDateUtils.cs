@@ -22,7 +22,7 @@ namespace Gem.Droid {
 
     public override double GetGMT() {
       Java.Util.TimeZone timeZone = Java.Util.TimeZone.Default;
-      return timeZone.GetOffset(Java.Lang.JavaSystem.CurrentTimeMillis()) / 1000 / 60 / 60;
+      return timeZone.GetOffset(Java.Lang.JavaSystem.CurrentTimeMillis()) / 1000.0 / 60 / 60;
     }
 
     public override void ShowMessage(string message) {
