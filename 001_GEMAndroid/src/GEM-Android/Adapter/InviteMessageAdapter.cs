@@ -45,7 +45,7 @@ namespace Gem.Droid
             checkedIndicatorList = new bool[_inviteList.Count];
 
             if(phone != null && phone != GemApp.Bootstrapper.Resolve<CacheUtils>().UserName)
-                checkedIndicatorList[_inviteList.IndexOf(_inviteList.First(x => x.Phone.Contains(phone)))] = true;
+                checkedIndicatorList[_inviteList.IndexOf(_inviteList.First(x => x.Phone == phone))] = true;
         }
 
         void FillContacts(string ignoreList)
@@ -54,10 +54,10 @@ namespace Gem.Droid
             _inviteList = GemApp.Bootstrapper.Resolve<CacheUtils>().MyGemContactsFromDevice.ToList();
             if (!string.IsNullOrEmpty(ignoreList))
             {
-                _inviteList.RemoveAll(x => ignoreList.Contains(x.Phone));
+                _inviteList.RemoveAll(x => ignoreList.Split(';').Contains(x.Phone));
             }
 
-            _inviteList.RemoveAll(x => x.Phone.Contains(GemApp.Bootstrapper.Resolve<CacheUtils>().UserName));
+            _inviteList.RemoveAll(x => x.Phone == GemApp.Bootstrapper.Resolve<CacheUtils>().UserName);
         }
 
         public override int Count

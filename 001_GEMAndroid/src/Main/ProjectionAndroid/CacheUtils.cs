@@ -535,6 +535,7 @@ namespace Gem.Droid
           }
         } while (cursorContact.MoveToNext());
       }
+      cursorContact.Close();
       var cursorPhone = _context.ContentResolver.Query(uriPhone, projectionPhone, null, null, null);
 
       _contactList.Clear();
@@ -572,7 +573,7 @@ namespace Gem.Droid
             else
             {
               StringBuilder phoneBuilder = new StringBuilder();
-              if (!uq.First().Phone.Contains(contact.Phone))
+              if (!uq.First().Phone.Split(';').Contains(contact.Phone))
               {
                 phoneBuilder.Append(uq.First().Phone);
                 phoneBuilder.Append(";");
@@ -583,6 +584,7 @@ namespace Gem.Droid
           }
         } while (cursorPhone.MoveToNext());
       }
+      cursorPhone.Close();
 
       _contactList.AddRange(unique.OrderBy(x => x.Nickname).ToList());
     }
