@@ -27,5 +27,6 @@ if ! up 5222; then
 	bash stubs/prosody/start.sh "$PROSODY_DIR"
 fi
 
-export GEM_API_URL=http://127.0.0.1:5080/ GEM_CHAT_HOST=127.0.0.1
+# The app trusts Prosody's certificate through its local CA (made by stubs/prosody/start.sh).
+export GEM_API_URL=http://127.0.0.1:5080/ GEM_CHAT_HOST=127.0.0.1 SSL_CERT_FILE="$PWD/stubs/prosody/bin/certs/ca-bundle.crt"
 dotnet stubs/Android.Launcher/bin/Debug/net10.0/Android.Launcher.dll --data "$DATA"

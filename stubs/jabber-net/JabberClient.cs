@@ -1,6 +1,6 @@
 // Stands in for jabber-net's jabber.client.JabberClient as forked for GEM (with XEP-0198 stream management),
 // plus the jabber.connection states, the Jabber.Net enums and the bedrock.collections the wrapper names.
-// Real XMPP over TCP: stream, SASL PLAIN without TLS, XEP-0077 registration, bind, roster and presence,
+// Real XMPP over TCP: stream, STARTTLS, SASL PLAIN, XEP-0077 registration, bind, roster and presence,
 // messages with XEP-0184 receipt requests, XEP-0085 chat states, XEP-0198 enable/ack/resume.
 using System;
 using System.Collections;
@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -20,12 +21,13 @@ namespace jabber.client {
 public class JabberClient {
     private const string NS_STREAM = "http://etherx.jabber.org/streams";
     private const string NS_SASL = "urn:ietf:params:xml:ns:xmpp-sasl";
+    private const string NS_TLS = "urn:ietf:params:xml:ns:xmpp-tls";
     private const string NS_SM = "urn:xmpp:sm:3";
     private const string NS_RECEIPTS = "urn:xmpp:receipts";
 
     public JabberClient() {
         Port = 5222;
-        AutoPresence = AutoRoster = AutoLogin = true;
+        AutoStartTLS = AutoPresence = AutoRoster = AutoLogin = true;
         AutoReconnect = 3;
         State = new BaseState();
         Document = new StanzaDocument();
@@ -38,6 +40,7 @@ public class JabberClient {
     public string NetworkHost { get; set; }
     public int Port { get; set; }
     public int Priority { get; set; }
+    /// <summary>STARTTLS when the server offers it (on by default, as in jabber-net).</summary>
     public bool AutoStartTLS { get; set; }
     public bool AutoPresence { get; set; }
     public bool AutoRoster { get; set; }
@@ -68,7 +71,8 @@ public class JabberClient {
     #endregion
 
     public event Action<object, Exception> OnError;
-    public event RemoteCertificateValidationCallback OnInvalidCertificate { add { } remove { } }
+    /// <summary>Decides on the server's certificate when its chain or host name has errors; none: refused.</summary>
+    public event RemoteCertificateValidationCallback OnInvalidCertificate;
     public event Action<object, string> OnReadText;
     public event Action<object, string> OnWriteText;
     public event Action<object, IQ> OnIQ;
@@ -84,13 +88,13 @@ public class JabberClient {
     private readonly object _writeLock = new object();
     private readonly Dictionary<string, Tuple<XmlElement, Action<IQ>>> _pending = new Dictionary<string, Tuple<XmlElement, Action<IQ>>>();
     private readonly List<string> _unacked = new List<string>();
-    private NetworkStream _stream;
+    private Stream _stream;
     private XmlReader _reader;
     private XmlDocument _inDoc;
     private XmlElement _features;
     private Timer _reconnect;
     private volatile bool _closing;
-    private bool _sasl, _resuming, _sm, _ended;
+    private bool _tls, _sasl, _resuming, _sm, _ended;
     private int _acked;
 
     #region Connection.
@@ -118,7 +122,7 @@ public class JabberClient {
         try {
             lock (_writeLock) {
                 _stream = tcp.GetStream();
-                _sasl = _ended = false;
+                _tls = _sasl = _ended = false;
                 OpenStream();
             }
             State = new ConnectedState();
@@ -256,6 +260,9 @@ public class JabberClient {
         else if (el.LocalName == "features") {
             Features(el);
         }
+        else if (el.NamespaceURI == NS_TLS) {
+            StartTls(el);
+        }
         else if (el.LocalName == "success") {
             _sasl = true;
             OpenStream();
@@ -279,7 +286,10 @@ public class JabberClient {
 
     private void Features(XmlElement features) {
         _features = features;
-        if (!_sasl) {
+        if (!_tls && AutoStartTLS && features["starttls", NS_TLS] != null) {
+            WriteText("<starttls xmlns='" + NS_TLS + "'/>");
+        }
+        else if (!_sasl) {
             if (AutoLogin) Login(); else OnLoginRequired?.Invoke(this);
         }
         else if (!string.IsNullOrEmpty(StreamResumptionId) && features["sm", NS_SM] != null) {
@@ -289,6 +299,30 @@ public class JabberClient {
         else {
             Bind();
         }
+    }
+
+    /// <summary>On the server's proceed: TLS over the connection for the XMPP domain (Server), then a new stream.</summary>
+    private void StartTls(XmlElement answer) {
+        if (answer.LocalName != "proceed") throw new Exception("XMPP STARTTLS refused: " + answer.OuterXml);
+        lock (_writeLock) {
+            SslStream ssl = new SslStream(_stream, false, CheckCertificate);
+            try {
+                ssl.AuthenticateAsClient(Server);
+            }
+            catch (Exception) {
+                ssl.Dispose(); // a failed handshake ends the connection: nothing goes on in the clear
+                throw;
+            }
+            _stream = ssl;
+            _tls = true;
+            OpenStream();
+        }
+    }
+
+    private bool CheckCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors) {
+        if (errors == SslPolicyErrors.None) return true;
+        RemoteCertificateValidationCallback handler = OnInvalidCertificate;
+        return handler != null && handler(this, certificate, chain, errors);
     }
 
     /// <summary>Authenticates on the open stream (SASL PLAIN).</summary>

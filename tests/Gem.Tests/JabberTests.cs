@@ -7,7 +7,8 @@ using Xunit;
 namespace Gem.Tests
 {
 	// JabberWrapper (003) against the Prosody that tests/run.sh starts (GEM_CHAT_HOST=127.0.0.1): each phone is
-	// its own JabberWrapper instance, as on two devices.
+	// its own JabberWrapper instance, as on two devices. Prosody requires STARTTLS, so every login and registration
+	// here goes over TLS.
 	public class JabberTests
 	{
 		static readonly Random Numbers = new Random();

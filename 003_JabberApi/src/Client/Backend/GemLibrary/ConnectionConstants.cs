@@ -7,9 +7,9 @@ public static class ConnectionConstants
 
     public static int Port = 5222;
 
-    #region No ssl and plain connection for login, without SASL encryption.
+    #region TLS (STARTTLS) for login; SASL PLAIN then goes over the encrypted stream.
 
-    public static bool AutoStartTLS = false;
+    public static bool AutoStartTLS = true;
 
     #endregion
 
