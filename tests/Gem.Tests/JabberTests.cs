@@ -37,6 +37,7 @@ namespace Gem.Tests
 				Jabber.MessageDelivered += Add;
 				Jabber.PresenceReceived += Add;
 				Jabber.GroupChatInviteReceived += Add;
+				Jabber.Error += Add;
 				Jabber.Disconnected += (s, e) => Add(s, "disconnected");
 				Jabber.StreamResumptionFinished += (s, e) => Add(s, "resumed");
 				Jabber.OnStreamManagementEnabled += id => Add(this, "enabled " + id);
@@ -66,6 +67,11 @@ namespace Gem.Tests
 						Assert.True(left > TimeSpan.Zero, Number + " waited in vain for a " + typeof(T).Name);
 						Monitor.Wait(events, left);
 					}
+			}
+
+			public bool Got<T>()
+			{
+				lock (events) return events.Exists(e => e is T);
 			}
 
 			public Phone LogIn(params string[] contacts)
@@ -102,10 +108,22 @@ namespace Gem.Tests
 			Assert.True(reinstalled.Jabber.IsAuthenticated);
 
 			var stranger = new Phone();
+			stranger.Jabber.Authenticated += (s, e) => stranger.Jabber.CloseConnectionLogin(); // as HomeActivity does
 			stranger.Jabber.Reconnect(stranger.Number, new List<string>(), "test phone");
 			var refused = stranger.Wait<AuthentificateEventArgs>();
 			Assert.False(refused.Result);
 			Assert.Equal("not-authorized", refused.Reason);
+			stranger.Wait<string>(e => e == "disconnected");
+			Assert.False(stranger.Got<ErrorEventArgs>());
+		}
+
+		[Fact]
+		public void OwnNumberAmongTheContactsIsRefusedWithoutAnError()
+		{
+			string a = Registered();
+			var alice = new Phone(a).LogIn(a); // the server answers the roster item for oneself with an error
+			alice.Wait<PresenceEventArgs>(p => p.Phone == a);
+			Assert.False(alice.Got<ErrorEventArgs>());
 		}
 
 		[Fact]

@@ -616,11 +616,12 @@ public class JabberWrapper {
         }
 
         if (iq.Type == IQType.error) {
-            iq = iq.GetResponse(_jcRegister.Document);
+            JabberClient jc = (JabberClient)sender;
+            iq = iq.GetResponse(jc.Document);
             Console.WriteLine("RECEIVE " + iq.Query);
             var reg = iq.Query as Register;
             if (reg != null) {
-                this.Reconnect(_jcRegister.User, new List<string>(), _jcRegister.Resource, string.Empty, string.Empty, 0);
+                this.Reconnect(jc.User, new List<string>(), jc.Resource, string.Empty, string.Empty, 0);
             }
         }
     }
@@ -722,8 +723,12 @@ public class JabberWrapper {
     }
 
     private void OnAuthError(object sender, XmlElement rp) {
+        JabberClient jc = (JabberClient)sender;
+        if (jc == _jcLogin) {
+            _reconnectFlag = false;
+        }
         OnAuthenticated(new AuthentificateEventArgs(false, rp.LastChild.Name));
-        _jcLogin.Close();
+        jc.Close();
         Console.WriteLine("[Authentificate error] " + rp);
     }
 
