@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Security;
@@ -657,7 +658,9 @@ public class JabberWrapper {
     private void ChatMessageReceived(Message message) {
         DateTime stamp = DateTime.Now;
         if (message.Delay != null) {
-            DateTime.TryParse(message.Delay.GetAttribute("stamp"), out stamp);
+            if (!DateTime.TryParse(message.Delay.GetAttribute("stamp"), out stamp)) {
+                DateTime.TryParseExact(message.Delay.GetAttribute("stamp"), "yyyyMMdd'T'HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out stamp);
+            }
 
             if (message.ID != null && message.From.User != null) {
                 OnMessageReceived(new ReceiveMesageEventArgs(message.ID, message.From.User, null, message.Body, "chathistory", stamp));
@@ -692,7 +695,9 @@ public class JabberWrapper {
     private void GroupChatMessageReceived(Message message) {
         DateTime stamp = DateTime.Now;
         if (message.Delay != null) {
-            DateTime.TryParse(message.Delay.GetAttribute("stamp"), out stamp);
+            if (!DateTime.TryParse(message.Delay.GetAttribute("stamp"), out stamp)) {
+                DateTime.TryParseExact(message.Delay.GetAttribute("stamp"), "yyyyMMdd'T'HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out stamp);
+            }
 
             if (message.ID != null && message.From.Resource != null) {
                 OnMessageReceived(new ReceiveMesageEventArgs(message.ID, message.From.Resource, message.From.User, message.Body, "groupchathistory", stamp));
