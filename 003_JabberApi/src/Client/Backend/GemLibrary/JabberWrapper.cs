@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Security;
@@ -616,11 +617,12 @@ public class JabberWrapper {
         }
 
         if (iq.Type == IQType.error) {
-            iq = iq.GetResponse(_jcRegister.Document);
+            JabberClient jc = (JabberClient)sender;
+            iq = iq.GetResponse(jc.Document);
             Console.WriteLine("RECEIVE " + iq.Query);
             var reg = iq.Query as Register;
             if (reg != null) {
-                this.Reconnect(_jcRegister.User, new List<string>(), _jcRegister.Resource, string.Empty, string.Empty, 0);
+                this.Reconnect(jc.User, new List<string>(), jc.Resource, string.Empty, string.Empty, 0);
             }
         }
     }
@@ -656,7 +658,9 @@ public class JabberWrapper {
     private void ChatMessageReceived(Message message) {
         DateTime stamp = DateTime.Now;
         if (message.Delay != null) {
-            DateTime.TryParse(message.Delay.GetAttribute("stamp"), out stamp);
+            if (!DateTime.TryParse(message.Delay.GetAttribute("stamp"), out stamp)) {
+                DateTime.TryParseExact(message.Delay.GetAttribute("stamp"), "yyyyMMdd'T'HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out stamp);
+            }
 
             if (message.ID != null && message.From.User != null) {
                 OnMessageReceived(new ReceiveMesageEventArgs(message.ID, message.From.User, null, message.Body, "chathistory", stamp));
@@ -691,7 +695,9 @@ public class JabberWrapper {
     private void GroupChatMessageReceived(Message message) {
         DateTime stamp = DateTime.Now;
         if (message.Delay != null) {
-            DateTime.TryParse(message.Delay.GetAttribute("stamp"), out stamp);
+            if (!DateTime.TryParse(message.Delay.GetAttribute("stamp"), out stamp)) {
+                DateTime.TryParseExact(message.Delay.GetAttribute("stamp"), "yyyyMMdd'T'HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out stamp);
+            }
 
             if (message.ID != null && message.From.Resource != null) {
                 OnMessageReceived(new ReceiveMesageEventArgs(message.ID, message.From.Resource, message.From.User, message.Body, "groupchathistory", stamp));
@@ -722,8 +728,12 @@ public class JabberWrapper {
     }
 
     private void OnAuthError(object sender, XmlElement rp) {
+        JabberClient jc = (JabberClient)sender;
+        if (jc == _jcLogin) {
+            _reconnectFlag = false;
+        }
         OnAuthenticated(new AuthentificateEventArgs(false, rp.LastChild.Name));
-        _jcLogin.Close();
+        jc.Close();
         Console.WriteLine("[Authentificate error] " + rp);
     }
 
