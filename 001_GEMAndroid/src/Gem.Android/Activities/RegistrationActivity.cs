@@ -55,7 +55,7 @@ namespace Gem.Droid
             btnRegistrationContinue = FindViewById<ImageView>(Resource.Id.btnRegistrationContinue);
             etSmsCode = FindViewById<EditText>(Resource.Id.etSmsCode);
             tvMessageWasSent = FindViewById<TextView>(Resource.Id.tvMessageWasSent);
-            tvEnterSmsCode = FindViewById<TextView>(Resource.Id.tvMessageWasSent);
+            tvEnterSmsCode = FindViewById<TextView>(Resource.Id.tvEnterSmsCode);
             tvResendText = FindViewById<TextView>(Resource.Id.tvResendText);
             ivEditPhone = FindViewById<ImageView>(Resource.Id.ivEditPhone);
             ivResendSms = FindViewById<ImageView>(Resource.Id.ivResendSms);
