@@ -22,7 +22,7 @@ namespace Gem.Droid
     public class UserInfoActivity : BaseActivity 
     {
         public static readonly int PickImageId = 1000;
-        public static readonly int CropImage = 100;
+        public static readonly int CropImageId = 100;
         public static class App {  
             public static Java.IO.File _file;  
             public static Java.IO.File _dir;  
@@ -202,7 +202,7 @@ namespace Gem.Droid
                     Intent imageIntent = new Intent(this, typeof(CropImage));
                     imageIntent.PutExtra("scale", false);
                     imageIntent.PutExtra(GemConstants.ImageUrl, UriUtils.getPath(Instance, data.Data));
-                    StartActivityForResult(imageIntent, CropImage);
+                    StartActivityForResult(imageIntent, CropImageId);
                 }
             }
             if (requestCode == CameraImageId) {
@@ -212,11 +212,11 @@ namespace Gem.Droid
                     Intent imageIntent = new Intent(this, typeof(CropImage));
                     imageIntent.PutExtra("scale", true);
                     imageIntent.PutExtra(GemConstants.ImageUrl, App._file.Path);
-                    StartActivityForResult(imageIntent, CropImage);
+                    StartActivityForResult(imageIntent, CropImageId);
                  }
             }
 
-            if(requestCode == CropImage)
+            if(requestCode == CropImageId)
             {
                 if (resultCode == Result.Ok) {
                     var imageUrl = data.GetStringExtra(GemConstants.ImageUrl);
