@@ -207,11 +207,11 @@ namespace Gem.Droid
 
             this.handler.PostDelayed(() =>
             {
-                this.Do();
+                this.UpdateResendSms();
             }, 1000);
         }
 
-        public void Do()
+        public void UpdateResendSms()
         {
             if (CodeSended && CodeSendedTime != null)
             {
@@ -230,7 +230,7 @@ namespace Gem.Droid
 
             this.handler.PostDelayed(() =>
             {
-                this.Do();
+                this.UpdateResendSms();
             }, 1000);
         }
 
