@@ -241,23 +241,23 @@ namespace Gem.Droid
 
             foreach (StickersPacks packIds in GemApp.Bootstrapper.Resolve<StickerUtils>().StaticStickers.Where(x => x.packType == MessageType.AnimatedSticker))
             {
-                TabContainerItem item2 = new TabContainerItem();
-                item2.fragment = AnimatedStickerFragment.NewInstance(packIds.index);
-                item2.layout = inflator.Inflate(Resource.Layout.TabContainerItemView, null);
-                item2.activeIcon = Resource.Drawable.chat_tab_animatedsticker_active;
-                item2.unactiveIcon = Resource.Drawable.chat_tab_animatedsticker;
+                TabContainerItem item = new TabContainerItem();
+                item.fragment = AnimatedStickerFragment.NewInstance(packIds.index);
+                item.layout = inflator.Inflate(Resource.Layout.TabContainerItemView, null);
+                item.activeIcon = Resource.Drawable.chat_tab_animatedsticker_active;
+                item.unactiveIcon = Resource.Drawable.chat_tab_animatedsticker;
 
-                var iv = item2.layout.FindViewById<ImageView>(Resource.Id.imageView);
-                iv.SetImageResource(item2.unactiveIcon);
+                var iv = item.layout.FindViewById<ImageView>(Resource.Id.imageView);
+                iv.SetImageResource(item.unactiveIcon);
 
-                item2.icon = iv;
+                item.icon = iv;
 
-                llTabContent.AddView(item2.layout);
+                llTabContent.AddView(item.layout);
 
-                TabsList.Add(item2);
+                TabsList.Add(item);
 
-                fragmentTransaction.Add(Resource.Id.LayoutViewPanel, item2.fragment, "animatedSticker");
-                fragmentTransaction.Hide(item2.fragment);
+                fragmentTransaction.Add(Resource.Id.LayoutViewPanel, item.fragment, "animatedSticker");
+                fragmentTransaction.Hide(item.fragment);
             }
 
             TabContainerItem emoticonTabItem = new TabContainerItem();
@@ -268,10 +268,10 @@ namespace Gem.Droid
             emoticonTabItem.activeIcon = Resource.Drawable.chat_tab_smile_active;
             emoticonTabItem.unactiveIcon = Resource.Drawable.chat_tab_smile;
 
-            var imageView7 = emoticonTabItem.layout.FindViewById<ImageView>(Resource.Id.imageView);
-            imageView7.SetImageResource(emoticonTabItem.unactiveIcon);
+            var emoticonImageView = emoticonTabItem.layout.FindViewById<ImageView>(Resource.Id.imageView);
+            emoticonImageView.SetImageResource(emoticonTabItem.unactiveIcon);
 
-            emoticonTabItem.icon = imageView7;
+            emoticonTabItem.icon = emoticonImageView;
 
             llTabContent.AddView(emoticonTabItem.layout);
 
@@ -2182,12 +2182,12 @@ namespace Gem.Droid
                         bytes = stream.ToArray();
                     }
 
-                    var email_insert_op = ContentProviderOperation.NewInsert(ContactsContract.Data.ContentUri);
-                    email_insert_op.WithValueBackReference(ContactsContract.CommonDataKinds.Photo.InterfaceConsts.RawContactId, 0);
-                    email_insert_op.WithValue(ContactsContract.Data.InterfaceConsts.IsSuperPrimary, 1);
-                    email_insert_op.WithValue(ContactsContract.Data.InterfaceConsts.Mimetype, ContactsContract.CommonDataKinds.Photo.ContentItemType);
-                    email_insert_op.WithValue(ContactsContract.CommonDataKinds.Photo.InterfaceConsts.Data15, bytes);
-                    ops.Add(email_insert_op.Build());
+                    var photo_insert_op = ContentProviderOperation.NewInsert(ContactsContract.Data.ContentUri);
+                    photo_insert_op.WithValueBackReference(ContactsContract.CommonDataKinds.Photo.InterfaceConsts.RawContactId, 0);
+                    photo_insert_op.WithValue(ContactsContract.Data.InterfaceConsts.IsSuperPrimary, 1);
+                    photo_insert_op.WithValue(ContactsContract.Data.InterfaceConsts.Mimetype, ContactsContract.CommonDataKinds.Photo.ContentItemType);
+                    photo_insert_op.WithValue(ContactsContract.CommonDataKinds.Photo.InterfaceConsts.Data15, bytes);
+                    ops.Add(photo_insert_op.Build());
                 }
 
                 ContentProviderResult[] contactAddOpResult = Instance.ContentResolver.ApplyBatch(ContactsContract.Authority, ops);
