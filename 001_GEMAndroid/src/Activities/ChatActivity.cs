@@ -183,7 +183,7 @@ namespace Gem.Droid
             actionsTabFragment = ActionsTabFragment.NewInstance();
             voiceTabFragment = VoiceTabFragment.NewInstance();
 
-            var inflator = (LayoutInflater) GetSystemService("layout_inflater");
+            var inflator = (LayoutInflater) GetSystemService(LayoutInflaterService);
 
             llTabContent = FindViewById<LinearLayout>(Resource.Id.llTabContent);
 
@@ -753,11 +753,9 @@ namespace Gem.Droid
                     throw new ArgumentNullException("path");
                 }
 
-                string FilePath = audioFilepath;
-
                 string serverFileName = null;
 
-                FileStream fs = new FileStream(FilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                FileStream fs = new FileStream(audioFilepath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
 
                 UploadFileUploadFileChunksResponce response =
                             await GemApp.Bootstrapper.Resolve<RestUtils>().UploadFileUploadFileChunks(fs, Token,
@@ -1169,9 +1167,7 @@ namespace Gem.Droid
 
             alert = builder.Create();
 
-            Dialog dialog = alert;
-
-            dialog.Show();
+            alert.Show();
             SetRedLineAlertDialog(alert);
         }
 
@@ -1506,11 +1502,9 @@ namespace Gem.Droid
                     throw new ArgumentNullException("path");
                 }
 
-                string FilePath = path;
-
                 string serverFileName = null;
 
-                FileStream fs = new FileStream(FilePath, FileMode.Open, FileAccess.Read);
+                FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
 
                 UploadFileUploadFileChunksResponce response =
                             await GemApp.Bootstrapper.Resolve<RestUtils>().UploadFileUploadFileChunks(fs, Token,
