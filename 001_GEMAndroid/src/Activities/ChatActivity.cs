@@ -1950,7 +1950,7 @@ namespace Gem.Droid
                             name = GemConstants.Spam;
                         }
 
-                        var messageId = new BL.Message
+                        var message = new BL.Message
                         {
                             JabberId = data.Id,
                             Receiver = UserName,
@@ -1963,12 +1963,12 @@ namespace Gem.Droid
                         if (GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.Owner ||
                             GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.GroupChat)
                         {
-                            messageId.Seen = true;
+                            message.Seen = true;
                         }
 
-                        if (data.Text != null && !adapter.IsExist(messageId))
+                        if (data.Text != null && !adapter.IsExist(message))
                         {
-                            AddChatMessage(messageId, MessageUtil.Decode(messageId.Text));
+                            AddChatMessage(message, MessageUtil.Decode(message.Text));
                         }
                         break;
                     case "chathistory":
@@ -1984,7 +1984,7 @@ namespace Gem.Droid
                             nameHistory = GemConstants.Spam;
                         }
 
-                        var messageIdHistory = new BL.Message
+                        var messageHistory = new BL.Message
                         {
                             JabberId = data.Id,
                             Receiver = UserName,
@@ -1997,12 +1997,12 @@ namespace Gem.Droid
                         if (GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.Owner ||
                             GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.GroupChat)
                         {
-                            messageIdHistory.Seen = true;
+                            messageHistory.Seen = true;
                         }
 
-                        if (data.Text != null && !adapter.IsExist(messageIdHistory))
+                        if (data.Text != null && !adapter.IsExist(messageHistory))
                         {
-                            AddChatMessage(messageIdHistory, MessageUtil.Decode(messageIdHistory.Text));
+                            AddChatMessage(messageHistory, MessageUtil.Decode(messageHistory.Text));
                         }
                         break;
                     case "groupchat":
@@ -2020,7 +2020,7 @@ namespace Gem.Droid
                                 nameGroup = GemConstants.Spam;
                             }
 
-                            var messageIdGroup = new BL.Message
+                            var messageGroup = new BL.Message
                             {
                                 JabberId = data.Id,
                                 Receiver = UserName,
@@ -2033,12 +2033,12 @@ namespace Gem.Droid
                             if (GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.Owner ||
                                 GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.GroupChat)
                             {
-                                messageIdGroup.Seen = true;
+                                messageGroup.Seen = true;
                             }
 
-                            if (data.Text != null && !adapter.IsExist(messageIdGroup))
+                            if (data.Text != null && !adapter.IsExist(messageGroup))
                             {
-                                AddChatMessage(messageIdGroup, MessageUtil.Decode(messageIdGroup.Text));
+                                AddChatMessage(messageGroup, MessageUtil.Decode(messageGroup.Text));
                             }
                         }
                         break;
@@ -2057,7 +2057,7 @@ namespace Gem.Droid
                                 nameGroupHist = GemConstants.Spam;
                             }
 
-                            var messageIdGroupHist = new BL.Message
+                            var messageGroupHist = new BL.Message
                             {
                                 JabberId = data.Id,
                                 Receiver = UserName,
@@ -2070,12 +2070,12 @@ namespace Gem.Droid
                             if (GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.Owner ||
                                 GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.GroupChat)
                             {
-                                messageIdGroupHist.Seen = true;
+                                messageGroupHist.Seen = true;
                             }
 
-                            if (data.Text != null && !adapter.IsExist(messageIdGroupHist))
+                            if (data.Text != null && !adapter.IsExist(messageGroupHist))
                             {
-                                AddChatMessage(messageIdGroupHist, MessageUtil.Decode(messageIdGroupHist.Text));
+                                AddChatMessage(messageGroupHist, MessageUtil.Decode(messageGroupHist.Text));
                             }
                         }
                         break;
