@@ -532,14 +532,14 @@ namespace Gem.Droid
 
             RunOnUiThread(() =>
             {
-                var lastVisiblePositionInListView = lvChat.FirstVisiblePosition + messagesFromDB.Count();
-                var indexOfChild = lvChat.GetChildAt(lvChat.HeaderViewsCount);
-                var topChild = indexOfChild == null ? 0 : indexOfChild.Top;
+                var firstVisiblePosition = lvChat.FirstVisiblePosition + messagesFromDB.Count();
+                var firstChild = lvChat.GetChildAt(lvChat.HeaderViewsCount);
+                var firstChildTop = firstChild == null ? 0 : firstChild.Top;
 
                 adapter.AddRangeToTop(messagesFromDB.Select(x => new MessageAdapterItem(x.Sender == UserName, receiverName, x, MessageUtil.Decode(x.Text), ChatType)).ToList());
                 adapter.NotifyDataSetChanged();
 
-                lvChat.SetSelectionFromTop(lastVisiblePositionInListView, topChild);
+                lvChat.SetSelectionFromTop(firstVisiblePosition, firstChildTop);
             });
 
             if (messagesFromDB.Count() < portionCount)
@@ -1092,17 +1092,17 @@ namespace Gem.Droid
 
                             var placeName = messageClass.Par1;
 
-                            var uri_radar1 = "geo:" + latLong[0] + "," + latLong[1];
+                            var geoUri = "geo:" + latLong[0] + "," + latLong[1];
 
-                            string side = latLong[0] + "," + latLong[1];
+                            string query = latLong[0] + "," + latLong[1];
 
-                            if (!string.IsNullOrEmpty(placeName)) side = side + "(" + placeName + ")";
+                            if (!string.IsNullOrEmpty(placeName)) query = query + "(" + placeName + ")";
 
-                            var uri_radar2 = Android.Net.Uri.Encode(side);
+                            var encodedQuery = Android.Net.Uri.Encode(query);
 
-                            var uri_radar = uri_radar1 + "?q=" + uri_radar2 + "&z=16";
+                            var mapUri = geoUri + "?q=" + encodedQuery + "&z=16";
 
-                            Uri gmmIntentUri = Android.Net.Uri.Parse(uri_radar);
+                            Uri gmmIntentUri = Android.Net.Uri.Parse(mapUri);
 
                             Intent mapIntent = new Intent(Intent.ActionView, gmmIntentUri);
 
