@@ -1557,7 +1557,7 @@ namespace Gem.Droid
             catch (Exception ex)
             {
                 GemApp.Bootstrapper.Resolve<InsightsUtils>().LogError(ex);
-                GemApp.Bootstrapper.Resolve<TextAndDateUtils>().ShowMessage(ex.Message.ToString());
+                GemApp.Bootstrapper.Resolve<TextAndDateUtils>().ShowMessage(ex.Message);
             }
         }
 

@@ -331,7 +331,7 @@ namespace Gem.Droid
 						llParticipants.RemoveAllViews();
 						
 						var participants = new List<string>();
-						var conts = new List<Contact>();
+						var contacts = new List<Contact>();
 						if(!string.IsNullOrEmpty(settings.Participants))
 						{
 							participants = settings.Participants.Split(';').Distinct().ToList();
@@ -342,17 +342,17 @@ namespace Gem.Droid
 							Contact user = GemApp.Bootstrapper.Resolve<CacheUtils>().GetMyGemUser(part);
 							if(user != null)
 							{
-								conts.Add(user);
+								contacts.Add(user);
 							}
 							else
 							{
-								conts.Add(new Contact{Phone = part});
+								contacts.Add(new Contact{Phone = part});
 							}
 						}
 						
-						conts = conts.OrderBy(x => x.Nickname).ToList();
+						contacts = contacts.OrderBy(x => x.Nickname).ToList();
 						
-						foreach(Contact contact in conts)
+						foreach(Contact contact in contacts)
 						{
 							var partView = LayoutInflater.Inflate (Resource.Layout.GroupParticipantList,null);
 							ImageView imageView = partView.FindViewById<ImageView> (Resource.Id.ivParticipantPhoto);

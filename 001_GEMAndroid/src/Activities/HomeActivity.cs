@@ -160,14 +160,14 @@ namespace Gem.Droid
                 dialog.SetContentView(Resource.Layout.DialogCountryLayout);
                 var lvSettings = dialog.FindViewById<ListView>(Resource.Id.lvSettings);
 
-                var tmpList = _countries.Select(x => x.Item2).ToList<string>();
+                var countryNames = _countries.Select(x => x.Item2).ToList<string>();
                 var list = _countries.Select(x => x.Item2 + "  (" + x.Item3 + ")").ToList<string>();
                 var adapter = new ArrayAdapter<string>(this, Resource.Layout.ListItemLayout, Resource.Id.tvEmoje, list);
 
                 lvSettings.Adapter = adapter;
                 lvSettings.ItemClick += (sender, e) =>
                 {
-                    Code = _countries.Where(x => x.Item2 == tmpList[e.Position]).First().Item3;
+                    Code = _countries.Where(x => x.Item2 == countryNames[e.Position]).First().Item3;
                     tvCountryCode.Text = string.Format("({0})", Code);                  
                     dialog.Dismiss();
                     DialogVisibility = false;
@@ -344,8 +344,8 @@ namespace Gem.Droid
             {
                 foreach (string region in code.Value)
                 {
-                    Java.Util.Locale obj = new Java.Util.Locale(Resources.Configuration.Locale.Language, region);
-                    _countries.Add(new Tuple<string, string, string>(region, obj.GetDisplayCountry(obj), code.Key.ToString()));
+                    Java.Util.Locale locale = new Java.Util.Locale(Resources.Configuration.Locale.Language, region);
+                    _countries.Add(new Tuple<string, string, string>(region, locale.GetDisplayCountry(locale), code.Key.ToString()));
                 }
             }
 

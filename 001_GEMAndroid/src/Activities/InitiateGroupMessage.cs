@@ -120,8 +120,8 @@ namespace Gem.Droid
 		}
 
         private void ItemClick(object sender, AdapterView.ItemClickEventArgs e){
-            var callItem = inviteMessageAdapter.checkedIndicatorList[e.Position];            
-            inviteMessageAdapter.checkedIndicatorList[e.Position] = !callItem;            
+            var isChecked = inviteMessageAdapter.checkedIndicatorList[e.Position];            
+            inviteMessageAdapter.checkedIndicatorList[e.Position] = !isChecked;            
             inviteMessageAdapter.NotifyDataSetChanged();            
         }        
 

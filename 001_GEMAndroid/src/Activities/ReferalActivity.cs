@@ -107,10 +107,10 @@ namespace Gem.Droid
 						if(e.Position == 0){
 
 							builder = new AlertDialog.Builder(instance, Resource.Style.AppCompatAlertDialog);
-							var inflate = LayoutInflater.From(instance).Inflate (Resource.Layout.email, null);
-							builder.SetView(inflate);
+							var view = LayoutInflater.From(instance).Inflate (Resource.Layout.email, null);
+							builder.SetView(view);
 							builder.SetTitle(Resources.GetString(Resource.String.Email) + ":");
-							var email = inflate.FindViewById<EditText> (Resource.Id.etName);
+							var email = view.FindViewById<EditText> (Resource.Id.etName);
 							email.Text = ReferalInvitationText;
 							builder.SetPositiveButton(Resources.GetString(Resource.String.ok), (s,ee) => {
 								ReferalInvitationText = email.Text;
@@ -129,11 +129,11 @@ namespace Gem.Droid
 							StartActivityForResult(intent, SelectReferalId);
 						}else{
 							builder = new AlertDialog.Builder(instance, Resource.Style.AppCompatAlertDialog);
-							var inflate = LayoutInflater.From(instance).Inflate (Resource.Layout.ManualReferalInput, null);
-							builder.SetView(inflate);
+							var view = LayoutInflater.From(instance).Inflate (Resource.Layout.ManualReferalInput, null);
+							builder.SetView(view);
 							builder.SetTitle(Resources.GetString(Resource.String.PhoneWithCountryCode));
 							builder.SetPositiveButton(Resources.GetString(Resource.String.ok), (s,ee) => {
-								var name = inflate.FindViewById<EditText> (Resource.Id.etName);
+								var name = view.FindViewById<EditText> (Resource.Id.etName);
 								AddReferal(name.Text);                                 
 							});
 							builder.SetNegativeButton(Resources.GetString(Resource.String.Cancel), (s,ee) => {

@@ -20,7 +20,7 @@ namespace Gem.Droid
 		TextView filterRecents;
 		TextView filterContacts;
 
-        string Text;
+        string resendText;
 
 		bool isRecentFilter;
 
@@ -48,7 +48,7 @@ namespace Gem.Droid
 			base.OnCreate (bundle);
             SetContentView(Resource.Layout.ResendMessage);
 
-            Text = Intent.GetStringExtra(GemConstants.ResendText);
+            resendText = Intent.GetStringExtra(GemConstants.ResendText);
 
 			//Initializators
 			InitControls ();
@@ -81,7 +81,7 @@ namespace Gem.Droid
         {
             var intent = new Intent (this, typeof (ChatActivity));
 			intent.PutExtra (GemConstants.ReceiverPhoneNumber, ReceiverName (e.Position));
-			intent.PutExtra(GemConstants.ResendText,Text);
+			intent.PutExtra(GemConstants.ResendText,resendText);
             intent.AddFlags(ActivityFlags.NoAnimation);
             StartActivity (intent);
 

@@ -233,18 +233,18 @@ namespace Gem.Droid
         }
 
         private string GetPathToImage(Android.Net.Uri uri) {
-            string doc_id = null;
+            string path = null;
             string[] projection = {MediaStore.Images.ImageColumns.Data };
             using (var cursor = ManagedQuery(uri, projection, null, null, null)) 
             {
                 if (cursor != null) {   
                     var columnIndex = cursor.GetColumnIndexOrThrow(MediaStore.Images.ImageColumns.Data);
                     cursor.MoveToFirst();
-                    doc_id = cursor.GetString(columnIndex);
+                    path = cursor.GetString(columnIndex);
                 }
             }
 
-            return doc_id;
+            return path;
         }
 
           
