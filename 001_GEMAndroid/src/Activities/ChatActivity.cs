@@ -1022,9 +1022,9 @@ namespace Gem.Droid
             }
         }
 
-        public void VoiceMessageVisibility(bool flag)
+        public void VoiceMessageVisibility(bool value)
         {
-            if (flag)
+            if (value)
             {
                 ShowFragment(voiceTabFragment);
                 sendingVoice = true;
@@ -1037,9 +1037,9 @@ namespace Gem.Droid
             }
         }
 
-        public void ItemMessageVisibility(bool flag)
+        public void ItemMessageVisibility(bool value)
         {
-            if (!flag)
+            if (!value)
                 if (llMainTabBottomPanel.Visibility == ViewStates.Visible)
                 {
                     SmileTabVisibility(false);
