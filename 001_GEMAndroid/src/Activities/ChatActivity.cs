@@ -340,7 +340,7 @@ namespace Gem.Droid
             transaction.Commit();
         }
 
-        public void SignJabber(bool connect)
+        public void SubscribeJabber(bool connect)
         {
             if (connect)
             {
@@ -1736,7 +1736,7 @@ namespace Gem.Droid
             GemApp.Bootstrapper.Resolve<InsightsUtils>().Track("ChatActivity OnPause");
 
             GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender = string.Empty;
-            SignJabber(false);
+            SubscribeJabber(false);
 
             base.OnPause();
         }
@@ -1813,7 +1813,7 @@ namespace Gem.Droid
 
                 lvChat.Adapter = adapter;
 
-                SignJabber(true);
+                SubscribeJabber(true);
 
                 if (!string.IsNullOrEmpty(ResendText))
                 {
@@ -1871,7 +1871,7 @@ namespace Gem.Droid
 
         public override void OnBackPressed()
         {
-            SignJabber(false);
+            SubscribeJabber(false);
 
             AudioPlayerAndRecorder.Instance.Stop();
 
