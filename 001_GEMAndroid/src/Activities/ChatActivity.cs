@@ -183,7 +183,7 @@ namespace Gem.Droid
             actionsTabFragment = ActionsTabFragment.NewInstance();
             voiceTabFragment = VoiceTabFragment.NewInstance();
 
-            var inflator = (LayoutInflater) GetSystemService("layout_inflater");
+            var inflator = (LayoutInflater) GetSystemService(LayoutInflaterService);
 
             llTabContent = FindViewById<LinearLayout>(Resource.Id.llTabContent);
 
@@ -241,23 +241,23 @@ namespace Gem.Droid
 
             foreach (StickersPacks packIds in GemApp.Bootstrapper.Resolve<StickerUtils>().StaticStickers.Where(x => x.packType == MessageType.AnimatedSticker))
             {
-                TabContainerItem item2 = new TabContainerItem();
-                item2.fragment = AnimatedStickerFragment.NewInstance(packIds.index);
-                item2.layout = inflator.Inflate(Resource.Layout.TabContainerItemView, null);
-                item2.activeIcon = Resource.Drawable.chat_tab_animatedsticker_active;
-                item2.unactiveIcon = Resource.Drawable.chat_tab_animatedsticker;
+                TabContainerItem item = new TabContainerItem();
+                item.fragment = AnimatedStickerFragment.NewInstance(packIds.index);
+                item.layout = inflator.Inflate(Resource.Layout.TabContainerItemView, null);
+                item.activeIcon = Resource.Drawable.chat_tab_animatedsticker_active;
+                item.unactiveIcon = Resource.Drawable.chat_tab_animatedsticker;
 
-                var iv = item2.layout.FindViewById<ImageView>(Resource.Id.imageView);
-                iv.SetImageResource(item2.unactiveIcon);
+                var iv = item.layout.FindViewById<ImageView>(Resource.Id.imageView);
+                iv.SetImageResource(item.unactiveIcon);
 
-                item2.icon = iv;
+                item.icon = iv;
 
-                llTabContent.AddView(item2.layout);
+                llTabContent.AddView(item.layout);
 
-                TabsList.Add(item2);
+                TabsList.Add(item);
 
-                fragmentTransaction.Add(Resource.Id.LayoutViewPanel, item2.fragment, "animatedSticker");
-                fragmentTransaction.Hide(item2.fragment);
+                fragmentTransaction.Add(Resource.Id.LayoutViewPanel, item.fragment, "animatedSticker");
+                fragmentTransaction.Hide(item.fragment);
             }
 
             TabContainerItem emoticonTabItem = new TabContainerItem();
@@ -268,10 +268,10 @@ namespace Gem.Droid
             emoticonTabItem.activeIcon = Resource.Drawable.chat_tab_smile_active;
             emoticonTabItem.unactiveIcon = Resource.Drawable.chat_tab_smile;
 
-            var imageView7 = emoticonTabItem.layout.FindViewById<ImageView>(Resource.Id.imageView);
-            imageView7.SetImageResource(emoticonTabItem.unactiveIcon);
+            var emoticonImageView = emoticonTabItem.layout.FindViewById<ImageView>(Resource.Id.imageView);
+            emoticonImageView.SetImageResource(emoticonTabItem.unactiveIcon);
 
-            emoticonTabItem.icon = imageView7;
+            emoticonTabItem.icon = emoticonImageView;
 
             llTabContent.AddView(emoticonTabItem.layout);
 
@@ -340,7 +340,7 @@ namespace Gem.Droid
             transaction.Commit();
         }
 
-        public void SignJabber(bool connect)
+        public void SubscribeJabber(bool connect)
         {
             if (connect)
             {
@@ -532,14 +532,14 @@ namespace Gem.Droid
 
             RunOnUiThread(() =>
             {
-                var lastVisiblePositionInListView = lvChat.FirstVisiblePosition + messagesFromDB.Count();
-                var indexOfChild = lvChat.GetChildAt(lvChat.HeaderViewsCount);
-                var topChild = indexOfChild == null ? 0 : indexOfChild.Top;
+                var firstVisiblePosition = lvChat.FirstVisiblePosition + messagesFromDB.Count();
+                var firstChild = lvChat.GetChildAt(lvChat.HeaderViewsCount);
+                var firstChildTop = firstChild == null ? 0 : firstChild.Top;
 
                 adapter.AddRangeToTop(messagesFromDB.Select(x => new MessageAdapterItem(x.Sender == UserName, receiverName, x, MessageUtil.Decode(x.Text), ChatType)).ToList());
                 adapter.NotifyDataSetChanged();
 
-                lvChat.SetSelectionFromTop(lastVisiblePositionInListView, topChild);
+                lvChat.SetSelectionFromTop(firstVisiblePosition, firstChildTop);
             });
 
             if (messagesFromDB.Count() < portionCount)
@@ -753,11 +753,9 @@ namespace Gem.Droid
                     throw new ArgumentNullException("path");
                 }
 
-                string FilePath = audioFilepath;
-
                 string serverFileName = null;
 
-                FileStream fs = new FileStream(FilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                FileStream fs = new FileStream(audioFilepath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
 
                 UploadFileUploadFileChunksResponce response =
                             await GemApp.Bootstrapper.Resolve<RestUtils>().UploadFileUploadFileChunks(fs, Token,
@@ -1024,9 +1022,9 @@ namespace Gem.Droid
             }
         }
 
-        public void VoiceMessageVisibility(bool flag)
+        public void VoiceMessageVisibility(bool value)
         {
-            if (flag)
+            if (value)
             {
                 ShowFragment(voiceTabFragment);
                 sendingVoice = true;
@@ -1039,9 +1037,9 @@ namespace Gem.Droid
             }
         }
 
-        public void ItemMessageVisibility(bool flag)
+        public void ItemMessageVisibility(bool value)
         {
-            if (!flag)
+            if (!value)
                 if (llMainTabBottomPanel.Visibility == ViewStates.Visible)
                 {
                     SmileTabVisibility(false);
@@ -1094,17 +1092,17 @@ namespace Gem.Droid
 
                             var placeName = messageClass.Par1;
 
-                            var uri_radar1 = "geo:" + latLong[0] + "," + latLong[1];
+                            var geoUri = "geo:" + latLong[0] + "," + latLong[1];
 
-                            string side = latLong[0] + "," + latLong[1];
+                            string query = latLong[0] + "," + latLong[1];
 
-                            if (!string.IsNullOrEmpty(placeName)) side = side + "(" + placeName + ")";
+                            if (!string.IsNullOrEmpty(placeName)) query = query + "(" + placeName + ")";
 
-                            var uri_radar2 = Android.Net.Uri.Encode(side);
+                            var encodedQuery = Android.Net.Uri.Encode(query);
 
-                            var uri_radar = uri_radar1 + "?q=" + uri_radar2 + "&z=16";
+                            var mapUri = geoUri + "?q=" + encodedQuery + "&z=16";
 
-                            Uri gmmIntentUri = Android.Net.Uri.Parse(uri_radar);
+                            Uri gmmIntentUri = Android.Net.Uri.Parse(mapUri);
 
                             Intent mapIntent = new Intent(Intent.ActionView, gmmIntentUri);
 
@@ -1169,9 +1167,7 @@ namespace Gem.Droid
 
             alert = builder.Create();
 
-            Dialog dialog = alert;
-
-            dialog.Show();
+            alert.Show();
             SetRedLineAlertDialog(alert);
         }
 
@@ -1506,11 +1502,9 @@ namespace Gem.Droid
                     throw new ArgumentNullException("path");
                 }
 
-                string FilePath = path;
-
                 string serverFileName = null;
 
-                FileStream fs = new FileStream(FilePath, FileMode.Open, FileAccess.Read);
+                FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
 
                 UploadFileUploadFileChunksResponce response =
                             await GemApp.Bootstrapper.Resolve<RestUtils>().UploadFileUploadFileChunks(fs, Token,
@@ -1563,7 +1557,7 @@ namespace Gem.Droid
             catch (Exception ex)
             {
                 GemApp.Bootstrapper.Resolve<InsightsUtils>().LogError(ex);
-                GemApp.Bootstrapper.Resolve<TextAndDateUtils>().ShowMessage(ex.Message.ToString());
+                GemApp.Bootstrapper.Resolve<TextAndDateUtils>().ShowMessage(ex.Message);
             }
         }
 
@@ -1742,7 +1736,7 @@ namespace Gem.Droid
             GemApp.Bootstrapper.Resolve<InsightsUtils>().Track("ChatActivity OnPause");
 
             GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender = string.Empty;
-            SignJabber(false);
+            SubscribeJabber(false);
 
             base.OnPause();
         }
@@ -1819,7 +1813,7 @@ namespace Gem.Droid
 
                 lvChat.Adapter = adapter;
 
-                SignJabber(true);
+                SubscribeJabber(true);
 
                 if (!string.IsNullOrEmpty(ResendText))
                 {
@@ -1877,7 +1871,7 @@ namespace Gem.Droid
 
         public override void OnBackPressed()
         {
-            SignJabber(false);
+            SubscribeJabber(false);
 
             AudioPlayerAndRecorder.Instance.Stop();
 
@@ -1956,7 +1950,7 @@ namespace Gem.Droid
                             name = GemConstants.Spam;
                         }
 
-                        var messageId = new BL.Message
+                        var message = new BL.Message
                         {
                             JabberId = data.Id,
                             Receiver = UserName,
@@ -1969,12 +1963,12 @@ namespace Gem.Droid
                         if (GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.Owner ||
                             GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.GroupChat)
                         {
-                            messageId.Seen = true;
+                            message.Seen = true;
                         }
 
-                        if (data.Text != null && !adapter.IsExist(messageId))
+                        if (data.Text != null && !adapter.IsExist(message))
                         {
-                            AddChatMessage(messageId, MessageUtil.Decode(messageId.Text));
+                            AddChatMessage(message, MessageUtil.Decode(message.Text));
                         }
                         break;
                     case "chathistory":
@@ -1990,7 +1984,7 @@ namespace Gem.Droid
                             nameHistory = GemConstants.Spam;
                         }
 
-                        var messageIdHistory = new BL.Message
+                        var messageHistory = new BL.Message
                         {
                             JabberId = data.Id,
                             Receiver = UserName,
@@ -2003,12 +1997,12 @@ namespace Gem.Droid
                         if (GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.Owner ||
                             GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.GroupChat)
                         {
-                            messageIdHistory.Seen = true;
+                            messageHistory.Seen = true;
                         }
 
-                        if (data.Text != null && !adapter.IsExist(messageIdHistory))
+                        if (data.Text != null && !adapter.IsExist(messageHistory))
                         {
-                            AddChatMessage(messageIdHistory, MessageUtil.Decode(messageIdHistory.Text));
+                            AddChatMessage(messageHistory, MessageUtil.Decode(messageHistory.Text));
                         }
                         break;
                     case "groupchat":
@@ -2026,7 +2020,7 @@ namespace Gem.Droid
                                 nameGroup = GemConstants.Spam;
                             }
 
-                            var messageIdGroup = new BL.Message
+                            var messageGroup = new BL.Message
                             {
                                 JabberId = data.Id,
                                 Receiver = UserName,
@@ -2039,12 +2033,12 @@ namespace Gem.Droid
                             if (GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.Owner ||
                                 GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.GroupChat)
                             {
-                                messageIdGroup.Seen = true;
+                                messageGroup.Seen = true;
                             }
 
-                            if (data.Text != null && !adapter.IsExist(messageIdGroup))
+                            if (data.Text != null && !adapter.IsExist(messageGroup))
                             {
-                                AddChatMessage(messageIdGroup, MessageUtil.Decode(messageIdGroup.Text));
+                                AddChatMessage(messageGroup, MessageUtil.Decode(messageGroup.Text));
                             }
                         }
                         break;
@@ -2063,7 +2057,7 @@ namespace Gem.Droid
                                 nameGroupHist = GemConstants.Spam;
                             }
 
-                            var messageIdGroupHist = new BL.Message
+                            var messageGroupHist = new BL.Message
                             {
                                 JabberId = data.Id,
                                 Receiver = UserName,
@@ -2076,12 +2070,12 @@ namespace Gem.Droid
                             if (GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.Owner ||
                                 GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender == data.GroupChat)
                             {
-                                messageIdGroupHist.Seen = true;
+                                messageGroupHist.Seen = true;
                             }
 
-                            if (data.Text != null && !adapter.IsExist(messageIdGroupHist))
+                            if (data.Text != null && !adapter.IsExist(messageGroupHist))
                             {
-                                AddChatMessage(messageIdGroupHist, MessageUtil.Decode(messageIdGroupHist.Text));
+                                AddChatMessage(messageGroupHist, MessageUtil.Decode(messageGroupHist.Text));
                             }
                         }
                         break;
@@ -2182,12 +2176,12 @@ namespace Gem.Droid
                         bytes = stream.ToArray();
                     }
 
-                    var email_insert_op = ContentProviderOperation.NewInsert(ContactsContract.Data.ContentUri);
-                    email_insert_op.WithValueBackReference(ContactsContract.CommonDataKinds.Photo.InterfaceConsts.RawContactId, 0);
-                    email_insert_op.WithValue(ContactsContract.Data.InterfaceConsts.IsSuperPrimary, 1);
-                    email_insert_op.WithValue(ContactsContract.Data.InterfaceConsts.Mimetype, ContactsContract.CommonDataKinds.Photo.ContentItemType);
-                    email_insert_op.WithValue(ContactsContract.CommonDataKinds.Photo.InterfaceConsts.Data15, bytes);
-                    ops.Add(email_insert_op.Build());
+                    var photo_insert_op = ContentProviderOperation.NewInsert(ContactsContract.Data.ContentUri);
+                    photo_insert_op.WithValueBackReference(ContactsContract.CommonDataKinds.Photo.InterfaceConsts.RawContactId, 0);
+                    photo_insert_op.WithValue(ContactsContract.Data.InterfaceConsts.IsSuperPrimary, 1);
+                    photo_insert_op.WithValue(ContactsContract.Data.InterfaceConsts.Mimetype, ContactsContract.CommonDataKinds.Photo.ContentItemType);
+                    photo_insert_op.WithValue(ContactsContract.CommonDataKinds.Photo.InterfaceConsts.Data15, bytes);
+                    ops.Add(photo_insert_op.Build());
                 }
 
                 ContentProviderResult[] contactAddOpResult = Instance.ContentResolver.ApplyBatch(ContactsContract.Authority, ops);
