@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Gem.SQLite;
-using Gem.Sqlite;
 using Gem.SQLite.DL.SQLiteBase;
 using Gem.SQLite.DL.SQLite;
 

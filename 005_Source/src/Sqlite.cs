@@ -1,6 +1,6 @@
 using Gem.SQLite.DL.SQLiteBase;
 
-namespace Gem.Sqlite
+namespace Gem.SQLite
 {
 	/// <summary>
 	/// Sqlite.
