@@ -109,7 +109,7 @@ namespace Gem.Tests
 			db.DeleteMessage(gone, Chat);
 			Assert.Equal(Start.AddMinutes(1), db.GetChatHistory(Chat, 0, 10).Single().Stamp);
 
-			db.DeletChatTable(Chat);
+			db.DeleteChatTable(Chat);
 			Assert.Empty(db.GetChatHistory(Chat, 0, 10));
 			Assert.Single(db.GetChatHistory(Group, 0, 10));
 		}

@@ -1372,7 +1372,7 @@ namespace Gem.Droid
                             }
                             else
                             {
-                                DBManager._repository.DeletChatTable(receiverName);
+                                DBManager._repository.DeleteChatTable(receiverName);
                                 history.LastMessageDate = DateTime.MinValue;
                                 history.LastMessageText = string.Empty;
 

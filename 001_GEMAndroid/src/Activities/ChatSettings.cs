@@ -279,7 +279,7 @@ namespace Gem.Droid
 				if(GemApp.Bootstrapper.Resolve<JabberWrapper>().LeaveChat(chatServiceName,UserName))
 				{
 					GemApp.Bootstrapper.Resolve<CacheUtils>().DeleteHistory(chatServiceName);
-					DBManager._repository.DeletChatTable(chatServiceName);
+					DBManager._repository.DeleteChatTable(chatServiceName);
 					GemApp.Bootstrapper.Resolve<RestUtils>().DeleteParticipant(chatServiceName,UserName,Token);
 					Intent intent = new Intent(this,typeof(DashboardActivity));
 					intent.AddFlags(ActivityFlags.ClearTop);

@@ -77,7 +77,7 @@ namespace Gem.Droid
 
             if (item.ItemId == 0)
             {
-                DBManager._repository.DeletChatTable(chatHistoryAdapter.GetReceiverName(info.Position));
+                DBManager._repository.DeleteChatTable(chatHistoryAdapter.GetReceiverName(info.Position));
                 History historyItem = GemApp.Bootstrapper.Resolve<CacheUtils>().GetHistoryListItem(chatHistoryAdapter.GetReceiverName(info.Position));
                 historyItem.LastMessageDate = DateTime.MinValue;
                 historyItem.LastMessageText = "";

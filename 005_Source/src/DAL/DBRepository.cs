@@ -22,7 +22,7 @@ namespace Gem.SQLite.DAL
 			db.CreateChatTable(tableName);
 		}
 
-		public void DeletChatTable(string tableName)
+		public void DeleteChatTable(string tableName)
 		{
 			db.DeleteChatTable(tableName);
 		}

@@ -28,9 +28,9 @@ namespace Gem.SQLite.BL.Managers
 			_repository.CreateChatTable(tableName);
 		}
 
-		public void DeletChatTable(string tableName)
+		public void DeleteChatTable(string tableName)
 		{
-			_repository.DeletChatTable(tableName);
+			_repository.DeleteChatTable(tableName);
 		}
 
 		public List<Message> GetChatHistory(string tableName, int lastRowId, int count)
