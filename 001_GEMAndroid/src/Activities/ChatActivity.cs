@@ -191,7 +191,7 @@ namespace Gem.Droid
 
             TabContainerItem animationTabItem = new TabContainerItem();
 
-            animationTabItem.fragment = AnimationTabFragment2.NewInstance();
+            animationTabItem.fragment = AnimationTabFragment.NewInstance();
             animationTabItem.layout = inflator.Inflate(Resource.Layout.TabContainerItemView, null);
             animationTabItem.activeIcon = Resource.Drawable.chat_tab_animation_graph_active;
             animationTabItem.unactiveIcon = Resource.Drawable.chat_tab_animation_graph;

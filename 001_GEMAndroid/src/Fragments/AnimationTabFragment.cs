@@ -8,7 +8,7 @@ using Android.Animation;
 
 namespace Gem.Droid
 {
-  public class AnimationTabFragment2 : Android.Support.V4.App.Fragment
+  public class AnimationTabFragment : Android.Support.V4.App.Fragment
   {
     AnimatedGifAdapter adapter;
 
@@ -22,10 +22,9 @@ namespace Gem.Droid
     }
     #endregion
 
-    public static AnimationTabFragment2 NewInstance()
+    public static AnimationTabFragment NewInstance()
     {
-      AnimationTabFragment2 fragment = new AnimationTabFragment2();
-      return fragment;
+      return new AnimationTabFragment();
     }
 
     public override void OnCreate(Bundle savedInstanceState)
