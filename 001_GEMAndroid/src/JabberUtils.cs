@@ -77,7 +77,7 @@ namespace Gem.Droid
       }
     }
 
-    protected override void RefreshCOntactListUI()
+    protected override void RefreshContactListUI()
     {
       if (ContactsTabFragment.contactsAdapter != null)
       {

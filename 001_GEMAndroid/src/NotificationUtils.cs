@@ -31,7 +31,7 @@ namespace Gem.Droid
         {
             this.context = context;
             this.manager = (NotificationManager)context.GetSystemService(Context.NotificationService);
-            this.notifications = new Dictionary<string, DataCointainer>();
+            this.notifications = new Dictionary<string, DataContainer>();
         }
 
         public static NotificationUtils GetInstance(Context context)
@@ -69,7 +69,7 @@ namespace Gem.Droid
                         {
                             if (!notifications.ContainsKey(owner))
                             {
-                                notifications.Add(owner, new DataCointainer(id, 1, DateTime.Now));
+                                notifications.Add(owner, new DataContainer(id, 1, DateTime.Now));
                                 this.manager.Notify(id, notification);
                             }
                         }
@@ -105,7 +105,7 @@ namespace Gem.Droid
             this.manager.CancelAll();
         }
 
-        public override void CleanNotificationByPnone(string phone)
+        public override void CleanNotificationByPhone(string phone)
         {
             if (notifications != null && notifications.ContainsKey(phone))
             {

@@ -772,7 +772,7 @@ namespace Gem.Droid
                 serverFileName = response != null ? response.blobUrl : null;
 
                 if (!string.IsNullOrEmpty(serverFileName))
-                    url = GemApp.Bootstrapper.Resolve<RestUtils>().GetDownloadFileURl(serverFileName);
+                    url = GemApp.Bootstrapper.Resolve<RestUtils>().GetDownloadFileUrl(serverFileName);
             }
             catch (Exception)
             {
@@ -1474,7 +1474,7 @@ namespace Gem.Droid
             {
                 if (url != null)
                 {
-                    emoticonTabFragment.AddEmotion(url);
+                    emoticonTabFragment.AddEmoticon(url);
                 }
 
                 lvChat.Post(() => ScrollMyListViewToBottom());
@@ -1529,7 +1529,7 @@ namespace Gem.Droid
                 if (!string.IsNullOrEmpty(serverFileName))
                 {
                     imageUrl =
-                         GemApp.Bootstrapper.Resolve<RestUtils>().GetDownloadFileURl(serverFileName);
+                         GemApp.Bootstrapper.Resolve<RestUtils>().GetDownloadFileUrl(serverFileName);
                 }
                 else
                 {
@@ -1850,7 +1850,7 @@ namespace Gem.Droid
                     }, 1000);
                 }
 
-                GemApp.Bootstrapper.Resolve<NotificationUtils>().CleanNotificationByPnone(receiverName);
+                GemApp.Bootstrapper.Resolve<NotificationUtils>().CleanNotificationByPhone(receiverName);
                 GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender = receiverName;
             }
             catch (Exception ex)

@@ -544,10 +544,10 @@ namespace Gem.Droid
 		public void SetTextAlpha(int alpha, ChatViewHolder holder)
 		{
 			for (var i = 0; i < holder.llData.ChildCount; i++) {
-				SeAlphaToGroup (holder.llData.GetChildAt(i),alpha);
+				SetAlphaToGroup (holder.llData.GetChildAt(i),alpha);
 			}
 		}
-		public void SeAlphaToGroup(View child, int alpha)
+		public void SetAlphaToGroup(View child, int alpha)
 		{
 			if (child is TextView) {
 				((TextView)child).SetTextColor (((TextView)child).TextColors.WithAlpha(alpha));
@@ -558,7 +558,7 @@ namespace Gem.Droid
 			} 
 			if (child is LinearLayout) {
 				for (var i = 0;i < ((LinearLayout)(child as LinearLayout)).ChildCount;i++) {
-					SeAlphaToGroup (((LinearLayout)(child as LinearLayout)).GetChildAt(i),alpha);
+					SetAlphaToGroup (((LinearLayout)(child as LinearLayout)).GetChildAt(i),alpha);
 				}
 				var drawable = ((LinearLayout)(child as LinearLayout)).Background;
 				if(  drawable!= null){

@@ -38,7 +38,7 @@ namespace Gem.Core
 
     protected abstract void RefreshAllListUI();
 
-    protected abstract void RefreshCOntactListUI();
+    protected abstract void RefreshContactListUI();
 
     // Listens to the wrapper (once), then logs in, resuming the last stream if the server still keeps it.
     public void Initialize()
@@ -110,7 +110,7 @@ namespace Gem.Core
       }
 
       RefreshChatHistory();
-      RefreshCOntactListUI();
+      RefreshContactListUI();
     }
 
     private void MessageReceived(object sender, ReceiveMesageEventArgs data)

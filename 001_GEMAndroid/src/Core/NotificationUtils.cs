@@ -13,7 +13,7 @@ namespace Gem.Core
     public string Sender { get; set; }
 
     // Per chat (phone or group id): its notification id, how many messages it counts, when the last came.
-    protected Dictionary<string, DataCointainer> notifications = new Dictionary<string, DataCointainer>();
+    protected Dictionary<string, DataContainer> notifications = new Dictionary<string, DataContainer>();
 
     protected int lastId;
 
@@ -27,6 +27,6 @@ namespace Gem.Core
       notifications.Clear();
     }
 
-    public abstract void CleanNotificationByPnone(string phone);
+    public abstract void CleanNotificationByPhone(string phone);
   }
 }

@@ -155,7 +155,7 @@ namespace Gem.Core
     }
 
     // The uploaded file's address (the reply's blobUrl) as a full URL on the REST server.
-    public string GetDownloadFileURl(string blobUrl)
+    public string GetDownloadFileUrl(string blobUrl)
     {
       return new Uri(new Uri(Constants.ServiceBaseUrl), blobUrl).AbsoluteUri;
     }

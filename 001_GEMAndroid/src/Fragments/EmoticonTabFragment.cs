@@ -120,7 +120,7 @@ namespace Gem.Droid
                }, Utils.UIScheduler);   
         }
 
-        public void AddEmotion(string url) {
+        public void AddEmoticon(string url) {
             adapter.AddItem(url);
         }
     }

@@ -3,9 +3,9 @@ using System;
 namespace Gem.Core
 {
   // A chat's notification: its id, how many messages it counts, when the last came.
-  public class DataCointainer
+  public class DataContainer
   {
-    public DataCointainer(int notificationId, int count, DateTime time)
+    public DataContainer(int notificationId, int count, DateTime time)
     {
       NotificationId = notificationId;
       Count = count;
