@@ -31,8 +31,8 @@ namespace Gem.Droid
                 x.Resolve<CacheUtils>(),
                 x.Resolve<TextAndDateUtils>(),
                 x.Resolve<RestUtils>())).InstancePerLifetimeScope();
-            builder.Register(c => new JabberMessageQueue((JabberUtils)c.Resolve<JabberUtils>(), c.Resolve<JabberWrapper>())).InstancePerLifetimeScope();
-            builder.Register(x => new StickerUtils((CacheUtils)x.Resolve<CacheUtils>(), (RestUtils)x.Resolve<RestUtils>())).InstancePerLifetimeScope();
+            builder.Register(c => new JabberMessageQueue(c.Resolve<JabberUtils>(), c.Resolve<JabberWrapper>())).InstancePerLifetimeScope();
+            builder.Register(x => new StickerUtils(x.Resolve<CacheUtils>(), x.Resolve<RestUtils>())).InstancePerLifetimeScope();
 			builder.Register(x => new GoogleAnalyticsService(_context)).InstancePerLifetimeScope();
         }
     }

@@ -125,8 +125,7 @@ namespace Gem.Droid
     {
       get
       {
-        int xmppStreamResumptionId = prefs.GetInt(XmppReceivedStanzaCountConstant, 0);
-        return xmppStreamResumptionId;
+        return prefs.GetInt(XmppReceivedStanzaCountConstant, 0);
       }
       set
       {
@@ -326,13 +325,11 @@ namespace Gem.Droid
         string model = Build.Model.Replace(' ', '_');
         if (model.StartsWith(manufacturer))
         {
-          var upper = model.ToUpper();
-          return upper;
+          return model.ToUpper();
         }
         else
         {
-          var upper = manufacturer.ToUpper() + "_" + model.ToUpper();
-          return upper;
+          return manufacturer.ToUpper() + "_" + model.ToUpper();
         }
       }
     }
@@ -341,8 +338,7 @@ namespace Gem.Droid
     {
       get
       {
-        string deviceGUID = Android.Provider.Settings.Secure.GetString(_context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
-        return deviceGUID;
+        return Android.Provider.Settings.Secure.GetString(_context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
       }
     }
 
@@ -359,8 +355,7 @@ namespace Gem.Droid
       get
       {
         string packs = prefs.GetString(GemConstants.StickerPacks, string.Empty);
-        AllStickersPacks value = JsonConvert.DeserializeObject<AllStickersPacks>(packs);
-        return value;
+        return JsonConvert.DeserializeObject<AllStickersPacks>(packs);
       }
       set
       {
@@ -452,8 +447,7 @@ namespace Gem.Droid
     {
       get
       {
-        var res = prefs.GetString(gemPushAzureRegistrationIdConstant, string.Empty);
-        return res;
+        return prefs.GetString(gemPushAzureRegistrationIdConstant, string.Empty);
       }
       set
       {
@@ -516,7 +510,6 @@ namespace Gem.Droid
       string[] projectionContact = {ContactsContract.CommonDataKinds.Phone.InterfaceConsts.Id,
                                    ContactsContract.CommonDataKinds.Phone.InterfaceConsts.DisplayName,
                                    ContactsContract.CommonDataKinds.Phone.InterfaceConsts.PhotoId};
-      Android.App.Activity activity = _context as Android.App.Activity;
       var cursorContact = _context.ContentResolver.Query(uriContact, projectionContact, null, null, null);
       List<Contact> otherC = new List<Contact>();
       if (cursorContact.MoveToFirst())

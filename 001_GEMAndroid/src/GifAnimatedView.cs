@@ -84,7 +84,7 @@ namespace Gem.Droid
 			{
 				if (!cache.ContainsKey(url))
 				{
-					var tmpUrl = await UrlImageViewHelper.LoadUrlDrawableAsync(context, url);
+					await UrlImageViewHelper.LoadUrlDrawableAsync(context, url);
 					var file = new Java.IO.File(UrlImageViewHelper.GetRealFilePath(url));
 
 					var datas = new byte[(int)file.Length()];

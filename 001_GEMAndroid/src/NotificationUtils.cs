@@ -232,9 +232,7 @@ namespace Gem.Droid
                 .SetSound(sound)
                 .SetDefaults(0);
 
-            Android.App.Notification notification = builder.Build();
-
-            return notification;
+            return builder.Build();
         }
     }
 }

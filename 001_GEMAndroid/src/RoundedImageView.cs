@@ -67,8 +67,8 @@ namespace Gem.Droid {
       paint.Dither = true;
       canvas.DrawARGB(0, 0, 0, 0);
       paint.Color = Color.ParseColor("#BAB399");
-      canvas.DrawCircle((int)(output.Width / 2) + 0.7f, (int)(output.Height / 2) + 0.7f,
-          (int)(output.Width / 2) + 0.1f, paint);
+      canvas.DrawCircle(output.Width / 2 + 0.7f, output.Height / 2 + 0.7f,
+          output.Width / 2 + 0.1f, paint);
       paint.SetXfermode(new PorterDuffXfermode(PorterDuff.Mode.SrcIn));
       canvas.DrawBitmap(bmp, rect, rect, paint);
 
@@ -127,8 +127,8 @@ namespace Gem.Droid {
       paint.Dither = true;
       canvas.DrawARGB(0, 0, 0, 0);
       paint.Color = Color.ParseColor("#BAB399");
-      canvas.DrawCircle((int)(output.Width / 2) + 0.7f, (int)(output.Height / 2) + 0.7f,
-          (int)(output.Width / 2) + 0.1f, paint);
+      canvas.DrawCircle(output.Width / 2 + 0.7f, output.Height / 2 + 0.7f,
+          output.Width / 2 + 0.1f, paint);
       paint.SetXfermode(new PorterDuffXfermode(PorterDuff.Mode.SrcIn));
       canvas.DrawBitmap(bmp, rect, rect, paint);
 
@@ -176,7 +176,7 @@ namespace Gem.Droid {
       Paint paint = new Paint();
       Rect rect = new Rect(0, 0, bitmap.Width, bitmap.Height);
       RectF rectF = new RectF(rect);
-      float roundPx = (float)pixels;
+      float roundPx = pixels;
 
       paint.AntiAlias = true;
       canvas.DrawARGB(0, 0, 0, 0);

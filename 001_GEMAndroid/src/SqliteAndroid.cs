@@ -19,8 +19,7 @@ namespace Gem.Droid
             string docFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             var path = Path.Combine(docFolder, dbFileName);
 
-            var conn = new Connection(path);
-            return conn;
+            return new Connection(path);
         }
     }
 }

@@ -176,8 +176,7 @@ namespace Gem.Droid
 		public bool IsExist(Message message)
 		{
 			var result = messages.Where (x => x.message != null && x.message.JabberId == message.JabberId).ToList ();
-			var val= result.Count () > 0;
-			return val;
+			return result.Count () > 0;
 		}
 
 		public void SetAllMessageSeen()
@@ -557,10 +556,10 @@ namespace Gem.Droid
 				return;
 			} 
 			if (child is LinearLayout) {
-				for (var i = 0;i < ((LinearLayout)(child as LinearLayout)).ChildCount;i++) {
-					SetAlphaToGroup (((LinearLayout)(child as LinearLayout)).GetChildAt(i),alpha);
+				for (var i = 0;i < ((LinearLayout)child).ChildCount;i++) {
+					SetAlphaToGroup (((LinearLayout)child).GetChildAt(i),alpha);
 				}
-				var drawable = ((LinearLayout)(child as LinearLayout)).Background;
+				var drawable = ((LinearLayout)child).Background;
 				if(  drawable!= null){
 					(drawable).SetAlpha (alpha);
 				}

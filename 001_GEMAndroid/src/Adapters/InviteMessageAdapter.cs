@@ -77,8 +77,7 @@ namespace Gem.Droid
 
         public Contact GetContact(int position)
         {
-            Contact contact = _inviteList[position];
-            return contact;
+            return _inviteList[position];
         }
 
         public override long GetItemId(int position)
@@ -126,7 +125,7 @@ namespace Gem.Droid
                 UrlImageViewHelper.SetUrlDrawable(IV_Chats_PIC,
                     GemApp.Bootstrapper.Resolve<TextAndDateUtils>().NormilezeAvatarImageUrl(gemContact.SmallPhotoUrl),
                     Resource.Drawable.default_user,
-                    86400000L,
+                    UrlImageViewHelper.CACHE_DURATION_ONE_DAY,
                     new ImageReceiver(),
                     position);
             }

@@ -42,8 +42,7 @@ namespace Gem.Droid
 
         public Contact GetContact(int position)
         {
-            Contact contact = _selectReferalList[position];
-            return contact;
+            return _selectReferalList[position];
         }
 
         public override long GetItemId(int position)

@@ -48,8 +48,7 @@ namespace Gem.Droid
 
         public string GetImageLink(int position)
         {
-            string message = stickers[position].link;
-            return message;
+            return stickers[position].link;
         }
 
         public override View GetView(int position, View convertView, ViewGroup parent)
@@ -71,7 +70,7 @@ namespace Gem.Droid
                 if (!cache.ContainsKey(url))
                 {
                     gridImage.SetImageResource(Resource.Drawable.icon_load);
-                    Tuple<string, Drawable> temp = await UrlImageViewHelper.LoadUrlDrawableAsync(context, url);
+                    await UrlImageViewHelper.LoadUrlDrawableAsync(context, url);
 
                     var tempImg = new Java.IO.File(UrlImageViewHelper.GetRealFilePath(url));
                     var b = new byte[(int)tempImg.Length()];

@@ -29,9 +29,7 @@ namespace Gem.Droid
 
         public static ActionsTabFragment NewInstance()
         {
-            var newC = new ActionsTabFragment();
-
-            return newC;
+            return new ActionsTabFragment();
         }
 
         public override void OnCreate(Bundle savedInstanceState)

@@ -28,9 +28,7 @@ namespace Gem.Droid
 
         public static EmoticonTabFragment NewInstance()
         {
-            var newC = new EmoticonTabFragment();
-
-            return newC;
+            return new EmoticonTabFragment();
         }
 
         public override void OnCreate(Bundle savedInstanceState)

@@ -37,8 +37,7 @@ namespace Gem.Droid {
     public ChatActivity Instance => Activity as ChatActivity;
 
     public static VoiceTabFragment NewInstance() {
-      VoiceTabFragment frag = new VoiceTabFragment();
-      return frag;
+      return new VoiceTabFragment();
     }
 
     public override void OnCreate(Bundle savedInstanceState) {
