@@ -393,21 +393,21 @@ namespace Gem.Droid
     {
       var mediaStorageDir = new File(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads),
         _context.Resources.GetString(Resource.String.app_name));
-      List<string> ps = new List<string>();
+      List<string> paths = new List<string>();
       if (!mediaStorageDir.Exists())
         mediaStorageDir.Mkdirs();
 
-      var dfs = mediaStorageDir.ListFiles();
-      if (dfs != null)
+      var files = mediaStorageDir.ListFiles();
+      if (files != null)
       {
-        foreach (var df in mediaStorageDir.ListFiles())
+        foreach (var file in mediaStorageDir.ListFiles())
         {
-          if (df.IsFile)
+          if (file.IsFile)
           {
-            ps.Add(df.Path);
+            paths.Add(file.Path);
           }
         }
-        _fileDownloadedList.AddRange(ps);
+        _fileDownloadedList.AddRange(paths);
       }
     }
       #region Gem Push
@@ -511,7 +511,7 @@ namespace Gem.Droid
                                    ContactsContract.CommonDataKinds.Phone.InterfaceConsts.DisplayName,
                                    ContactsContract.CommonDataKinds.Phone.InterfaceConsts.PhotoId};
       var cursorContact = _context.ContentResolver.Query(uriContact, projectionContact, null, null, null);
-      List<Contact> otherC = new List<Contact>();
+      List<Contact> withPhoto = new List<Contact>();
       if (cursorContact.MoveToFirst())
       {
         do 
@@ -524,7 +524,7 @@ namespace Gem.Droid
 
           if ((int)cursorContact.GetLong(cursorContact.GetColumnIndex(projectionContact[2])) != 0)
           {
-            otherC.Add(contact);
+            withPhoto.Add(contact);
           }
         } while (cursorContact.MoveToNext());
       }
@@ -556,22 +556,22 @@ namespace Gem.Droid
           long outLong;
           if (long.TryParse(contact.Phone, out outLong))
           {
-            var uq = unique.Where(x => x.Nickname == contact.Nickname);
-            var con = otherC.Where(x => x.Nickname == contact.Nickname);
-            if (uq.Count() == 0)
+            var sameName = unique.Where(x => x.Nickname == contact.Nickname);
+            var samePhoto = withPhoto.Where(x => x.Nickname == contact.Nickname);
+            if (sameName.Count() == 0)
             {
-              contact.DbId = con.Count() > 0 ? con.First().Id : 0; 
+              contact.DbId = samePhoto.Count() > 0 ? samePhoto.First().Id : 0; 
               unique.Add(contact);
             }
             else
             {
               StringBuilder phoneBuilder = new StringBuilder();
-              if (!uq.First().Phone.Split(';').Contains(contact.Phone))
+              if (!sameName.First().Phone.Split(';').Contains(contact.Phone))
               {
-                phoneBuilder.Append(uq.First().Phone);
+                phoneBuilder.Append(sameName.First().Phone);
                 phoneBuilder.Append(";");
                 phoneBuilder.Append(contact.Phone);
-                uq.First().Phone = phoneBuilder.ToString();
+                sameName.First().Phone = phoneBuilder.ToString();
               }
             }
           }

@@ -24,8 +24,6 @@ namespace Gem.Droid
 		int movieWidth = 50;
 		int movieHeight = 50;
 		Rect srcRect;
-		static Action<Canvas> no;
-		static Action<Bitmap> np;
 
 		public GifAnimatedView(Context context) : base(context)
 		{

@@ -29,7 +29,7 @@ namespace Gem.Droid
                 var token = GemApp.Bootstrapper.Resolve<CacheUtils>().Token;
                 System.Threading.Tasks.Task.Run(() =>
                 {
-                    // The phone book's GEM users (J52), shown on the contacts tab once known.
+                    // The phone book's GEM users, shown on the contacts tab once known.
                     GemApp.Bootstrapper.Resolve<RestUtils>().SyncContacts(token);
                     GemApp.Bootstrapper.Resolve<Gem.Jabber.JabberWrapper>().UpdateRoaster(GemApp.Bootstrapper.Resolve<JabberUtils>().OtherUsersPhones());
                     RefreshContacts();

@@ -38,7 +38,6 @@ namespace Gem.Droid
 		private Activity ctx;
 		public string LeftImage;
 		public string RightImage;
-		public VoicePlayStopViewHolder tpmHolder;
 		public int FirstUnseenPositionOrLast
 		{
 			get
@@ -65,12 +64,12 @@ namespace Gem.Droid
 				foreach (var date in dates) {
 					var indexer = _messages.IndexOf (_messages.Where (x => x.message.Stamp.Date == date).First ());
 					_messages.Insert (indexer, new MessageAdapterItem{ message = new Message{ Stamp = date, Seen = true },
-						chaType = ChatType.Date
+						chatType = ChatType.Date
 					});
 				}
 				if (_messages.Where (x => !x.message.Seen).Count () > 0) {
 					var firstNewMessage = _messages.IndexOf (_messages.Where (x => !x.message.Seen).First ());
-					_messages.Insert (firstNewMessage, new MessageAdapterItem{ chaType=ChatType.UnseenStart });
+					_messages.Insert (firstNewMessage, new MessageAdapterItem{ chatType=ChatType.UnseenStart });
 				}
 				messages = _messages;
 			}
@@ -90,9 +89,9 @@ namespace Gem.Droid
 				foreach (var date in topDates) {
 					var indexer = messages.IndexOf (messages.Where (x => x.message.Stamp.Date == date).First ());
 					var newChatDate = new MessageAdapterItem{ message = new Message{ Stamp = date, Seen = true },
-						chaType = ChatType.Date
+						chatType = ChatType.Date
 					}; 
-					messages.RemoveAll (x => x.chaType == ChatType.Date && x.message.Stamp ==date);
+					messages.RemoveAll (x => x.chatType == ChatType.Date && x.message.Stamp ==date);
 					messages.Insert (indexer, newChatDate);
 				}
 			}
@@ -101,7 +100,7 @@ namespace Gem.Droid
 		{
 			if (dates.IndexOf (obj.message.Stamp.Date) == -1) {
 				dates.Add (obj.message.Stamp.Date);
-				messages.Add (new MessageAdapterItem{ chaType = ChatType.Date,
+				messages.Add (new MessageAdapterItem{ chatType = ChatType.Date,
 					message=new Message{Stamp=obj.message.Stamp.Date,Seen=true}});
 			}
 			messages.Add (obj);
@@ -184,7 +183,7 @@ namespace Gem.Droid
 			foreach (var mes in messages.Where (x => x.message != null && !x.message.Seen)) {
 				mes.message.Seen = true;
 			}
-			messages.RemoveAll (x => x.chaType == ChatType.UnseenStart);
+			messages.RemoveAll (x => x.chatType == ChatType.UnseenStart);
 		}
 
 		public override global::Android.Views.View GetView (int position, global::Android.Views.View convertView, ViewGroup parent)
@@ -193,10 +192,10 @@ namespace Gem.Droid
 			View view = convertView;
 			var coment = (MessageAdapterItem)GetItem (position);
 			try {
-				if (coment.chaType == ChatType.UnseenStart) {
+				if (coment.chatType == ChatType.UnseenStart) {
 					var inflater = (LayoutInflater)ctx.GetSystemService (Context.LayoutInflaterService);
 					view = inflater.Inflate (Resource.Layout.custom_newmessage_layout, parent, false);
-				} else if (coment.chaType == ChatType.Date) {
+				} else if (coment.chatType == ChatType.Date) {
 					var inflater = (LayoutInflater)ctx.GetSystemService (Context.LayoutInflaterService);
 					view = inflater.Inflate (Resource.Layout.custom_chatdate_layout, parent, false);
 					((TextView)view.FindViewById (Resource.Id.chatDate)).Text =(coment.message.Stamp.Date==DateTime.Now.Date)?ctx.Resources.GetString(Resource.String.today):
@@ -234,10 +233,10 @@ namespace Gem.Droid
 						holder.tvStatus.Typeface = MediumFont;	
 						view.Tag = holder;
 					}
-					if (coment.chaType != ChatType.Date && coment.chaType != ChatType.UnseenStart) {
+					if (coment.chatType != ChatType.Date && coment.chatType != ChatType.UnseenStart) {
 						var mes = coment.messageClass;
 						var stamp = coment.message.Stamp.ToString ("HH:mm");
-						if (coment.chaType == ChatType.GroupChat && coment.left == false) {
+						if (coment.chatType == ChatType.GroupChat && coment.left == false) {
 							var contact = GemApp.Bootstrapper.Resolve<CacheUtils> ().GetMyGemUser (coment.sender);
 							string nickname = coment.sender;
 							if (contact != null) {
@@ -251,7 +250,7 @@ namespace Gem.Droid
 							if (coment.left == true)
 							{
 								UrlImageViewHelper.SetUrlDrawable(holder.ivIcon, RightImage, Resource.Drawable.default_avatar, int.MaxValue);
-							} else if (coment.chaType == ChatType.Chat)
+							} else if (coment.chatType == ChatType.Chat)
 							{
 								UrlImageViewHelper.SetUrlDrawable(holder.ivIcon, LeftImage, Resource.Drawable.default_avatar, int.MaxValue);
 							}

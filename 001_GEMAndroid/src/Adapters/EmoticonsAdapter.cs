@@ -69,10 +69,10 @@ namespace Gem.Droid
 
         public string DeleteItem(int position)
         {
-            var eoticon = urls [position];
+            var emoticon = urls [position];
             urls.RemoveAt(position);
             NotifyDataSetChanged();
-            return eoticon;
+            return emoticon;
         }
 
         public string GetItemAt(int position)

@@ -9,7 +9,7 @@ namespace Gem.Droid
         public string receiver;
         public Gem.SQLite.BL.Message message;
         public MessageClass messageClass;
-        public ChatType chaType;
+        public ChatType chatType;
         public string sender;
 
         public MessageAdapterItem()
@@ -23,7 +23,7 @@ namespace Gem.Droid
             this.message = message;
             this.messageClass = messageClass;
             sender = message.Sender;
-            chaType = chatType;
+            this.chatType = chatType;
         }
     }
 }

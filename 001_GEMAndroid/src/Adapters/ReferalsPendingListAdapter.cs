@@ -120,10 +120,10 @@ namespace Gem.Droid
                     alert = dialogBuilder.Create();
                     alert.Show();
 
-                    int divierId3 = alert.Context.Resources.GetIdentifier("android:id/titleDivider", null, null);
-                    View divider3 = alert.FindViewById(divierId3);
-                    if (divider3 != null)
-                        divider3.SetBackgroundColor(ReferalActivity.instance.Resources.GetColor(Resource.Color.red));
+                    int dividerId = alert.Context.Resources.GetIdentifier("android:id/titleDivider", null, null);
+                    View divider = alert.FindViewById(dividerId);
+                    if (divider != null)
+                        divider.SetBackgroundColor(ReferalActivity.instance.Resources.GetColor(Resource.Color.red));
 
                     break;
                 case Resource.Id.smsButton:

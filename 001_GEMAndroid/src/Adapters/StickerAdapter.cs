@@ -26,9 +26,9 @@ namespace Gem.Droid
         {
             context = c;
             this.stickerBoxId = stickerBoxId;
-            var temp = GemApp.Bootstrapper.Resolve<StickerUtils>().StaticStickers.Where(x => x.index == stickerBoxId).FirstOrDefault();
-            if (temp != null)
-                stickers = temp.stickers;
+            var pack = GemApp.Bootstrapper.Resolve<StickerUtils>().StaticStickers.Where(x => x.index == stickerBoxId).FirstOrDefault();
+            if (pack != null)
+                stickers = pack.stickers;
         }
 
         public override int Count

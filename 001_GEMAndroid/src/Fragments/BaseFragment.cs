@@ -35,16 +35,16 @@ namespace Gem.Droid
 
         public void SetRedLineDialog(Android.App.Dialog dialog)
         {
-            int divierId3 = dialog.Context.Resources.GetIdentifier("android:id/titleDivider", null, null);
-            View divider3 = dialog.FindViewById(divierId3);
-            divider3?.SetBackgroundColor(Resources.GetColor(Resource.Color.red));
+            int dividerId = dialog.Context.Resources.GetIdentifier("android:id/titleDivider", null, null);
+            View divider = dialog.FindViewById(dividerId);
+            divider?.SetBackgroundColor(Resources.GetColor(Resource.Color.red));
         }
 
         public void SetRedLineAlertDialog(Android.App.AlertDialog dialog)
         {
-            int divierId3 = dialog.Context.Resources.GetIdentifier("android:id/titleDivider", null, null);
-            View divider3 = dialog.FindViewById(divierId3);
-            divider3?.SetBackgroundColor(Resources.GetColor(Resource.Color.red));
+            int dividerId = dialog.Context.Resources.GetIdentifier("android:id/titleDivider", null, null);
+            View divider = dialog.FindViewById(dividerId);
+            divider?.SetBackgroundColor(Resources.GetColor(Resource.Color.red));
         }
     }
 }

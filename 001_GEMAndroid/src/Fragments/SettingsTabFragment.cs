@@ -80,17 +80,17 @@ namespace Gem.Droid
         AlertDialog alert;
         public void ShowExitAlert(Context mContext)
         {
-            AlertDialog.Builder builder1 = new AlertDialog.Builder(mContext, Resource.Style.AlertDialogCustom);
+            AlertDialog.Builder builder = new AlertDialog.Builder(mContext, Resource.Style.AlertDialogCustom);
 
-            builder1.SetTitle(mContext.Resources.GetString(Resource.String.log_out_));
-            builder1.SetMessage(mContext.Resources.GetString(Resource.String.logout_text));
+            builder.SetTitle(mContext.Resources.GetString(Resource.String.log_out_));
+            builder.SetMessage(mContext.Resources.GetString(Resource.String.logout_text));
 
 
-            builder1.SetNegativeButton(mContext.Resources.GetString(Resource.String.Cancel_), delegate (object s, DialogClickEventArgs ee)
+            builder.SetNegativeButton(mContext.Resources.GetString(Resource.String.Cancel_), delegate (object s, DialogClickEventArgs ee)
             {
                 alert.Dismiss();
             });
-            builder1.SetPositiveButton(mContext.Resources.GetString(Resource.String.YES_), delegate (object s, DialogClickEventArgs ee)
+            builder.SetPositiveButton(mContext.Resources.GetString(Resource.String.YES_), delegate (object s, DialogClickEventArgs ee)
             {
                 ((DashboardActivity)Activity).ShowDialog(Resources.GetString(Resource.String.logout), Resources.GetString(Resource.String.logout_text_2));
 
@@ -127,7 +127,7 @@ namespace Gem.Droid
             });
 
 
-            alert = builder1.Create();
+            alert = builder.Create();
             alert.Show();
 
             SetRedLineAlertDialog(alert);

@@ -25,12 +25,12 @@ namespace Gem.Droid
 
         public static StickerTabFragment NewInstance(int stickerBoxId)
         {
-            var newC = new StickerTabFragment();
+            var fragment = new StickerTabFragment();
             var args = new Bundle();
             args.PutInt(StickerTabFragment.stickerBoxIdConstant, stickerBoxId);
-            newC.Arguments = args;
+            fragment.Arguments = args;
 
-            return newC;
+            return fragment;
         }
 
         public override void OnCreate(Bundle savedInstanceState)
