@@ -22,7 +22,7 @@ namespace Gem.Droid
         InJustDecodeBounds = true
       };
 
-      using (var s1 = BitmapFactory.DecodeResource(res, resId, options))
+      using (BitmapFactory.DecodeResource(res, resId, options))
       {
       }
 
@@ -61,10 +61,9 @@ namespace Gem.Droid
                      Android.Graphics.Path.Direction.Ccw);
 
       canvas.ClipPath(path);
-      var sourceBitmap = scaleBitmapImage;
-      canvas.DrawBitmap(sourceBitmap,
-        new Rect(0, 0, sourceBitmap.Width,
-        sourceBitmap.Height),
+      canvas.DrawBitmap(scaleBitmapImage,
+        new Rect(0, 0, scaleBitmapImage.Width,
+        scaleBitmapImage.Height),
         new Rect(0, 0, targetWidth,
         targetHeight), null);
       return target;

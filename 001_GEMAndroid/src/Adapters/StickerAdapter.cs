@@ -72,19 +72,19 @@ namespace Gem.Droid
                     gridImage.SetImageResource(Resource.Drawable.icon_load);
                     await UrlImageViewHelper.LoadUrlDrawableAsync(context, url);
 
-                    var tempImg = new Java.IO.File(UrlImageViewHelper.GetRealFilePath(url));
-                    var b = new byte[(int)tempImg.Length()];
-                    var file = new Java.IO.FileInputStream(tempImg);
+                    var file = new Java.IO.File(UrlImageViewHelper.GetRealFilePath(url));
+                    var data = new byte[(int)file.Length()];
+                    var stream = new Java.IO.FileInputStream(file);
                     try
                     {
-                        file.Read(b);
+                        stream.Read(data);
                     }
                     finally
                     {
-                        file.Close();
+                        stream.Close();
                     }
                     
-                    cache[url] = BitmapFactory.DecodeByteArray(b, 0, b.Length);
+                    cache[url] = BitmapFactory.DecodeByteArray(data, 0, data.Length);
                 }
 
                 if (cache.ContainsKey(url))
