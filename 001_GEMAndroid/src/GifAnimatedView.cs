@@ -24,8 +24,6 @@ namespace Gem.Droid
 		int movieWidth = 50;
 		int movieHeight = 50;
 		Rect srcRect;
-		static Action<Canvas> no;
-		static Action<Bitmap> np;
 
 		public GifAnimatedView(Context context) : base(context)
 		{
@@ -84,7 +82,7 @@ namespace Gem.Droid
 			{
 				if (!cache.ContainsKey(url))
 				{
-					var tmpUrl = await UrlImageViewHelper.LoadUrlDrawableAsync(context, url);
+					await UrlImageViewHelper.LoadUrlDrawableAsync(context, url);
 					var file = new Java.IO.File(UrlImageViewHelper.GetRealFilePath(url));
 
 					var datas = new byte[(int)file.Length()];

@@ -191,7 +191,7 @@ namespace Gem.Droid
 
             TabContainerItem animationTabItem = new TabContainerItem();
 
-            animationTabItem.fragment = AnimationTabFragment2.NewInstance();
+            animationTabItem.fragment = AnimationTabFragment.NewInstance();
             animationTabItem.layout = inflator.Inflate(Resource.Layout.TabContainerItemView, null);
             animationTabItem.activeIcon = Resource.Drawable.chat_tab_animation_graph_active;
             animationTabItem.unactiveIcon = Resource.Drawable.chat_tab_animation_graph;
@@ -770,7 +770,7 @@ namespace Gem.Droid
                 serverFileName = response != null ? response.blobUrl : null;
 
                 if (!string.IsNullOrEmpty(serverFileName))
-                    url = GemApp.Bootstrapper.Resolve<RestUtils>().GetDownloadFileURl(serverFileName);
+                    url = GemApp.Bootstrapper.Resolve<RestUtils>().GetDownloadFileUrl(serverFileName);
             }
             catch (Exception)
             {
@@ -1470,7 +1470,7 @@ namespace Gem.Droid
             {
                 if (url != null)
                 {
-                    emoticonTabFragment.AddEmotion(url);
+                    emoticonTabFragment.AddEmoticon(url);
                 }
 
                 lvChat.Post(() => ScrollMyListViewToBottom());
@@ -1523,7 +1523,7 @@ namespace Gem.Droid
                 if (!string.IsNullOrEmpty(serverFileName))
                 {
                     imageUrl =
-                         GemApp.Bootstrapper.Resolve<RestUtils>().GetDownloadFileURl(serverFileName);
+                         GemApp.Bootstrapper.Resolve<RestUtils>().GetDownloadFileUrl(serverFileName);
                 }
                 else
                 {
@@ -1844,7 +1844,7 @@ namespace Gem.Droid
                     }, 1000);
                 }
 
-                GemApp.Bootstrapper.Resolve<NotificationUtils>().CleanNotificationByPnone(receiverName);
+                GemApp.Bootstrapper.Resolve<NotificationUtils>().CleanNotificationByPhone(receiverName);
                 GemApp.Bootstrapper.Resolve<NotificationUtils>().Sender = receiverName;
             }
             catch (Exception ex)

@@ -26,9 +26,9 @@ namespace Gem.Droid
         {
             context = c;
             this.stickerBoxId = stickerBoxId;
-            var temp = GemApp.Bootstrapper.Resolve<StickerUtils>().StaticStickers.Where(x => x.index == stickerBoxId).FirstOrDefault();
-            if (temp != null)
-                stickers = temp.stickers;
+            var pack = GemApp.Bootstrapper.Resolve<StickerUtils>().StaticStickers.Where(x => x.index == stickerBoxId).FirstOrDefault();
+            if (pack != null)
+                stickers = pack.stickers;
         }
 
         public override int Count
@@ -48,8 +48,7 @@ namespace Gem.Droid
 
         public string GetImageLink(int position)
         {
-            string message = stickers[position].link;
-            return message;
+            return stickers[position].link;
         }
 
         public override View GetView(int position, View convertView, ViewGroup parent)
@@ -71,21 +70,21 @@ namespace Gem.Droid
                 if (!cache.ContainsKey(url))
                 {
                     gridImage.SetImageResource(Resource.Drawable.icon_load);
-                    Tuple<string, Drawable> temp = await UrlImageViewHelper.LoadUrlDrawableAsync(context, url);
+                    await UrlImageViewHelper.LoadUrlDrawableAsync(context, url);
 
-                    var tempImg = new Java.IO.File(UrlImageViewHelper.GetRealFilePath(url));
-                    var b = new byte[(int)tempImg.Length()];
-                    var file = new Java.IO.FileInputStream(tempImg);
+                    var file = new Java.IO.File(UrlImageViewHelper.GetRealFilePath(url));
+                    var data = new byte[(int)file.Length()];
+                    var stream = new Java.IO.FileInputStream(file);
                     try
                     {
-                        file.Read(b);
+                        stream.Read(data);
                     }
                     finally
                     {
-                        file.Close();
+                        stream.Close();
                     }
                     
-                    cache[url] = BitmapFactory.DecodeByteArray(b, 0, b.Length);
+                    cache[url] = BitmapFactory.DecodeByteArray(data, 0, data.Length);
                 }
 
                 if (cache.ContainsKey(url))

@@ -28,9 +28,7 @@ namespace Gem.Droid
 
         public static EmoticonTabFragment NewInstance()
         {
-            var newC = new EmoticonTabFragment();
-
-            return newC;
+            return new EmoticonTabFragment();
         }
 
         public override void OnCreate(Bundle savedInstanceState)
@@ -120,7 +118,7 @@ namespace Gem.Droid
                }, Utils.UIScheduler);   
         }
 
-        public void AddEmotion(string url) {
+        public void AddEmoticon(string url) {
             adapter.AddItem(url);
         }
     }
