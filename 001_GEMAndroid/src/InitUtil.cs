@@ -31,7 +31,7 @@ namespace Gem.Droid
                 {
                     // The phone book's GEM users (J52), shown on the contacts tab once known.
                     GemApp.Bootstrapper.Resolve<RestUtils>().SyncContacts(token);
-                    GemApp.Bootstrapper.Resolve<Gem.Jabber.JabberWrapper>().UpdateRoaster(GemApp.Bootstrapper.Resolve<JabberUtils>().OtherUsersPhones());
+                    GemApp.Bootstrapper.Resolve<Gem.Jabber.JabberWrapper>().UpdateRoster(GemApp.Bootstrapper.Resolve<JabberUtils>().OtherUsersPhones());
                     RefreshContacts();
                 });
             }

@@ -423,7 +423,7 @@ public class JabberWrapper {
         }
     }
 
-    public void UpdateRoaster(List<string> phones) {
+    public void UpdateRoster(List<string> phones) {
         if (!IsAuthenticated) {
             return;
         }

@@ -103,7 +103,7 @@ namespace Gem.Core
       }
 
       // Presence of every GEM user known by now (the contact sync may have found some since the login began).
-      _jabberWrapper.UpdateRoaster(OtherUsersPhones());
+      _jabberWrapper.UpdateRoster(OtherUsersPhones());
       foreach (var history in _cacheUtils.GetChatHistoryList().Where(x => x.Type == ChatType.GroupChat))
       {
         _jabberWrapper.ConnectToChat(history.Receiver, _cacheUtils.UserName, Since(history.LastMessageDate));
