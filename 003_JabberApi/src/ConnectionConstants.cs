@@ -3,7 +3,7 @@ public static class ConnectionConstants
 {
     public static string Server = "chat-server.example";
     public static string NetworkHost = System.Environment.GetEnvironmentVariable("GEM_CHAT_HOST") ?? "chat-server.example";
-    public static string AServer = ("@" + Server);
+    public static string AtServer = ("@" + Server);
 
     public static int Port = 5222;
 

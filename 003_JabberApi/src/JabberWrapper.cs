@@ -339,7 +339,7 @@ public class JabberWrapper {
         Room room = _conferenceManager.GetRoom(new JID(chatName, "conference." + ConnectionConstants.Server, phone));
 
         if (room.IsParticipating) {
-            return room.PublicMessage(phone + ConnectionConstants.AServer, text, id);
+            return room.PublicMessage(phone + ConnectionConstants.AtServer, text, id);
         }
 
         return null;
@@ -355,7 +355,7 @@ public class JabberWrapper {
 
         Room room = _conferenceManager.GetRoom(new JID(chatName, "conference." + ConnectionConstants.Server, phone));
         if (room.IsParticipating) {
-            room.PublicSubject(phone + ConnectionConstants.AServer, text);
+            room.PublicSubject(phone + ConnectionConstants.AtServer, text);
         }
 
         return true;
@@ -363,12 +363,12 @@ public class JabberWrapper {
 
     public string SendMessage(string receiverName, string message, string id = null) {
         Console.WriteLine("[Sending message]");
-        return _jcLogin.Message(receiverName + ConnectionConstants.AServer, message, id);
+        return _jcLogin.Message(receiverName + ConnectionConstants.AtServer, message, id);
     }
 
     public void SendAction(string receiverName, global::Jabber.Net.ActionType type) {
         Console.WriteLine("[Sending action]");
-        _jcLogin.Message(receiverName + ConnectionConstants.AServer, type);
+        _jcLogin.Message(receiverName + ConnectionConstants.AtServer, type);
     }
 
     public bool InviteToGroupChat(string chatName, string phone, List<string> phoneList) {
