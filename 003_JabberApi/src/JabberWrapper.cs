@@ -320,16 +320,16 @@ public class JabberWrapper {
         }
 
         // Use the cached instance if already created.
-        Room test = _rooms[roomAndNick] as Room;
-        if (test != null) {
-            return test;
+        Room room = _rooms[roomAndNick] as Room;
+        if (room != null) {
+            return room;
         }
 
         // Otherwise create the instance and let the ConferenceManager retrieve it.
-        test = _conferenceManager.GetRoom(roomAndNick);
-        test.OnRoomMessage += OnMessage;
-        _rooms[roomAndNick] = test;
-        return test;
+        room = _conferenceManager.GetRoom(roomAndNick);
+        room.OnRoomMessage += OnMessage;
+        _rooms[roomAndNick] = room;
+        return room;
     }
 
     /// <summary>
