@@ -200,7 +200,7 @@ public class JabberWrapper {
         }
     }
 
-    private void OnGroupChat(GroupChatEventArgs data) {
+    private void OnGroupChatInviteReceived(GroupChatEventArgs data) {
         if (GroupChatInviteReceived != null) {
             GroupChatInviteReceived(this, data);
         }
@@ -684,7 +684,7 @@ public class JabberWrapper {
 
     private void NormalMessageReceived(Message message) {
         if (message.Body != null && message.Body.Contains("invite")) {
-            OnGroupChat(new GroupChatEventArgs(message.From.User));
+            OnGroupChatInviteReceived(new GroupChatEventArgs(message.From.User));
         }
         else if (message.Received != null) {
             string id = message.Received.GetAttribute("id");
