@@ -200,7 +200,7 @@ public class JabberWrapper {
         }
     }
 
-    private void OnGroupChat(GroupChatEventArgs data) {
+    private void OnGroupChatInviteReceived(GroupChatEventArgs data) {
         if (GroupChatInviteReceived != null) {
             GroupChatInviteReceived(this, data);
         }
@@ -320,16 +320,16 @@ public class JabberWrapper {
         }
 
         // Use the cached instance if already created.
-        Room test = _rooms[roomAndNick] as Room;
-        if (test != null) {
-            return test;
+        Room room = _rooms[roomAndNick] as Room;
+        if (room != null) {
+            return room;
         }
 
         // Otherwise create the instance and let the ConferenceManager retrieve it.
-        test = _conferenceManager.GetRoom(roomAndNick);
-        test.OnRoomMessage += OnMessage;
-        _rooms[roomAndNick] = test;
-        return test;
+        room = _conferenceManager.GetRoom(roomAndNick);
+        room.OnRoomMessage += OnMessage;
+        _rooms[roomAndNick] = room;
+        return room;
     }
 
     /// <summary>
@@ -339,7 +339,7 @@ public class JabberWrapper {
         Room room = _conferenceManager.GetRoom(new JID(chatName, "conference." + ConnectionConstants.Server, phone));
 
         if (room.IsParticipating) {
-            return room.PublicMessage(phone + ConnectionConstants.AServer, text, id);
+            return room.PublicMessage(phone + ConnectionConstants.AtServer, text, id);
         }
 
         return null;
@@ -355,7 +355,7 @@ public class JabberWrapper {
 
         Room room = _conferenceManager.GetRoom(new JID(chatName, "conference." + ConnectionConstants.Server, phone));
         if (room.IsParticipating) {
-            room.PublicSubject(phone + ConnectionConstants.AServer, text);
+            room.PublicSubject(phone + ConnectionConstants.AtServer, text);
         }
 
         return true;
@@ -363,12 +363,12 @@ public class JabberWrapper {
 
     public string SendMessage(string receiverName, string message, string id = null) {
         Console.WriteLine("[Sending message]");
-        return _jcLogin.Message(receiverName + ConnectionConstants.AServer, message, id);
+        return _jcLogin.Message(receiverName + ConnectionConstants.AtServer, message, id);
     }
 
     public void SendAction(string receiverName, global::Jabber.Net.ActionType type) {
         Console.WriteLine("[Sending action]");
-        _jcLogin.Message(receiverName + ConnectionConstants.AServer, type);
+        _jcLogin.Message(receiverName + ConnectionConstants.AtServer, type);
     }
 
     public bool InviteToGroupChat(string chatName, string phone, List<string> phoneList) {
@@ -423,7 +423,7 @@ public class JabberWrapper {
         }
     }
 
-    public void UpdateRoaster(List<string> phones) {
+    public void UpdateRoster(List<string> phones) {
         if (!IsAuthenticated) {
             return;
         }
@@ -684,7 +684,7 @@ public class JabberWrapper {
 
     private void NormalMessageReceived(Message message) {
         if (message.Body != null && message.Body.Contains("invite")) {
-            OnGroupChat(new GroupChatEventArgs(message.From.User));
+            OnGroupChatInviteReceived(new GroupChatEventArgs(message.From.User));
         }
         else if (message.Received != null) {
             string id = message.Received.GetAttribute("id");
