@@ -5,17 +5,13 @@ using System.Runtime.Serialization;
 namespace Gem.Rest
 {
     [JsonConverter(typeof(StringEnumConverter))]
-    public enum WifiStatus
+    public enum WifiPasswordState
     {
-        [EnumMember(Value = "default")]
-        Default,
-        [EnumMember(Value = "favourite")]
-        Favourite,
-        [EnumMember(Value = "hidden")]
-        Hidden,
+        [EnumMember(Value = "open")]
+        Open,
+        [EnumMember(Value = "wrongPassword")]
+        WrongPassword,
         [EnumMember(Value = null)]
         None,
-        [EnumMember(Value = "line")]
-        Line,
     }
 }
