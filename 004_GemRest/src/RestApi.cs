@@ -148,12 +148,12 @@ namespace Gem.Rest
 
         private static string Phone = string.Empty;
 
-        public async static Task<SignUp> SingUp(string phoneNumber, string nickname, string deviceInfo, string appVersion, string phoneCode, string guid, Cancellation ct)
+        public async static Task<SignUp> SignUp(string phoneNumber, string nickname, string deviceInfo, string appVersion, string phoneCode, string guid, Cancellation ct)
         {
             RestApi.DeviceInfo = deviceInfo;
             RestApi.AppVersion = appVersion;
             RestApi.Phone = phoneNumber;
-            System.Diagnostics.Debug.WriteLine("Start SingUp >>");
+            System.Diagnostics.Debug.WriteLine("Start SignUp >>");
             SignUp result = null;
             bool to_retry = false;
             try
@@ -174,13 +174,13 @@ namespace Gem.Rest
 
             if (to_retry)
             {
-                System.Diagnostics.Debug.WriteLine("RestAPI warning: SingUp catched WebException, retry after 5 sec!");
+                System.Diagnostics.Debug.WriteLine("RestAPI warning: SignUp catched WebException, retry after 5 sec!");
                 await Task.Delay(5000);
             }
 
             if (result != null)
             {
-                System.Diagnostics.Debug.WriteLine("Finish SingUp << ");
+                System.Diagnostics.Debug.WriteLine("Finish SignUp << ");
                 if (result.data != null)
                 {
                     tokenTask.SetToken(result.data.token);
@@ -190,17 +190,17 @@ namespace Gem.Rest
 
             ct--;
 
-            var ret = await SingUp(phoneNumber, nickname, deviceInfo, appVersion, phoneCode, guid, ct);
-            System.Diagnostics.Debug.WriteLine("Finish SingUp Recursion << ");
+            var ret = await SignUp(phoneNumber, nickname, deviceInfo, appVersion, phoneCode, guid, ct);
+            System.Diagnostics.Debug.WriteLine("Finish SignUp Recursion << ");
             return ret;
         }
 
-        public async static Task<SignInResult> SingIn(string phone, string token, string deviceInfo, string appVersion, Cancellation ct)
+        public async static Task<SignInResult> SignIn(string phone, string token, string deviceInfo, string appVersion, Cancellation ct)
         {
             RestApi.DeviceInfo = deviceInfo;
             RestApi.AppVersion = appVersion;
             RestApi.Phone = phone;
-            System.Diagnostics.Debug.WriteLine("Start SingIn >>");
+            System.Diagnostics.Debug.WriteLine("Start SignIn >>");
             SignInResult result = null;
             bool to_retry = false;
             try
@@ -221,7 +221,7 @@ namespace Gem.Rest
 
             if (to_retry)
             {
-                System.Diagnostics.Debug.WriteLine("RestAPI warning: SingIn catched WebException, retry after 5 sec!");
+                System.Diagnostics.Debug.WriteLine("RestAPI warning: SignIn catched WebException, retry after 5 sec!");
                 await Task.Delay(5000);
             }
 
@@ -231,18 +231,18 @@ namespace Gem.Rest
                 {
                     tokenTask.SetToken(result.data.token);
                 }
-                System.Diagnostics.Debug.WriteLine("Finish SingIn << ");
+                System.Diagnostics.Debug.WriteLine("Finish SignIn << ");
                 return result;
             }
 
             ct--;
 
-            var ret = await SingIn(phone, token, deviceInfo, appVersion, ct);
-            System.Diagnostics.Debug.WriteLine("Finish SingIn Recursion << ");
+            var ret = await SignIn(phone, token, deviceInfo, appVersion, ct);
+            System.Diagnostics.Debug.WriteLine("Finish SignIn Recursion << ");
             return ret;
         }
 
-        private async static Task<SignInResult> SingIn(string phone, string token, string deviceInfo, string appVersion, CancellationToken ct)
+        private async static Task<SignInResult> SignIn(string phone, string token, string deviceInfo, string appVersion, CancellationToken ct)
         {
             RestApi.DeviceInfo = deviceInfo;
             RestApi.AppVersion = appVersion;
@@ -367,7 +367,7 @@ namespace Gem.Rest
                     {
                         tokenTask.ProcessToken(async () =>
                             {
-                                var data = await SingIn(Phone, request.token, DeviceInfo, AppVersion, ct.Token);
+                                var data = await SignIn(Phone, request.token, DeviceInfo, AppVersion, ct.Token);
                                 return data.data.token;
                             });
                         request.token = await tokenTask.GetToken();
@@ -395,7 +395,7 @@ namespace Gem.Rest
         }
 
 
-        public async static Task<BaseResponce> SingOut(string pnsId, Cancellation ct)
+        public async static Task<BaseResponce> SignOut(string pnsId, Cancellation ct)
         {
             var uri = SignOutUrl;
             var token = tokenTask.GetToken();

@@ -144,7 +144,7 @@ namespace Gem.Rest
                 return null;
             }
         }
-        public SignInResult SingIn(string phone, string deviceInfo, string deviceId, string appVersion)
+        public SignInResult SignIn(string phone, string deviceInfo, string deviceId, string appVersion)
         {
             try
             {
@@ -168,7 +168,7 @@ namespace Gem.Rest
                 return null;
             }
         }
-        public BaseResponce SingOut(string token)
+        public BaseResponce SignOut(string token)
         {
             try
             {
@@ -189,7 +189,7 @@ namespace Gem.Rest
                 return null;
             }
         }
-        public SignUp SingUp(string phoneNumber, string nickname, string deviceInfo, string deviceId, string appVersion
+        public SignUp SignUp(string phoneNumber, string nickname, string deviceInfo, string deviceId, string appVersion
         , string phoneCode, string guid, out string responce)
         {
             responce = String.Empty;

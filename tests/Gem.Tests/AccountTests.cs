@@ -15,7 +15,7 @@ namespace Gem.Tests
 		// The profile GemServer keeps for the account (read with a token of its own).
 		static Profile ServerProfile(string account)
 		{
-			return api.GetProfile(account, api.SingIn(account, "test", "test-device", "1.0").data.token).data;
+			return api.GetProfile(account, api.SignIn(account, "test", "test-device", "1.0").data.token).data;
 		}
 
 		// J2-J4: a new user picks a country and types a number (too short is refused on the spot), the SMS code

@@ -32,7 +32,7 @@ namespace Gem.Tests
 		// The account's group chat with this name on GemServer (null if it is in none).
 		static GroupChat ServerChat(string account, string name)
 		{
-			var token = RestApiHelper.Instance.SingIn(account, "test", "test-device", "1.0").data.token;
+			var token = RestApiHelper.Instance.SignIn(account, "test", "test-device", "1.0").data.token;
 			return RestApiHelper.Instance.GetMyGroupChats(token, "1.0").data.chats.FirstOrDefault(x => x.name == name);
 		}
 

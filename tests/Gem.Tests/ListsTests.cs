@@ -44,7 +44,7 @@ namespace Gem.Tests
 		{
 			string account = "1" + AppPhone.NewNumber(), raw;
 			var sent = RestApiHelper.Instance.SendCode(account, "1", "1.0");
-			RestApiHelper.Instance.SingUp(account, nickname, "test", "test-device", "1.0", AppPhone.SmsCode(account), sent.data.guid, out raw);
+			RestApiHelper.Instance.SignUp(account, nickname, "test", "test-device", "1.0", AppPhone.SmsCode(account), sent.data.guid, out raw);
 			return account;
 		}
 

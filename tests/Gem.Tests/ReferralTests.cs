@@ -112,7 +112,7 @@ namespace Gem.Tests
 					account = phone.SignUp(AppPhone.NewNumber(), "Jack");
 				string prefs = Path.Combine(dir, "shared_prefs", "gem.droid_preferences.xml");
 				File.WriteAllText(prefs, File.ReadAllText(prefs).Replace("</map>", "<string name=\"gemPushGcmRegistrationId\">gcm-" + account + "</string></map>"));
-				string id = api.CreateOrUpdateRegistration("gcm-" + account, null, api.SingIn(account, "test", "test-device", "1.0").data.token, "gcm", "en").data.registrationId;
+				string id = api.CreateOrUpdateRegistration("gcm-" + account, null, api.SignIn(account, "test", "test-device", "1.0").data.token, "gcm", "en").data.registrationId;
 				using (var phone = new AppPhone(dir))
 				{
 					phone.WaitFor("== DashboardActivity");
@@ -121,7 +121,7 @@ namespace Gem.Tests
 					phone.Run("dialog positive");
 					phone.WaitFor("(no activity)");
 				}
-				Assert.NotEqual(id, api.CreateOrUpdateRegistration("gcm-2", id, api.SingIn(account, "test", "test-device", "1.0").data.token, "gcm", "en").data.registrationId);
+				Assert.NotEqual(id, api.CreateOrUpdateRegistration("gcm-2", id, api.SignIn(account, "test", "test-device", "1.0").data.token, "gcm", "en").data.registrationId);
 			}
 			finally
 			{

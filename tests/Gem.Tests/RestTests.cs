@@ -28,7 +28,7 @@ namespace Gem.Tests
 		{
 			var sent = api.SendCode(phone, "1", "1.0");
 			string raw;
-			return api.SingUp(phone, phone, "test device", "device-1", "1.0", AppPhone.SmsCode(phone), sent.data.guid, out raw).data.token;
+			return api.SignUp(phone, phone, "test device", "device-1", "1.0", AppPhone.SmsCode(phone), sent.data.guid, out raw).data.token;
 		}
 
 		[Fact]
@@ -43,10 +43,10 @@ namespace Gem.Tests
 			Assert.False(sent.data.phoneRegistered);
 
 			string raw;
-			var wrong = api.SingUp(phone, phone, "test device", "device-1", "1.0", code == "12345" ? "54321" : "12345", sent.data.guid, out raw);
+			var wrong = api.SignUp(phone, phone, "test device", "device-1", "1.0", code == "12345" ? "54321" : "12345", sent.data.guid, out raw);
 			Assert.False(wrong.isSuccess);
 			Assert.Null(wrong.data);
-			Assert.False(string.IsNullOrEmpty(api.SingUp(phone, phone, "test device", "device-1", "1.0", code, sent.data.guid, out raw).data.token));
+			Assert.False(string.IsNullOrEmpty(api.SignUp(phone, phone, "test device", "device-1", "1.0", code, sent.data.guid, out raw).data.token));
 			Assert.True(api.RequestCode(phone, "1", "device-1", "1.0").data.phoneRegistered);
 		}
 
@@ -55,11 +55,11 @@ namespace Gem.Tests
 		{
 			var phone = NewPhone();
 			SignUp(phone);
-			Assert.Equal(2, api.SingIn(NewPhone(), "test device", "device-1", "1.0").errorMessage.code);
+			Assert.Equal(2, api.SignIn(NewPhone(), "test device", "device-1", "1.0").errorMessage.code);
 
-			var token = api.SingIn(phone, "test device", "device-1", "1.0").data.token;
+			var token = api.SignIn(phone, "test device", "device-1", "1.0").data.token;
 			Assert.True(api.GetProfile(phone, token).isSuccess);
-			Assert.True(api.SingOut(token).isSuccess);
+			Assert.True(api.SignOut(token).isSuccess);
 			var after = api.GetProfile(phone, token);
 			Assert.False(after.isSuccess);
 			Assert.True(after.isTokenExpired);
@@ -203,8 +203,8 @@ namespace Gem.Tests
 		{
 			var phone = NewPhone();
 			var sent = await RestApi.SendSms(phone, "1", "1.0", CancellationToken.None);
-			var signUp = await RestApi.SingUp(phone, "Carol", "test device", "1.0", AppPhone.SmsCode(phone), sent.data.guid, Cancellation.Create(CancellationToken.None));
-			Assert.True(api.SingOut(signUp.data.token).isSuccess);
+			var signUp = await RestApi.SignUp(phone, "Carol", "test device", "1.0", AppPhone.SmsCode(phone), sent.data.guid, Cancellation.Create(CancellationToken.None));
+			Assert.True(api.SignOut(signUp.data.token).isSuccess);
 
 			var profile = await RestApi.GetProfileInfo(phone, Cancellation.Create(CancellationToken.None));
 			Assert.Equal("Carol", profile.data.nickname);
@@ -216,14 +216,14 @@ namespace Gem.Tests
 		{
 			var phone = NewPhone();
 			var sent = await RestApi.SendSms(phone, "1", "1.0", CancellationToken.None);
-			var token = (await RestApi.SingUp(phone, "Dave", "test device", "1.0", AppPhone.SmsCode(phone), sent.data.guid, Cancellation.Create(CancellationToken.None))).data.token;
+			var token = (await RestApi.SignUp(phone, "Dave", "test device", "1.0", AppPhone.SmsCode(phone), sent.data.guid, Cancellation.Create(CancellationToken.None))).data.token;
 			// A phone that is not registered is refused; the refresh then signs in as it, and is refused too.
-			Assert.Equal(2, (await RestApi.SingIn(NewPhone(), token, "test device", "1.0", Cancellation.Create(CancellationToken.None))).errorMessage.code);
-			Assert.True(api.SingOut(token).isSuccess);
+			Assert.Equal(2, (await RestApi.SignIn(NewPhone(), token, "test device", "1.0", Cancellation.Create(CancellationToken.None))).errorMessage.code);
+			Assert.True(api.SignOut(token).isSuccess);
 			await Assert.ThrowsAsync<ConnectionTimeoutException>(() => RestApi.GetProfileInfo(phone, Cancellation.Create(CancellationToken.None)));
 
-			token = (await RestApi.SingIn(phone, token, "test device", "1.0", Cancellation.Create(CancellationToken.None))).data.token;
-			Assert.True(api.SingOut(token).isSuccess);
+			token = (await RestApi.SignIn(phone, token, "test device", "1.0", Cancellation.Create(CancellationToken.None))).data.token;
+			Assert.True(api.SignOut(token).isSuccess);
 			Assert.Equal("Dave", (await RestApi.GetProfileInfo(phone, Cancellation.Create(CancellationToken.None))).data.nickname);
 		}
 	}

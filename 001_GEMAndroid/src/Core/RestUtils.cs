@@ -34,7 +34,7 @@ namespace Gem.Core
 
     public SignInResult SignIn(string phone, string deviceName, string deviceId, string appVersion)
     {
-      return Api.SingIn(phone, deviceName, deviceId, appVersion);
+      return Api.SignIn(phone, deviceName, deviceId, appVersion);
     }
 
     // Signs an existing account in with the SMS code and the guid it was sent with; the server checks the code.
@@ -57,13 +57,13 @@ namespace Gem.Core
     public string SignUp(string phone, string nickname, string deviceName, string deviceId, string appVersion, string code, string guid)
     {
       string responce;
-      SignUp result = Api.SingUp(phone, nickname, deviceName, deviceId, appVersion, code, guid, out responce);
+      SignUp result = Api.SignUp(phone, nickname, deviceName, deviceId, appVersion, code, guid, out responce);
       return result != null && result.isSuccess && result.data != null ? result.data.token : null;
     }
 
     public BaseResponce SignOut(string token)
     {
-      return Api.SingOut(token);
+      return Api.SignOut(token);
     }
 
     public BaseResponce DeleteByGcmId(string gcmId)
