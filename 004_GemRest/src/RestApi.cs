@@ -74,10 +74,10 @@ namespace Gem.Rest
                 {
                     return JsonConvert.DeserializeObject<TResponse>(text);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    System.Diagnostics.Debug.WriteLine("Exception.  Url: {0}. Ex: {1} ############################################  ", url, ex2);
-                    throw ex2;
+                    System.Diagnostics.Debug.WriteLine("Exception.  Url: {0}. Ex: {1} ############################################  ", url, ex);
+                    throw ex;
                 }
             }
         }
@@ -286,7 +286,7 @@ namespace Gem.Rest
 
             public async void ProcessToken(Func<Task<string>> gettoken)
             {
-                object copy;
+                Task<string> copy;
                 Task<string> old;
                 bool executing;
                 lock (sync)
@@ -301,7 +301,7 @@ namespace Gem.Rest
                 {
                     try
                     {
-                        this.SetToken(await (Task<string>)copy);
+                        this.SetToken(await copy);
                     }
                     catch (Exception)
                     {
@@ -433,9 +433,9 @@ namespace Gem.Rest
             var ret = await RunWithRetry<BaseResponce>(AddParticipantUrl, new AddParticipantsRequest(id, phones, null), ct);
             return ret != null && ret.isSuccess;
         }
-        public async static Task<bool> DeleteParticipant(string id, string partipientPhone, Cancellation ct)
+        public async static Task<bool> DeleteParticipant(string id, string participantPhone, Cancellation ct)
         {
-            var ret = await RunWithRetry<BaseResponce>(DeleteParticipantUrl, new DeleteParticipantsRequest(id, partipientPhone, null), ct);
+            var ret = await RunWithRetry<BaseResponce>(DeleteParticipantUrl, new DeleteParticipantsRequest(id, participantPhone, null), ct);
             return ret != null && ret.isSuccess;
         }
         public async static Task<ChatParticipants> GetChatsParticipants(string id, Cancellation ct)

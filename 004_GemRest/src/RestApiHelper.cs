@@ -588,7 +588,7 @@ namespace Gem.Rest
         }
         #endregion
 
-        #region EmployeeAPI
+        #region ProfilesAPI
 
         string GetProfileInfoUrl
         {
