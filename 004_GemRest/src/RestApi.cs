@@ -390,8 +390,7 @@ namespace Gem.Rest
             }
             ct--;
 
-            var ret = await RunWithRetry<TResponse>(uri, request, ct);
-            return ret;
+            return await RunWithRetry<TResponse>(uri, request, ct);
         }
 
 
@@ -408,20 +407,17 @@ namespace Gem.Rest
 
         public async static Task<ProfileInfo> GetProfileInfo(string phone, Cancellation ct)
         {
-            var ret = await RunWithRetry<ProfileInfo>(GetProfileInfoUrl, new ProfileInfoRequest(phone, null), ct);
-            return ret;
+            return await RunWithRetry<ProfileInfo>(GetProfileInfoUrl, new ProfileInfoRequest(phone, null), ct);
         }
 
         public async static Task<UploadAvatar> UpdateProfile(string nickname, byte[] image, Cancellation ct)
         {
-            var ret = await RunWithRetry<UploadAvatar>(UpdateProfileUrl, new ProfileRequest(Phone, nickname, image, null), ct);
-            return ret;
+            return await RunWithRetry<UploadAvatar>(UpdateProfileUrl, new ProfileRequest(Phone, nickname, image, null), ct);
         }
 
         public async static Task<SyncContacts> SyncContacts(ContactRequest[] contacts, Cancellation ct)
         {
-            var ret = await RunWithRetry<SyncContacts>(SyncContactsUrl, new SyncContactsRequest(contacts, null), ct);
-            return ret;
+            return await RunWithRetry<SyncContacts>(SyncContactsUrl, new SyncContactsRequest(contacts, null), ct);
         }
         public async static Task<bool> AddChat(string id, string name, Cancellation ct)
         {
@@ -440,8 +436,7 @@ namespace Gem.Rest
         }
         public async static Task<ChatParticipants> GetChatsParticipants(string id, Cancellation ct)
         {
-            var ret = await RunWithRetry<ChatParticipants>(GetChatsParticipantsUrl, new GetParticipantsRequest(id, null), ct);
-            return ret;
+            return await RunWithRetry<ChatParticipants>(GetChatsParticipantsUrl, new GetParticipantsRequest(id, null), ct);
         }
         public async static Task<bool> ChangeChatName(string id, string name, Cancellation ct)
         {
@@ -451,21 +446,18 @@ namespace Gem.Rest
 
         public async static Task<ChatNameResponce> GetChatName(string id, Cancellation ct)
         {
-            var ret = await RunWithRetry<ChatNameResponce>(GetChatNameUrl, new GetChatNameRequest(id, null), ct);
-            return ret;
+            return await RunWithRetry<ChatNameResponce>(GetChatNameUrl, new GetChatNameRequest(id, null), ct);
         }
 
         public async static Task<GetMyGroupChatsResponce> GetMyGroupChats(Cancellation ct)
         {
-            var ret = await RunWithRetry<GetMyGroupChatsResponce>(GetMyGroupChatsUrl, new GetMyGroupChatsRequest(AppVersion, null), ct);
-            return ret;
+            return await RunWithRetry<GetMyGroupChatsResponce>(GetMyGroupChatsUrl, new GetMyGroupChatsRequest(AppVersion, null), ct);
         }
 
 
         public async static Task<CreateOrUpdateRegistration> CreateOrUpdateRegistration(string pnsId, string registrationId, string platform, string locale, Cancellation ct)
         {
-            var ret = await RunWithRetry<CreateOrUpdateRegistration>(CreateOrUpdateRegistrationAdress, new CreateOrUpdateRegistrationRequest(pnsId, registrationId, null, platform, locale), ct);
-            return ret;
+            return await RunWithRetry<CreateOrUpdateRegistration>(CreateOrUpdateRegistrationAdress, new CreateOrUpdateRegistrationRequest(pnsId, registrationId, null, platform, locale), ct);
         }
         #endregion
     }

@@ -212,8 +212,7 @@ namespace Gem.Rest
                     var response = httpClient.PostAsync(SignUpUrl, content).Result;
                     var res = response.Content.ReadAsStringAsync().Result;
                     responce = res;
-                    var result = JsonConvert.DeserializeObject<SignUp>(res);
-                    return result;
+                    return JsonConvert.DeserializeObject<SignUp>(res);
                 }
             }
             catch
@@ -975,8 +974,7 @@ namespace Gem.Rest
                     });
                     var response = httpClient.PostAsync(RemoveReferalAdress, content).Result;
                     var res = response.Content.ReadAsStringAsync().Result;
-                    var result = JsonConvert.DeserializeObject<ReferalResponse>(res);
-                    return result;
+                    return JsonConvert.DeserializeObject<ReferalResponse>(res);
                 }
             }
             catch
@@ -991,8 +989,7 @@ namespace Gem.Rest
                 httpClient.BaseAddress = new Uri(baseAdress);
                 var response = await httpClient.GetAsync(GetReferealAdress(phone));
                 var res = await response.Content.ReadAsStringAsync();
-                var result = JsonConvert.DeserializeObject<List<ReferalItem>>(res);
-                return result;
+                return JsonConvert.DeserializeObject<List<ReferalItem>>(res);
             }
         }
         #endregion
@@ -1062,8 +1059,7 @@ namespace Gem.Rest
         
         public async Task<CheckWifi> CheckWiFiAsync(List<WifiData> wifiData, string token)
         {
-            var result = await this.PostJsonAsync<CheckWifiRequest, CheckWifi>(this.CheckWiFiAdress, new CheckWifiRequest(wifiData, token));
-            return result;
+            return await this.PostJsonAsync<CheckWifiRequest, CheckWifi>(this.CheckWiFiAdress, new CheckWifiRequest(wifiData, token));
         }
 
         [Obsolete]
@@ -1102,8 +1098,7 @@ namespace Gem.Rest
                     });
                 var response = await httpClient.PostAsync(GetWiFiForPhoneAdress, content);
                 var res = await response.Content.ReadAsStringAsync();
-                var result = JsonConvert.DeserializeObject<GetWiFiForPhone>(res);
-                return result;
+                return JsonConvert.DeserializeObject<GetWiFiForPhone>(res);
             }
         }
 
@@ -1134,10 +1129,9 @@ namespace Gem.Rest
         
         public async Task<BaseResponce> UpdateWifiAsync(WifiData wifiData, WifiStatus type, string token)
         {
-            var result =
+            return
                 await
                     this.PostJsonAsync<UpdateWifiRequest, BaseResponce>(this.UpdateWiFiAdress, new UpdateWifiRequest(wifiData, type, token));
-            return result;
         }
 
         [Obsolete]
@@ -1200,8 +1194,7 @@ namespace Gem.Rest
                     });
                 var response = await httpClient.PostAsync(WifiMapAdress, content);
                 var res = await response.Content.ReadAsStringAsync();
-                var result = JsonConvert.DeserializeObject<CheckWifiMap>(res);
-                return result;
+                return JsonConvert.DeserializeObject<CheckWifiMap>(res);
             }
         }
 
@@ -1232,12 +1225,11 @@ namespace Gem.Rest
 
         public async Task<CheckWifiMap> MapWiFiSquareAsync(string northeast, string southwest, string token)
         {
-            var result = await this.PostFormAsync<CheckWifiMap>(
+            return await this.PostFormAsync<CheckWifiMap>(
                 this.MapWiFiSquareAdress,
                 new[] { "northeast", northeast },
                 new[] { "southwest", southwest },
                 new[] { "token", token });
-            return result;
         }
 
         [Obsolete]
@@ -1279,8 +1271,7 @@ namespace Gem.Rest
                     });
                 var response = await httpClient.PostAsync(GetWifiStatisticsAdress, content);
                 var res = await response.Content.ReadAsStringAsync();
-                var result = JsonConvert.DeserializeObject<WifiStatistic>(res);
-                return result;
+                return JsonConvert.DeserializeObject<WifiStatistic>(res);
             }
         }
 
