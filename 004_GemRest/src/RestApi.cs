@@ -74,10 +74,10 @@ namespace Gem.Rest
                 {
                     return JsonConvert.DeserializeObject<TResponse>(text);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    System.Diagnostics.Debug.WriteLine("Exception.  Url: {0}. Ex: {1} ############################################  ", url, ex2);
-                    throw ex2;
+                    System.Diagnostics.Debug.WriteLine("Exception.  Url: {0}. Ex: {1} ############################################  ", url, ex);
+                    throw ex;
                 }
             }
         }
@@ -148,12 +148,12 @@ namespace Gem.Rest
 
         private static string Phone = string.Empty;
 
-        public async static Task<SignUp> SingUp(string phoneNumber, string nickname, string deviceInfo, string appVersion, string phoneCode, string guid, Cancellation ct)
+        public async static Task<SignUp> SignUp(string phoneNumber, string nickname, string deviceInfo, string appVersion, string phoneCode, string guid, Cancellation ct)
         {
             RestApi.DeviceInfo = deviceInfo;
             RestApi.AppVersion = appVersion;
             RestApi.Phone = phoneNumber;
-            System.Diagnostics.Debug.WriteLine("Start SingUp >>");
+            System.Diagnostics.Debug.WriteLine("Start SignUp >>");
             SignUp result = null;
             bool to_retry = false;
             try
@@ -174,13 +174,13 @@ namespace Gem.Rest
 
             if (to_retry)
             {
-                System.Diagnostics.Debug.WriteLine("RestAPI warning: SingUp catched WebException, retry after 5 sec!");
+                System.Diagnostics.Debug.WriteLine("RestAPI warning: SignUp catched WebException, retry after 5 sec!");
                 await Task.Delay(5000);
             }
 
             if (result != null)
             {
-                System.Diagnostics.Debug.WriteLine("Finish SingUp << ");
+                System.Diagnostics.Debug.WriteLine("Finish SignUp << ");
                 if (result.data != null)
                 {
                     tokenTask.SetToken(result.data.token);
@@ -190,17 +190,17 @@ namespace Gem.Rest
 
             ct--;
 
-            var ret = await SingUp(phoneNumber, nickname, deviceInfo, appVersion, phoneCode, guid, ct);
-            System.Diagnostics.Debug.WriteLine("Finish SingUp Recursion << ");
+            var ret = await SignUp(phoneNumber, nickname, deviceInfo, appVersion, phoneCode, guid, ct);
+            System.Diagnostics.Debug.WriteLine("Finish SignUp Recursion << ");
             return ret;
         }
 
-        public async static Task<SignInResult> SingIn(string phone, string token, string deviceInfo, string appVersion, Cancellation ct)
+        public async static Task<SignInResult> SignIn(string phone, string token, string deviceInfo, string appVersion, Cancellation ct)
         {
             RestApi.DeviceInfo = deviceInfo;
             RestApi.AppVersion = appVersion;
             RestApi.Phone = phone;
-            System.Diagnostics.Debug.WriteLine("Start SingIn >>");
+            System.Diagnostics.Debug.WriteLine("Start SignIn >>");
             SignInResult result = null;
             bool to_retry = false;
             try
@@ -221,7 +221,7 @@ namespace Gem.Rest
 
             if (to_retry)
             {
-                System.Diagnostics.Debug.WriteLine("RestAPI warning: SingIn catched WebException, retry after 5 sec!");
+                System.Diagnostics.Debug.WriteLine("RestAPI warning: SignIn catched WebException, retry after 5 sec!");
                 await Task.Delay(5000);
             }
 
@@ -231,18 +231,18 @@ namespace Gem.Rest
                 {
                     tokenTask.SetToken(result.data.token);
                 }
-                System.Diagnostics.Debug.WriteLine("Finish SingIn << ");
+                System.Diagnostics.Debug.WriteLine("Finish SignIn << ");
                 return result;
             }
 
             ct--;
 
-            var ret = await SingIn(phone, token, deviceInfo, appVersion, ct);
-            System.Diagnostics.Debug.WriteLine("Finish SingIn Recursion << ");
+            var ret = await SignIn(phone, token, deviceInfo, appVersion, ct);
+            System.Diagnostics.Debug.WriteLine("Finish SignIn Recursion << ");
             return ret;
         }
 
-        private async static Task<SignInResult> SingIn(string phone, string token, string deviceInfo, string appVersion, CancellationToken ct)
+        private async static Task<SignInResult> SignIn(string phone, string token, string deviceInfo, string appVersion, CancellationToken ct)
         {
             RestApi.DeviceInfo = deviceInfo;
             RestApi.AppVersion = appVersion;
@@ -286,7 +286,7 @@ namespace Gem.Rest
 
             public async void ProcessToken(Func<Task<string>> gettoken)
             {
-                object copy;
+                Task<string> copy;
                 Task<string> old;
                 bool executing;
                 lock (sync)
@@ -301,7 +301,7 @@ namespace Gem.Rest
                 {
                     try
                     {
-                        this.SetToken(await (Task<string>)copy);
+                        this.SetToken(await copy);
                     }
                     catch (Exception)
                     {
@@ -367,7 +367,7 @@ namespace Gem.Rest
                     {
                         tokenTask.ProcessToken(async () =>
                             {
-                                var data = await SingIn(Phone, request.token, DeviceInfo, AppVersion, ct.Token);
+                                var data = await SignIn(Phone, request.token, DeviceInfo, AppVersion, ct.Token);
                                 return data.data.token;
                             });
                         request.token = await tokenTask.GetToken();
@@ -390,12 +390,11 @@ namespace Gem.Rest
             }
             ct--;
 
-            var ret = await RunWithRetry<TResponse>(uri, request, ct);
-            return ret;
+            return await RunWithRetry<TResponse>(uri, request, ct);
         }
 
 
-        public async static Task<BaseResponce> SingOut(string pnsId, Cancellation ct)
+        public async static Task<BaseResponce> SignOut(string pnsId, Cancellation ct)
         {
             var uri = SignOutUrl;
             var token = tokenTask.GetToken();
@@ -408,20 +407,17 @@ namespace Gem.Rest
 
         public async static Task<ProfileInfo> GetProfileInfo(string phone, Cancellation ct)
         {
-            var ret = await RunWithRetry<ProfileInfo>(GetProfileInfoUrl, new ProfileInfoRequest(phone, null), ct);
-            return ret;
+            return await RunWithRetry<ProfileInfo>(GetProfileInfoUrl, new ProfileInfoRequest(phone, null), ct);
         }
 
         public async static Task<UploadAvatar> UpdateProfile(string nickname, byte[] image, Cancellation ct)
         {
-            var ret = await RunWithRetry<UploadAvatar>(UpdateProfileUrl, new ProfileRequest(Phone, nickname, image, null), ct);
-            return ret;
+            return await RunWithRetry<UploadAvatar>(UpdateProfileUrl, new ProfileRequest(Phone, nickname, image, null), ct);
         }
 
         public async static Task<SyncContacts> SyncContacts(ContactRequest[] contacts, Cancellation ct)
         {
-            var ret = await RunWithRetry<SyncContacts>(SyncContactsUrl, new SyncContactsRequest(contacts, null), ct);
-            return ret;
+            return await RunWithRetry<SyncContacts>(SyncContactsUrl, new SyncContactsRequest(contacts, null), ct);
         }
         public async static Task<bool> AddChat(string id, string name, Cancellation ct)
         {
@@ -433,15 +429,14 @@ namespace Gem.Rest
             var ret = await RunWithRetry<BaseResponce>(AddParticipantUrl, new AddParticipantsRequest(id, phones, null), ct);
             return ret != null && ret.isSuccess;
         }
-        public async static Task<bool> DeleteParticipant(string id, string partipientPhone, Cancellation ct)
+        public async static Task<bool> DeleteParticipant(string id, string participantPhone, Cancellation ct)
         {
-            var ret = await RunWithRetry<BaseResponce>(DeleteParticipantUrl, new DeleteParticipantsRequest(id, partipientPhone, null), ct);
+            var ret = await RunWithRetry<BaseResponce>(DeleteParticipantUrl, new DeleteParticipantsRequest(id, participantPhone, null), ct);
             return ret != null && ret.isSuccess;
         }
         public async static Task<ChatParticipants> GetChatsParticipants(string id, Cancellation ct)
         {
-            var ret = await RunWithRetry<ChatParticipants>(GetChatsParticipantsUrl, new GetParticipantsRequest(id, null), ct);
-            return ret;
+            return await RunWithRetry<ChatParticipants>(GetChatsParticipantsUrl, new GetParticipantsRequest(id, null), ct);
         }
         public async static Task<bool> ChangeChatName(string id, string name, Cancellation ct)
         {
@@ -451,21 +446,18 @@ namespace Gem.Rest
 
         public async static Task<ChatNameResponce> GetChatName(string id, Cancellation ct)
         {
-            var ret = await RunWithRetry<ChatNameResponce>(GetChatNameUrl, new GetChatNameRequest(id, null), ct);
-            return ret;
+            return await RunWithRetry<ChatNameResponce>(GetChatNameUrl, new GetChatNameRequest(id, null), ct);
         }
 
         public async static Task<GetMyGroupChatsResponce> GetMyGroupChats(Cancellation ct)
         {
-            var ret = await RunWithRetry<GetMyGroupChatsResponce>(GetMyGroupChatsUrl, new GetMyGroupChatsRequest(AppVersion, null), ct);
-            return ret;
+            return await RunWithRetry<GetMyGroupChatsResponce>(GetMyGroupChatsUrl, new GetMyGroupChatsRequest(AppVersion, null), ct);
         }
 
 
         public async static Task<CreateOrUpdateRegistration> CreateOrUpdateRegistration(string pnsId, string registrationId, string platform, string locale, Cancellation ct)
         {
-            var ret = await RunWithRetry<CreateOrUpdateRegistration>(CreateOrUpdateRegistrationAdress, new CreateOrUpdateRegistrationRequest(pnsId, registrationId, null, platform, locale), ct);
-            return ret;
+            return await RunWithRetry<CreateOrUpdateRegistration>(CreateOrUpdateRegistrationAdress, new CreateOrUpdateRegistrationRequest(pnsId, registrationId, null, platform, locale), ct);
         }
         #endregion
     }
