@@ -270,7 +270,9 @@ namespace Android.Content
 					root.Add(new XElement(kv.Value is bool ? "boolean" : kv.Value is int ? "int" : kv.Value is long ? "long" : "float",
 						new XAttribute("name", kv.Key), new XAttribute("value", Convert.ToString(kv.Value, System.Globalization.CultureInfo.InvariantCulture).ToLowerInvariant())));
 			}
-			new XDocument(root).Save(path);
+			// Written whole, then put in place, so a phone stopped mid-write keeps its last preferences.
+			new XDocument(root).Save(path + ".new");
+			File.Move(path + ".new", path, true);
 		}
 
 		class Editor : Java.Lang.Object, ISharedPreferencesEditor
